@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class School : Building {
+
+    public School() {
+    }
+}

@@ -1,0 +1,8 @@
+public delegate Poolable CreateFunc();
+
+public interface Poolable
+{
+	void Init();
+
+	void Stash();
+}

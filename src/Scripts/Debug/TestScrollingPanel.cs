@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class TestScrollingPanel : MonoBehaviour
+{
+    void Start()
+    {
+        
+    }
+
+    void Update()
+    {
+        
+    }
+}
