@@ -1,8 +1,15 @@
-// Stand-in for Unity's UnityEngine.Debug: writes to stderr.
+// Stand-in for Unity's Debug: messages go to stderr; drawing and breaking do nothing.
+using System;
+
 namespace UnityEngine
 {
 	public static class Debug
 	{
-		public static void Log(object message) { System.Console.Error.WriteLine(message); }
+		public static void Log(object message) => Console.Error.WriteLine(message);
+		public static void LogWarning(object message) => Console.Error.WriteLine("Warning: " + message);
+		public static void LogError(object message) => Console.Error.WriteLine("Error: " + message);
+		public static void LogException(Exception e) => Console.Error.WriteLine("Exception: " + e);
+		public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
+		public static void Break() { }
 	}
 }

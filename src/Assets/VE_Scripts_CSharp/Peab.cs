@@ -30,7 +30,7 @@ public class Peab : Creature
 
     public GameObject m_Head;
     public Job m_Job;
-    public StateMachine m_State;
+    public StateMachine m_State = new StateMachine((int)State.IDLE);
 
     private ResourceCube m_HeldCube;
     public Building m_TargetStorage;
@@ -104,8 +104,8 @@ public class Peab : Creature
         Color[] skinCols = new Color[]{(Color)tr["Color Skin 1"], (Color)tr["Color Skin 2"], (Color)tr["Color Skin 3"]};
         Color[] pantsCols = new Color[]{(Color)tr["Color Pants 1"], (Color)tr["Color Pants 2"], (Color)tr["Color Pants 3"]};
 
-        int skinColIndex = Rando.RangeForSeed(m_RandIndex + 37, 0, skinCols.Length);
-        int pantsColIndex = Rando.RangeForSeed(m_RandIndex + 42, 0, pantsCols.Length);
+        int skinColIndex = Rando.Rng.RangeForSeed(m_RandIndex + 37, 0, skinCols.Length);
+        int pantsColIndex = Rando.Rng.RangeForSeed(m_RandIndex + 42, 0, pantsCols.Length);
 
         m_RendererSkin.material.color = skinCols[skinColIndex];
         m_RendererPants.material.color = pantsCols[pantsColIndex];
@@ -224,7 +224,7 @@ public class Peab : Creature
 
         if (m_Exposure < 0.1f)
         {
-            m_RequestedIcon = m_House == null ? UIWorldIcon.Style.FREEZING : UIWorldIcon.Style.FREEZING_ENERGY;
+            m_RequestedIcon = m_House == null ? UIWorldIcon.Style.EXPOSED_HOMELESS : UIWorldIcon.Style.EXPOSED_HOME_HAS_NO_HEAT;
             m_RequestedIconFill = 1.0f;
         }
 
@@ -470,7 +470,7 @@ public class Peab : Creature
 
                 if (Vector3.Distance(m_Origin, m_Destination) < jumpDistThreshold && m_MotionType != Creature.MotionType.EXTERNALLY_DRIVEN)
                 {
-                    DoJump(0.0f, jumpHeight);
+                    DoJump(0.0f, jumpHeight, 1.0f);
                 }
                 if (AtDestination())
                 {
@@ -580,7 +580,7 @@ public class Peab : Creature
         {
             if (m_State.CheckTrigger() || !m_TargetStorage)
             {
-                m_TargetStorage = m_Planet.GetBestStorage(transform.localPosition, (int)Resource.ANY);
+                m_TargetStorage = m_Planet.GetBestStorage(transform.localPosition, 1);
 
                 if (!m_TargetStorage)
                 {
@@ -789,7 +789,7 @@ public class Peab : Creature
 
     public override void OnClick()
     {
-        InfoPeab ip = InfoPeab.Create(this);
+        InfoPeab.Create(this);
     }
 
     public bool InCombat()

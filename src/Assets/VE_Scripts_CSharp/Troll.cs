@@ -11,7 +11,7 @@ public class Troll : Creature
 		EMBARKING,
 	};
 
-	public StateMachine m_State;
+	public StateMachine m_State = new StateMachine((int)State.IDLE);
 	private Ship m_TargetShip;
     private float m_DisembarkTimer;
 
@@ -122,7 +122,7 @@ public class Troll : Creature
 			}
 			else
 			{
-				UpdateAttackBehavior();
+				UpdateAttackBehavior(Vector3.zero, 0.0f);
 			}
 		}
 		else if (m_State.Index == (int)State.IDLE)

@@ -15,7 +15,7 @@ public class Cemetery : Building {
 	public override void Update () {
         base.Update();
 
-        if (m_State.Index == (int)State.CONSTRUCTION_SITE) {
+        if (m_State.Index == (int)State.ERECT) {
             ManagerDirtDecal(ref m_Dirt, m_DirtMat, ref m_DirtRenderer);
         }
 	}

@@ -3,7 +3,7 @@ using UnityEngine;
 
 public class CommandHarvest : CommandBuilding {
 
-    public Vulcan.Resource m_HarvestType;
+    public Resource m_HarvestType;
 
     public override void Update() {
         base.Update();

@@ -30,12 +30,12 @@ public class ConstructionSite : Building {
 
         m_CollectJobs = new List<Job>();
 
-        m_State.Index = (int)State.CONSTRUCTION_SITE;
+        m_State.Index = (int)State.ERECT;
 
         // If we're using this construction site for removal, 
         // it must be fully constructed at start and resources must be globbed away for use
         // rather than indiscriminately disappearing
-        if (product.m_State.Index == (int)State.DECONSTRUCTION) {
+        if (product.m_State.Index == (int)State.DESTRUCTING) {
             m_ConstructionProgress = 1;
 
             m_Inventory.TopOff(product.m_Data.m_Requirements);
@@ -66,10 +66,10 @@ public class ConstructionSite : Building {
             return;
         }
 
-        if (m_Product.m_State.Index == (int) State.ERECTION) {
+        if (m_Product.m_State.Index == (int) State.ERECTING) {
             UpdateErection();
         }
-        else if (m_Product.m_State.Index == (int) State.DECONSTRUCTION) {
+        else if (m_Product.m_State.Index == (int) State.DESTRUCTING) {
             UpdateDestruction();
         }
     }
@@ -119,7 +119,7 @@ public class ConstructionSite : Building {
         }
 
         if (m_ConstructionProgress == 0f) {
-            bool finished = ManageStockingInventory();
+            bool finished = ManageStockingInventory(null);
             if (finished) {
                 RemoveSelf();
                 Destroy(m_Product);
@@ -158,14 +158,14 @@ public class ConstructionSite : Building {
     }
 
     public void CancelOrder() {
-        if (m_Product.m_State.Index == (int) State.ERECTION) {
-            m_Product.m_State.Index = (int) State.DECONSTRUCTION;
+        if (m_Product.m_State.Index == (int) State.ERECTING) {
+            m_Product.m_State.Index = (int) State.DESTRUCTING;
         }
     }
 
     public void ReinstateOrder() {
-        if (m_Product.m_State.Index == (int) State.DECONSTRUCTION) {
-            m_Product.m_State.Index = (int) State.ERECTION;
+        if (m_Product.m_State.Index == (int) State.DESTRUCTING) {
+            m_Product.m_State.Index = (int) State.ERECTING;
         }
     }
 
@@ -179,7 +179,7 @@ public class ConstructionSite : Building {
     }
 
     public bool IsErecting() {
-        return m_Product.m_State.Index == (int) State.ERECTION;
+        return m_Product.m_State.Index == (int) State.ERECTING;
     }
 
     private void RemoveSelf() {

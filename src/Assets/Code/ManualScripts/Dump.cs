@@ -18,7 +18,7 @@ public class Dump : Building {
 	public override void Update () {
         base.Update();
 
-        if (m_State.Index == (int)State.CONSTRUCTION_SITE) {
+        if (m_State.Index == (int)State.ERECT) {
             ManagerDirtDecal(ref m_Dirt, m_DirtMat, ref m_DirtRenderer);
         }
 
@@ -32,7 +32,7 @@ public class Dump : Building {
 
     public override void UpdateStockingList() {
         m_KeepStocked = new List<ResourceCount>();
-        m_KeepStocked.Add(new ResourceCount(Vulcan.Resource.TRASH, 500));
+        m_KeepStocked.Add(new ResourceCount(Resource.TRASH, 500));
     }
 
     public override void Destruct() {
@@ -56,6 +56,6 @@ public class Dump : Building {
         base.LoadInternal(pb);
 
         m_KeepStocked = new List<ResourceCount>();
-        m_KeepStocked.Add(new ResourceCount(Vulcan.Resource.TRASH, 500));
+        m_KeepStocked.Add(new ResourceCount(Resource.TRASH, 500));
     }
 }

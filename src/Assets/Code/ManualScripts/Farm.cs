@@ -26,7 +26,7 @@ public class Farm : Building {
 	public override void Update () {
         base.Update();
 
-        if (m_State.Index == (int)State.CONSTRUCTION_SITE) {
+        if (m_State.Index == (int)State.ERECT) {
             if (m_ObjectPositionsConsidered < c_ObjectsPerSide * c_ObjectsPerSide) {
                 FarmObject obj = ConsiderSpace(m_ObjectPositionsConsidered);
 
@@ -94,7 +94,7 @@ public class Farm : Building {
         }
 
         int elev = m_Planet.GetElevationOfPoint(loc);
-        FarmObject cropObj = SpawnFromDataType(crop) as FarmObject;
+        FarmObject cropObj = WorldObject.SpawnFromDataType(crop) as FarmObject;
         if (!cropObj) {
             return cropObj;
         }
@@ -133,7 +133,7 @@ public class Farm : Building {
 
         string dataType = "";
 
-        if (recipe.m_Outputs[0].m_Resource == Vulcan.Resource.FOOD) {
+        if (recipe.m_Outputs[0].m_Resource == Resource.FOOD) {
             dataType = m_Planet.m_PlanetData.m_FoodType;
         } else {
             dataType = m_Planet.m_PlanetData.m_WoodType;

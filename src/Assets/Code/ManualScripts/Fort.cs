@@ -46,12 +46,12 @@ public class Fort : Building {
             }
 
             if (m_EnergyLevel <= m_EnergyRequestThreshold) {
-                int consumed = m_Inventory.GetCountForType(Vulcan.Resource.ENERGY);
+                int consumed = m_Inventory.GetCountForType(Resource.ENERGY);
 
                 m_EnergyLevel += consumed;
 
-                m_Planet.LogConsumption(Vulcan.Resource.ENERGY, consumed, GlobalYieldTally.Source.BUILDING, m_Data.m_NameHash);
-                m_Inventory.Remove(Vulcan.Resource.ENERGY, consumed);
+                m_Planet.LogConsumption(Resource.ENERGY, consumed, GlobalYieldTally.Source.BUILDING, m_Data.m_NameHash);
+                m_Inventory.Remove(Resource.ENERGY, consumed);
             }
 
             m_EnergyLevel = Science.Delt(m_EnergyLevel, 0f, Time.deltaTime / (GameController.RealSecondsPerGameYear * m_EnergyBurnRate));
@@ -63,7 +63,7 @@ public class Fort : Building {
         int energyRequestSize = (int)tweaks["Energy Request Size"];
 
         m_KeepStocked = new List<ResourceCount>(){
-            new ResourceCount(Vulcan.Resource.ENERGY, energyRequestSize),
+            new ResourceCount(Resource.ENERGY, energyRequestSize),
         };
     }
 

@@ -32,7 +32,7 @@ public class House : Building {
     public override void Update() {
         base.Update();
 
-        if (m_State.Index == (int)State.CONSTRUCTION_SITE) {
+        if (m_State.Index == (int)State.ERECT) {
             bool extreme = m_Planet.IsIntemperateSeason();
             float rate = extreme ? m_EnergyConsumptionExtreme : m_EnergyConsumptionNormal;
 
@@ -40,17 +40,17 @@ public class House : Building {
 
             m_Energized = Science.Delt(m_Energized, 0f, Time.deltaTime * rate / GameController.RealSecondsPerGameYear);
 
-            if (m_Energized <= 0 && m_Inventory.Remove(Vulcan.Resource.ENERGY, 1) == 1) {
+            if (m_Energized <= 0 && m_Inventory.Remove(Resource.ENERGY, 1) == 1) {
                 m_Energized = 1f;
 
-                m_Planet.LogConsumption(Vulcan.Resource.ENERGY, 1, GlobalYieldTally.Source.BUILDING, m_Data.m_NameHash);
+                m_Planet.LogConsumption(Resource.ENERGY, 1, GlobalYieldTally.Source.BUILDING, m_Data.m_NameHash);
             }
         }
     }
 
     public override void UpdateStockingList() {
         m_KeepStocked = new List<ResourceCount> () {
-            new ResourceCount(Vulcan.Resource.ENERGY, HabitationManager.c_OccupancyCapacity)
+            new ResourceCount(Resource.ENERGY, HabitationManager.c_OccupancyCapacity)
         };
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using Simulation;
 using UnityEngine;
 using UnityEngine.Profiling;
 

@@ -24,9 +24,9 @@ public class Storage : Building
     {
         base.Update();
 
-        switch (m_State)
+        switch ((State)m_State.Index)
         {
-            case State.IN_PROGRESS:
+            case State.ERECT:
             {
                 m_TreatAsStorage = true;
                 m_Inventory.ManageSize();

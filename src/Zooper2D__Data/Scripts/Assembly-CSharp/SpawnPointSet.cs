@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Rando;
-using Utils;
 
 public class SpawnPointSet : List<SpawnPoint>
 {
@@ -44,7 +43,7 @@ public class SpawnPointSet : List<SpawnPoint>
 		return this[selectedIndex];
 	}
 
-	public void AddPoint(Vector3 point, int terrain_level, bool onEdgeOver, bool onEdgeUnder)
+	public void AddPoint(Vector3 point, int terrain_level = 0, bool onEdgeOver = false, bool onEdgeUnder = false)
 	{
 		this.Add(new SpawnPoint(point, terrain_level, onEdgeOver, onEdgeUnder));
 	}

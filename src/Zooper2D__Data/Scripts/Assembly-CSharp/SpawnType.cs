@@ -1,8 +1,6 @@
 using System;
 using UnityEngine;
-using Utils;
 using Rando;
-using SimpleJSON;
 
 [Serializable]
 public class SpawnType

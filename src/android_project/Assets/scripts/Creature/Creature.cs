@@ -705,7 +705,7 @@ public class Creature : MonoBehaviour
 
         // Display how hard we hit!
         Vector3 damage_pos = target.transform.localPosition + (target.transform.up * 0.05f);
-        UIPopUpText.Style style = (damage == crit_damage ? UIPopUpText.Style.CRIT : UIPopUpText.Style.NORMAL);
+        UIPopUpText.Style style = (damage == crit_damage ? UIPopUpText.Style.DAMAGE_CRIT : UIPopUpText.Style.DAMAGE);
         Panel_InGame.ShowPopup(m_Planet.transform, damage_pos, ((int)(damage * 100.0f)).ToString(), style);
     }
 

@@ -1,0 +1,50 @@
+// Names of the sprites in the common UI atlas
+public static class AtlasCommonNames
+{
+    public const string Armory = "Armory";
+    public const string Bag = "Bag";
+    public const string Brick = "Brick";
+    public const string Clock = "Clock";
+    public const string Demolish = "Demolish";
+    public const string Factory = "Factory";
+    public const string Farming = "Farming";
+    public const string Fast2x = "Fast2x";
+    public const string Fast5x = "Fast5x";
+    public const string Fish = "Fish";
+    public const string Food_16 = "Food_16";
+    public const string Forest = "Forest";
+    public const string Generator = "Generator";
+    public const string globe_center = "globe_center";
+    public const string Grain = "Grain";
+    public const string HollowCircle_64 = "HollowCircle_64";
+    public const string Hospital = "Hospital";
+    public const string House = "House";
+    public const string MenuList = "MenuList";
+    public const string Mine = "Mine";
+    public const string Mine_Coal = "Mine_Coal";
+    public const string Mine_Iron = "Mine_Iron";
+    public const string Mine_Stone = "Mine_Stone";
+    public const string Office = "Office";
+    public const string Pause = "Pause";
+    public const string Pin = "Pin";
+    public const string Play = "Play";
+    public const string Population = "Population";
+    public const string Rocket = "Rocket";
+    public const string School = "School";
+    public const string Ship = "Ship";
+    public const string skull_24 = "skull_24";
+    public const string SleepyWorker = "SleepyWorker";
+    public const string small_energy = "small_energy";
+    public const string snowflake_16 = "snowflake_16";
+    public const string SolarPanel = "SolarPanel";
+    public const string Storage = "Storage";
+    public const string Survey = "Survey";
+    public const string tombstone = "tombstone";
+    public const string Tower = "Tower";
+    public const string WhiteCircle = "WhiteCircle";
+    public const string WhiteSquare = "WhiteSquare";
+    public const string WhiteSquare32 = "WhiteSquare32";
+    public const string Windmill = "Windmill";
+    public const string Worker = "Worker";
+    public const string Wrench = "Wrench";
+}

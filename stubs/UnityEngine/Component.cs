@@ -1,0 +1,61 @@
+// Stand-in for Unity's Component, Behaviour and MonoBehaviour (lifecycle messages are run by Engine).
+using System;
+
+namespace UnityEngine
+{
+	public class Component : Object
+	{
+		[ThreadStatic] internal static GameObject s_Owner;
+		[NonSerialized] readonly GameObject m_GameObject;
+
+		protected Component() { m_GameObject = s_Owner; s_Owner = null; }
+
+		public GameObject gameObject => m_GameObject;
+		public Transform transform => m_GameObject.transform;
+		public override string name { get => m_GameObject.name; set => m_GameObject.name = value; }
+		public string tag { get => m_GameObject.tag; set => m_GameObject.tag = value; }
+
+		public T GetComponent<T>() => m_GameObject.GetComponent<T>();
+		public T GetComponentInChildren<T>(bool includeInactive = false) => m_GameObject.GetComponentInChildren<T>(includeInactive);
+		public T[] GetComponentsInChildren<T>(bool includeInactive = false) => m_GameObject.GetComponentsInChildren<T>(includeInactive);
+		public T GetComponentInParent<T>(bool includeInactive = false) => m_GameObject.GetComponentInParent<T>(includeInactive);
+
+		public void SendMessage(string methodName, SendMessageOptions options) => m_GameObject.SendMessage(methodName, null, options);
+		public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => m_GameObject.SendMessage(methodName, value, options);
+		public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => m_GameObject.SendMessageUpwards(methodName, value, options);
+		public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => m_GameObject.BroadcastMessage(methodName, value, options);
+	}
+
+	public class Behaviour : Component
+	{
+		bool m_Enabled = true;
+
+		public bool enabled
+		{
+			get => m_Enabled;
+			set
+			{
+				if (m_Enabled == value) return;
+				m_Enabled = value;
+				if (this is MonoBehaviour b) { if (value) b.Wake(); else b.Sleep(); }
+			}
+		}
+	}
+
+	public class MonoBehaviour : Behaviour
+	{
+		[NonSerialized] internal bool m_Awoken, m_On, m_Started;
+
+		internal void Wake()
+		{
+			if (!gameObject.activeInHierarchy || m_Destroyed) return;
+			if (!m_Awoken) { m_Awoken = true; Engine.Send(this, "Awake"); }
+			if (enabled && !m_On && !m_Destroyed && gameObject.activeInHierarchy) { m_On = true; Engine.Send(this, "OnEnable"); }
+		}
+
+		internal void Sleep()
+		{
+			if (m_On) { m_On = false; Engine.Send(this, "OnDisable"); }
+		}
+	}
+}
