@@ -882,7 +882,7 @@ public class PlanetManager : MonoBehaviour
 	static void SaveBlocks<T>(SavePropertyBlock pb, string tag, List<T> list, System.Action<T, SavePropertyBlock> save)
 	{
 		pb.StartTag(tag);
-		foreach (T item in list)
+		foreach (T item in list.ToArray())
 		{
 			SavePropertyBlock block = pb.m_SaveFile.StartPropertyBlock(tag);
 			save(item, block);

@@ -16,7 +16,7 @@ public static class Utils
 	const int c_InputHeight = 28;
 	const int c_StandardInventorySize = 16;
 	const float c_InventoryStepX = 110.0f;
-	const float c_InventoryStepY = 22.0f;
+	const float c_InventoryStepY = -22.0f;
 	const int c_InventoryWidth = 100;
 
 	#region Prefabs
@@ -138,9 +138,7 @@ public static class Utils
 	public static UIButton LoadUIButtonText(Transform parent, MonoBehaviour target, string text, string method)
 	{
 		UIButton button = LoadUIButton(parent, target, method, text, AtlasCommonNames.WhiteSquare, c_TextWidth, c_ButtonHeight);
-		UILabel label = LoadUITextCommonLocalized(button.transform, text);
-		label.width = c_TextWidth;
-		label.depth = 1;
+		LoadUITextCommonLocalized(button.transform, text).depth = 1;
 		return button;
 	}
 
@@ -291,12 +289,12 @@ public static class Utils
 
 	#region Misc
 
-	// Calls cb for each cell, row by row: columns step right by stepX, rows step down by stepY.
+	// Calls cb with each cell's position, row by row: each column adds stepX, each row adds stepY.
 	public static void GenerateGrid(int count, int columns, Vector3 start, float stepX, float stepY, GridCallback cb)
 	{
 		for (int i = 0; i < count; ++i)
 		{
-			cb(i, start + new Vector3(stepX * (i % columns), -stepY * (i / columns), 0.0f));
+			cb(i, start + new Vector3(stepX * (i % columns), stepY * (i / columns), 0.0f));
 		}
 	}
 
