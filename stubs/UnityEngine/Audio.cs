@@ -1,4 +1,5 @@
-// Stand-in for Unity's audio: nothing is played; sources keep their values and report playing until stopped.
+// Stand-in for Unity's audio: nothing is played; sources keep their values. A blank clip lasts no time, so a
+// source plays on only while looping, until stopped.
 namespace UnityEngine
 {
 	public class AudioClip : Object { }
@@ -10,8 +11,9 @@ namespace UnityEngine
 		public float pitch { get; set; } = 1;
 		public bool loop { get; set; }
 		public int timeSamples { get; set; }
-		public bool isPlaying { get; private set; }
-		public void Play() => isPlaying = true;
-		public void Stop() => isPlaying = false;
+		bool m_Playing;
+		public bool isPlaying => m_Playing && loop;
+		public void Play() => m_Playing = true;
+		public void Stop() => m_Playing = false;
 	}
 }

@@ -62,7 +62,7 @@ public static class Science
         float u = Vector3.Dot(s, p) / det;
         float v = Vector3.Dot(dir, q) / det;
         float t = Vector3.Dot(edge2, q) / det;
-        if (u < 0.0f || v < 0.0f || u + v > 1.0f || t < 0.0f || t > 1.0f)
+        if (u < -1e-5f || v < -1e-5f || u + v > 1.00001f || t < 0.0f || t > 1.0f)
         {
             return false;
         }

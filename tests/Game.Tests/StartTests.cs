@@ -1,0 +1,43 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Xunit;
+
+// The game and its stand-ins are static: one game at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+public class StartTests
+{
+	// A game started as the player starts it: the scene, with a fresh folder for saves and settings.
+	internal static void Start()
+	{
+		string data = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+		Directory.CreateDirectory(data);
+		Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", data);
+		GameScene.Build();
+		Player.Run("frames 1");
+	}
+
+	// The ui's controls, without their screen positions.
+	internal static string[] Controls()
+	{
+		return Player.Run("ui").Split('\n').Where(l => l.StartsWith("[")).Select(l => Regex.Replace(l, @" @-?\d+,-?\d+\s*$", "")).ToArray();
+	}
+
+	[Fact]
+	public void NewGameThenGoLeavesTheFrontEndForTheWorldAndItsHud()
+	{
+		Start();
+		Assert.Equal(new[] { "[button] New Game", "[button] Load Game", "[button] Options", "[button] Exit" }, Controls());
+
+		Player.Run("click New Game");
+		for (int i = 0; i < 50000 && !GameController.IsHomeWorldReady(); i += 10)
+			Player.Run("frames 10");
+		Assert.Equal("", Player.Run("click Go"));
+
+		string[] hud = CoreButtonSet.FetchButtonData("Main").Where(d => d.m_Type != CoreButtonData.ButtonType.MISSION).Select(d => "[button] " + d.m_Icon).ToArray();
+		Assert.Equal(hud, Controls().Take(hud.Length));
+		Assert.True(MenuController.InViewMode(MenuController.View.WORLD));
+	}
+}
