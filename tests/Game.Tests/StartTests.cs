@@ -19,6 +19,19 @@ public class StartTests
 		Player.Run("frames 1");
 	}
 
+	// A new game from the front end's defaults, run until the ship's Peabs stand on the home world.
+	internal static PlanetManager NewGame()
+	{
+		Start();
+		Player.Run("click New Game");
+		for (int i = 0; i < 50000 && !GameController.IsHomeWorldReady(); i += 10)
+			Player.Run("frames 10");
+		Player.Run("click Go");
+		for (int i = 0; i < 3000 && GameController.GetActivePlanet().GetPeabs().Count == 0; i += 10)
+			Player.Run("frames 10");
+		return GameController.GetActivePlanet();
+	}
+
 	// The ui's controls, without their screen positions.
 	internal static string[] Controls()
 	{
