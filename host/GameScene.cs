@@ -61,7 +61,7 @@ public static class GameScene
 		Camera ui = Add<Camera>("Camera", uiRoot);
 		ui.orthographic = true;
 		ui.orthographicSize = Screen.height / 2;
-		ui.nearClipPlane = -10;
+		ui.nearClipPlane = -3600;	// NGUI's -10 at the root's pixel scale (2/720): rays start outside the widgets' colliders
 		ui.farClipPlane = 10;
 		ui.depth = 1;
 		ui.gameObject.AddComponent<UICamera>();

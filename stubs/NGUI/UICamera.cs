@@ -167,13 +167,18 @@ public class UICamera : MonoBehaviour
 		return false;
 	}
 
+	// NGUI's raycast depth: the object's widget's, else the lowest of its children's widgets.
 	static int Depth(RaycastHit hit)
 	{
-		UIWidget w = hit.collider.GetComponentInChildren<UIWidget>();
-		if (!w)
-			return 0;
-		UIPanel panel = w.GetComponentInParent<UIPanel>();
-		return w.depth + (panel ? panel.depth * 1000 : 0);
+		UIWidget own = hit.collider.GetComponent<UIWidget>();
+		UIWidget[] ws = own ? new[] { own } : hit.collider.GetComponentsInChildren<UIWidget>();
+		int depth = ws.Length == 0 ? 0 : int.MaxValue;
+		foreach (UIWidget w in ws)
+		{
+			UIPanel panel = w.GetComponentInParent<UIPanel>();
+			depth = Mathf.Min(depth, w.depth + (panel ? panel.depth * 1000 : 0));
+		}
+		return depth;
 	}
 
 	static void Hover(GameObject go)

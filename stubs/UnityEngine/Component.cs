@@ -45,12 +45,13 @@ namespace UnityEngine
 	public class MonoBehaviour : Behaviour
 	{
 		[NonSerialized] internal bool m_Awoken, m_On, m_Started;
+		[NonSerialized] internal int m_OnPass;	// enabled during this update pass: Unity updates it from the next pass
 
 		internal void Wake()
 		{
 			if (!gameObject.activeInHierarchy || m_Destroyed) return;
 			if (!m_Awoken) { m_Awoken = true; Engine.Send(this, "Awake"); }
-			if (enabled && !m_On && !m_Destroyed && gameObject.activeInHierarchy) { m_On = true; Engine.Send(this, "OnEnable"); }
+			if (enabled && !m_On && !m_Destroyed && gameObject.activeInHierarchy) { m_On = true; m_OnPass = Engine.s_Pass; Engine.Send(this, "OnEnable"); }
 		}
 
 		internal void Sleep()

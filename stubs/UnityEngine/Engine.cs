@@ -21,6 +21,7 @@ namespace UnityEngine
 		// One frame of 1/30 s: Start, FixedUpdate steps, Update, LateUpdate, end-of-frame destroys, input edges cleared.
 		public static void Frame()
 		{
+			Flush();	// destroyed between frames (the host's clicks): gone before this frame, as Unity's end of frame would
 			Time.Advance(1f / 30f);
 			for (int i = 0; i < s_Behaviours.Count; i++)
 			{
@@ -34,6 +35,12 @@ namespace UnityEngine
 			Time.deltaTime = dt;
 			Each("Update");
 			Each("LateUpdate");
+			Flush();
+			Input.EndFrame();
+		}
+
+		static void Flush()
+		{
 			while (s_Pending.Count > 0)
 			{
 				var l = s_Pending.ToArray();
@@ -42,15 +49,17 @@ namespace UnityEngine
 			}
 			s_Objects.RemoveAll(g => g.m_Destroyed);
 			s_Behaviours.RemoveAll(b => b.m_Destroyed);
-			Input.EndFrame();
 		}
+
+		internal static int s_Pass;
 
 		static void Each(string message)
 		{
+			s_Pass++;
 			for (int i = 0, n = s_Behaviours.Count; i < n; i++)
 			{
 				var b = s_Behaviours[i];
-				if (b.m_Started && b.m_On) Send(b, message);
+				if (b.m_Started && b.m_On && b.m_OnPass != s_Pass) Send(b, message);
 			}
 		}
 
@@ -69,8 +78,8 @@ namespace UnityEngine
 			s_FixedTime = 0;
 			Time.Reset();
 			Input.Reset();
-			Screen.SetResolution(1280, 720, Screen.fullScreen);
 			PlayerPrefs.s_Values = null;
+			Screen.Restore();
 			QuitRequested = false;
 		}
 
@@ -177,7 +186,10 @@ namespace UnityEngine
 				{
 					if (f.IsInitOnly || f.IsNotSerialized) continue;
 					if (type.Assembly != typeof(Object).Assembly && (!(f.IsPublic || f.IsDefined(typeof(SerializeField), false)) || !Serializable(f.FieldType))) continue;
-					f.SetValue(to, Copy(f.GetValue(from), f.FieldType, map));
+					var v = f.GetValue(from);
+					if (v == null && type.Assembly != typeof(Object).Assembly && (f.FieldType.IsArray || f.FieldType.IsGenericType))	// Unity keeps no null arrays or lists
+						v = f.FieldType.IsArray ? Array.CreateInstance(f.FieldType.GetElementType(), 0) : Activator.CreateInstance(f.FieldType);
+					f.SetValue(to, Copy(v, f.FieldType, map));
 				}
 		}
 

@@ -85,7 +85,7 @@ namespace UnityEngine
 			Vector3 c = transform.TransformPoint(center), s = transform.lossyScale, oc = ray.origin - c;
 			float R = radius * Math.Max(Math.Abs(s.x), Math.Max(Math.Abs(s.y), Math.Abs(s.z))) + r;
 			float b = Vector3.Dot(oc, ray.direction), disc = b * b - (oc.sqrMagnitude - R * R);
-			if (disc < 0) return false;
+			if (disc < 0 || R <= 0) return false;
 			float t = -b - (float)Math.Sqrt(disc);
 			if (t < 0) return false;
 			Vector3 n = (ray.GetPoint(t) - c).normalized;
@@ -130,9 +130,15 @@ namespace UnityEngine
 			if (!Physics.Slab(o, d, mesh.m_Min, mesh.m_Max, out _, out _)) return false;
 			Vector3[] v = mesh.m_Vertices;
 			int[] tri = mesh.m_Triangles;
+			Vector3[] box = mesh.Boxes();
 			float best = float.PositiveInfinity;
 			for (int i = 0; i + 2 < tri.Length; i += 3)
 			{
+				if (i % (Mesh.c_Chunk * 3) == 0 && !Physics.Slab(o, d, box[i / Mesh.c_Chunk / 3 * 2], box[i / Mesh.c_Chunk / 3 * 2 + 1], out _, out _))
+				{
+					i += Mesh.c_Chunk * 3 - 3;
+					continue;
+				}
 				// Moller-Trumbore, front faces only
 				Vector3 a = v[tri[i]], e1 = v[tri[i + 1]] - a, e2 = v[tri[i + 2]] - a, n = Vector3.Cross(e1, e2);
 				if (Vector3.Dot(n, d) >= 0) continue;

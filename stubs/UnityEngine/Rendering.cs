@@ -58,5 +58,6 @@ namespace UnityEngine
 	{
 		public static ShadowResolution shadowResolution { get; set; }
 		public static int vSyncCount { get; set; }
+		public static int antiAliasing { get; set; }
 	}
 }

@@ -971,6 +971,7 @@ public class Building : MonoBehaviour
             pm.RecalculateWorkedAreas();
         }
 
+        enabled = false;
         Destroy(gameObject);
     }
 

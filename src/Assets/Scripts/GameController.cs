@@ -90,12 +90,15 @@ public class GameController : MonoBehaviour {
         Application.targetFrameRate = PlayerPrefs.GetInt(GameController.c_PrefTargetFrameRate, -1);
         QualitySettings.vSyncCount = PlayerPrefs.GetInt(GameController.c_PrefVSyncCount, -1);
         QualitySettings.shadowResolution = (ShadowResolution)(PlayerPrefs.GetInt(GameController.c_PrefShadowResolution, 2));
+        QualitySettings.antiAliasing = PlayerPrefs.GetInt(GameController.c_PrefAAQuality) * 2;
         s_Shared.m_MainLight.shadows = (LightShadows)(PlayerPrefs.GetInt(GameController.c_PrefShadowStyle, 1));
     }
 
     public static void UpdateAutoSaveSettings() {
         s_Shared.m_AutoSaveTime = PlayerPrefs.GetInt(GameController.c_PrefAutoSaveTime, 5) * 60f;
-        s_Shared.m_AutoSaveTime = Mathf.Max(s_Shared.m_AutoSaveTime, 300f);
+        if (s_Shared.m_AutoSaveTime > 0f) {
+            s_Shared.m_AutoSaveTime = Mathf.Max(s_Shared.m_AutoSaveTime, 300f);
+        }
     }
 
     public static void EnterFrontEnd() {
@@ -948,7 +951,7 @@ public class GameController : MonoBehaviour {
 
         // Destroy over-maximum number of planet spawners.
         for (int i = maximum_worlds; i < s_Shared.m_PlanetSpawners.Count; ++i) {
-            Destroy(s_Shared.m_PlanetSpawners[i].gameObject);
+            DestroyImmediate(s_Shared.m_PlanetSpawners[i].gameObject);
         }
         s_Shared.m_PlanetSpawners.RemoveAll(x => {
             // Run the lambda over all spawners. If any are null, remove them.
@@ -1277,6 +1280,9 @@ public class GameController : MonoBehaviour {
 
         //  Nuke all visible planets and respawn with new seed.
         s_Shared.DestroyEverything();
+        if (s_Shared.m_HomeWorldSpawner != null) {
+            Destroy(s_Shared.m_HomeWorldSpawner.gameObject);
+        }
         s_Shared.GenerateWorlds();
     }
 

@@ -75,6 +75,9 @@ public class PlanetManager : MonoBehaviour
 		Simulate(dt);
 		foreach (Building b in GetBuildings().ToArray())
 			b.OfflineUpdate();
+		foreach (Ship s in GameController.GetShips().ToArray())	// ships being built, landing or trading here
+			if (s.transform.parent == transform)
+				s.OfflineUpdate();
 		foreach (Creature c in GetAllCreatures().ToArray())
 			c.OfflineUpdate();
 		foreach (WorldObject w in GetWorldObjects().ToArray())
@@ -195,7 +198,7 @@ public class PlanetManager : MonoBehaviour
 
 	public Launchpad GetOpenLaunchpad()
 	{
-		return GetBuildings().OfType<Launchpad>().FirstOrDefault(l => l.IsErect() && (!l.m_ActiveShip || l.m_ActiveShip.m_Planet != this));
+		return GetBuildings().OfType<Launchpad>().FirstOrDefault(l => l.IsErect() && (!l.m_ActiveShip || l.m_ActiveShip.m_Planet != this || l.m_ActiveShip.m_Launchpad != l));
 	}
 
 	public int GetIndexOfBuilding(Building b) { return GetBuildings().IndexOf(b); }
@@ -207,6 +210,15 @@ public class PlanetManager : MonoBehaviour
 	}
 
 	public Building GetBuildingBySaveIndex(int i) { return GetBuildingByIndex(i); }
+
+	// A click on the ground, unless it places a building, goes to the nearest building whose click radius holds it (commands have no mesh).
+	void OnClick()
+	{
+		Vector3 p = transform.InverseTransformPoint(UICamera.lastHit.point);
+		Building b = GetBuildings().Where(x => Vector3.Distance(x.transform.localPosition, p) < x.GetClickRadius()).OrderBy(x => Vector3.Distance(x.transform.localPosition, p)).FirstOrDefault();
+		if (b && !Building.GetPlacementBuilding())
+			b.OnClick();
+	}
 
 	public bool IsColonized() { return GetPeabs().Count > 0; }
 	public bool CanLaunchShips() { return GetOpenLaunchpad(); }
@@ -271,7 +283,7 @@ public class PlanetManager : MonoBehaviour
 			foreach (Peab p in m_Peabs)
 			{
 				float dist = Vector3.Distance(p.transform.position, j.m_Target.transform.position);
-				if (dist < bestDist && !p.m_Job && !p.BoardingShip() && !p.InCombat() && (p.IsAdult() || j.m_AllowChildLabor)
+				if (dist < bestDist && !p.m_Job && !p.IsHoldingCube() && !p.BoardingShip() && !p.InCombat() && (p.IsAdult() || j.m_AllowChildLabor)
 					&& (j.m_Building ? j.m_Building.m_Workers.Contains(p) : !employed.Contains(p)))
 				{
 					best = p;

@@ -407,6 +407,10 @@ public class PlanetSpawner : MonoBehaviour
 			}
 
 			SpawnWilderness();
+			for (int i = 0; i < m_NumTrolls; ++i)
+			{
+				Creature.SpawnFromDataType(Data.GetCreature("Troll"), m_Planet, m_SpawnPoints.GetRandomLandingSite().m_Pos);
+			}
 
 			if (m_HasMoon)
 			{

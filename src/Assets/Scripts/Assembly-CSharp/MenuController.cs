@@ -162,6 +162,15 @@ public class MenuController : MonoBehaviour {
 				if(inputs.IsOn(InputController.c_ActionShowEvents)){
 					InfoEventLog.Create();
 				}
+				if(inputs.IsOn(InputController.c_ActionShowPopulation)){
+					InfoPopulation.Create();
+				}
+				if(inputs.IsOn(InputController.c_ActionShowInventory)){
+					InfoPlanetStorage.Create();
+				}
+				if(inputs.IsOn(InputController.c_ActionShowProfessions)){
+					InfoProfessions.Create();
+				}
 			}
 		}
 	}

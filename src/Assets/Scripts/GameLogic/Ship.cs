@@ -245,8 +245,8 @@ public class Ship : Building
                 if (m_ConstructionProgress >= 1f)
                 {
                     m_Inventory.Clear();
-                    m_NextPlanet = m_TargetPlanet;
-                    m_State.Index = (int)ShipState.PACKING_FOR_COLONIZATION;
+                    m_NextPlanet = (m_Type == Type.TRADE) ? m_HomePlanet : m_TargetPlanet;
+                    m_State.Index = (int)((m_Type == Type.TRADE) ? ShipState.TRADE_SETTLE_ACCOUNTS : ShipState.PACKING_FOR_COLONIZATION);
                     m_Art.SetActive(true);
                 }
                 else if (!Job.ListContainsJobType(m_Jobs, Job.Type.BUILD))
@@ -493,7 +493,7 @@ public class Ship : Building
 
             case ShipState.TRADE_SETTLE_ACCOUNTS:
             {
-                List<ResourceCount> shipment = (m_NextPlanet == m_HomePlanet) ? m_ShipmentToHomePlanet : m_ShipmentToRemotePlanet;
+                List<ResourceCount> shipment = (m_NextPlanet == m_TargetPlanet) ? m_ShipmentToHomePlanet : m_ShipmentToRemotePlanet;
                 if (ManageStockingInventory(shipment, 3, 3, 25))
                 {
                     if (shipment.Count > 0)         // can't complete a trip without packing anything

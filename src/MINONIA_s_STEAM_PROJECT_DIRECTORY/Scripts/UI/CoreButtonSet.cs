@@ -543,6 +543,7 @@ public class CoreButtonSet : MonoBehaviour
 				data.Add( new CoreButtonData( AtlasCommonNames.Pin, "Rally", CoreButtonData.ButtonType.ACTION, "Rally your Peabs to one position.", null ) );
 				data.Add( new CoreButtonData( AtlasCommonNames.Forest, "Wood", CoreButtonData.ButtonType.ACTION, "Issue a command to gather Wood.", null ) );
 				data.Add( new CoreButtonData( AtlasCommonNames.Mine, "Stone", CoreButtonData.ButtonType.ACTION, "Issue a command to gather Stone.", null ) );
+				data.Add( new CoreButtonData( AtlasCommonNames.Grain, "Food", CoreButtonData.ButtonType.ACTION, "Issue a command to gather Food.", null ) );
 				data.Add( new CoreButtonData( AtlasCommonNames.Fast2x, "Prioritize", CoreButtonData.ButtonType.ACTION, "Prioritize jobs in one area.", null ) );
 				data.Add( new CoreButtonData( AtlasCommonNames.Demolish, "Demolish", CoreButtonData.ButtonType.ACTION, "Demolish a building.", null ) );
 				break;
@@ -576,6 +577,7 @@ public class CoreButtonSet : MonoBehaviour
 				data.Add( new CoreButtonData( AtlasCommonNames.Storage, "Storage", CoreButtonData.ButtonType.BUILDING, Data.GetBuilding( "Storage" ) ) );
 				data.Add( new CoreButtonData( AtlasCommonNames.SleepyWorker, "Office", CoreButtonData.ButtonType.BUILDING, Data.GetBuilding( "Office" ) ) );
 				data.Add( new CoreButtonData( AtlasCommonNames.Office, "Observatory", CoreButtonData.ButtonType.BUILDING, Data.GetBuilding( "Observatory" ) ) );
+				data.Add( new CoreButtonData( AtlasCommonNames.School, "Lab", CoreButtonData.ButtonType.BUILDING, Data.GetBuilding( "Lab" ) ) );
 				data.Add( new CoreButtonData( AtlasCommonNames.Tower, "Fort", CoreButtonData.ButtonType.BUILDING, Data.GetBuilding( "Fort" ) ) );
 				data.Add( new CoreButtonData( AtlasCommonNames.Windmill, "Windmill", CoreButtonData.ButtonType.BUILDING, Data.GetBuilding( "Windmill" ) ) );
 				data.Add( new CoreButtonData( AtlasCommonNames.SolarPanel, "SolarCell", CoreButtonData.ButtonType.BUILDING, Data.GetBuilding( "SolarCell" ) ) );
@@ -586,6 +588,7 @@ public class CoreButtonSet : MonoBehaviour
 				data.Add( new CoreButtonData( AtlasCommonNames.Bag, "Resources", CoreButtonData.ButtonType.MENU, "Core Tooltip Resources", InputController.c_ActionShowInventory ) );
 				data.Add( new CoreButtonData( AtlasCommonNames.Population, "Population", CoreButtonData.ButtonType.MENU, "Core Tooltip Population", InputController.c_ActionShowPopulation ) );
 				data.Add( new CoreButtonData( AtlasCommonNames.Worker, "Professions", CoreButtonData.ButtonType.MENU, "Core Tooltip Professions", InputController.c_ActionShowProfessions ) );
+				data.Add( new CoreButtonData( AtlasCommonNames.School, "Research", CoreButtonData.ButtonType.MENU, "Core Tooltip Research" ) );
 				data.Add( new CoreButtonData( AtlasCommonNames.Clock, "Calendar", CoreButtonData.ButtonType.MENU, "Core Tooltip Calendar", InputController.c_ActionShowClock ) );
 				data.Add( new CoreButtonData( AtlasCommonNames.MenuList, "EventLog", CoreButtonData.ButtonType.MENU, "Core Tooltip Event Log", InputController.c_ActionShowEvents ) );
 				data.Add( new CoreButtonData( AtlasCommonNames.Ship, "Map", CoreButtonData.ButtonType.MENU, "Core Tooltip Map", InputController.c_ActionMapTransition ) );

@@ -94,11 +94,11 @@ public class Panel_OptionsMenu : MonoBehaviour
         languages.Add(new UISelectorInfo(c_Unlocalized, Localize.Language.Swedish, true));
         languages.Add(new UISelectorInfo(c_Unlocalized, Localize.Language.Dutch, true));
 
+        frameCaps.Add(new UISelectorInfo("Unlimited", -1, true));
         frameCaps.Add(new UISelectorInfo("30", 30, false));
         frameCaps.Add(new UISelectorInfo("50", 50, false));
         frameCaps.Add(new UISelectorInfo("60", 60, false));
         frameCaps.Add(new UISelectorInfo("120", 120, false));
-        frameCaps.Add(new UISelectorInfo("Unlimited", -1, true));
 
         shadowStyles.Add(new UISelectorInfo("Off", 0, true));
         shadowStyles.Add(new UISelectorInfo("Hard", 1, true));
@@ -127,8 +127,8 @@ public class Panel_OptionsMenu : MonoBehaviour
         for (int i = 0; i < Screen.resolutions.Length; i++)
         {
             Resolution current_resolution = Screen.resolutions[i];
-            if (Screen.currentResolution.width <= current_resolution.width &&
-                Screen.currentResolution.height <= current_resolution.height)
+            if (Screen.currentResolution.width >= current_resolution.width &&
+                Screen.currentResolution.height >= current_resolution.height)
             {
                 current_resolution_index = i;
             }
@@ -150,7 +150,7 @@ public class Panel_OptionsMenu : MonoBehaviour
         m_SelectLanguage.SetIcon("lang-" + Localize.CurrentLanguageAsString());
         m_SelectResolution.SetIndex(current_resolution_index);
         m_SelectFrameCap.SetFromData(Application.targetFrameRate);
-        m_SelectShadowStyle.SetFromData(PlayerPrefs.GetInt(GameController.c_PrefShadowStyle));
+        m_SelectShadowStyle.SetFromData(PlayerPrefs.GetInt(GameController.c_PrefShadowStyle, 1));
         m_SelectShadowQuality.SetFromData(PlayerPrefs.GetInt(GameController.c_PrefShadowResolution, 2));
         m_SelectAntiAliasing.SetFromData(PlayerPrefs.GetInt(GameController.c_PrefAAQuality));
         m_SelectMusicVolume.SetIndex(Mathf.RoundToInt(PlayerPrefs.GetFloat(GameController.c_PrefMusicVolume, 0.5f) * 11));

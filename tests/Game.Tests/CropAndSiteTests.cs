@@ -1,0 +1,303 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using UnityEngine;
+using Xunit;
+
+public class CropAndSiteTests
+{
+	// A new game on a fixed seed, starting that many seasons after spring, run at x5 until the Peabs stand on the home world.
+	static PlanetManager NewGame(int seasons = 0)
+	{
+		StartTests.Start();
+		Player.Run("click New Game");
+		Match seed = Regex.Match(Player.Run("ui"), @"\[input\] \d+ @(\d+),(\d+)");
+		Player.Run("mouse " + seed.Groups[1] + " " + seed.Groups[2]);
+		Player.Run("press 0");
+		Player.Run("release 0");
+		Player.Run("type 4242");
+		for (int i = 0; i < seasons; i++)
+			Player.Run("click ArrowRight");
+		RunUntil(GameController.IsHomeWorldReady, 50000);
+		Player.Run("click Go");
+		RunUntil(() => GameController.GetActivePlanet().GetPeabs().Count > 0, 3000);
+		Player.Run("key Alpha3");
+		FaceShip(GameController.GetActivePlanet());
+		return GameController.GetActivePlanet();
+	}
+
+	static void RunUntil(Func<bool> done, int frames)
+	{
+		for (int i = 0; i < frames && !done(); i += 10)
+			Player.Run("frames 10");
+	}
+
+	// Clicks with the mouse the last button showing that icon or text (a sub-menu's, when the HUD bar shows the same icon).
+	static void ClickLast(string text)
+	{
+		Match m = Regex.Matches(Player.Run("ui"), @"\[button\] " + Regex.Escape(text) + @" @(\d+),(\d+)").Cast<Match>().Last();
+		Click(new Vector3(float.Parse(m.Groups[1].Value), float.Parse(m.Groups[2].Value)));
+	}
+
+	static void Click(Vector3 screen)
+	{
+		Player.Run(string.Format("mouse {0:0} {1:0}", screen.x, screen.y));
+		Player.Run("press 0");
+		Player.Run("release 0");
+	}
+
+	// The screen point of a planet point, if the camera sees it there, facing it, on the given layer (9 ground, 11 ocean).
+	static Vector3? Seen(PlanetManager pm, Vector3 local, int layer)
+	{
+		Vector3 world = pm.transform.TransformPoint(local), s = Camera.main.WorldToScreenPoint(world);
+		RaycastHit hit;
+		return s.x > 20 && s.x < 1260 && s.y > 150 && s.y < 700 && Vector3.Dot((world - pm.transform.position).normalized, (Camera.main.transform.position - world).normalized) > 0.5f && Physics.Raycast(Camera.main.ScreenPointToRay(s), out hit, 100f, 2560) && hit.collider.gameObject.layer == layer && Vector3.Distance(hit.point, world) < 0.05f ? s : (Vector3?)null;
+	}
+
+	// Builds from the HUD as the player does: menu, sub-menu button, then a click on free land (or water) near the ship,
+	// trying the next spot while the game refuses the place.
+	static T Place<T>(PlanetManager pm, string menu, string button, bool land = true, float room = 0.35f, Vector3? near = null) where T : Building
+	{
+		Surface surface = land ? pm.m_SurfaceGround : pm.m_SurfaceOcean;
+		Vector3 ship = Landing(pm);
+		List<Vector3> others = pm.GetBuildings().Where(b => !(b is Ship) && !(b is CommandBuilding)).Select(b => b.transform.localPosition).ToList();
+		foreach (Vector3? spot in surface.GetFaces(land ? Surface.c_GetFacesForLandBuilding : Surface.c_GetFacesForWaterBuilding)
+			.Where(f => Vector3.Distance(f.m_Centroid, ship) > 0.15f && !others.Exists(o => Vector3.Distance(o, f.m_Centroid) < room))
+			.OrderBy(f => Vector3.Distance(f.m_Centroid, near ?? ship)).Select(f => Seen(pm, f.m_Centroid, land ? 9 : 11)).Where(s => s != null).Take(20))
+		{
+			int count = pm.GetBuildings().Count;
+			Player.Run("click " + menu);
+			ClickLast(button);
+			Click(spot.Value);
+			Player.Run("frames 20");	// the camera's tap settles
+			if (pm.GetBuildings().Count > count)
+				return pm.GetBuildings().OfType<T>().Last();
+		}
+		return null;
+	}
+
+	// Turns the planet with the rotate keys until the landing site faces the camera, as a player looks for it.
+	static void FaceShip(PlanetManager pm)
+	{
+		Func<float> facing = () => Vector3.Dot((pm.transform.TransformPoint(Landing(pm)) - pm.transform.position).normalized, (Camera.main.transform.position - pm.transform.position).normalized);
+		foreach (string key in new[] { "W", "S", "A", "D" })
+			for (float before = facing(); Player.Run("key " + key) == "" && facing() > before; before = facing()) { }
+	}
+
+	static Vector3 Landing(PlanetManager pm)
+	{
+		return pm.GetBuildings().OfType<Ship>().First().transform.localPosition;
+	}
+
+	// The trees the camera sees, nearest that point first.
+	static IEnumerable<WorldObject> Trees(PlanetManager pm, Vector3 near)
+	{
+		return pm.GetWorldObjects().Where(w => w.m_Data.MainResource() == Resource.WOOD && Seen(pm, w.transform.localPosition, 9) != null)
+			.OrderBy(w => Vector3.Distance(w.transform.localPosition, near));
+	}
+
+	// Commands/Wood on the thickest wood of the trees nearest that point: the Peabs fell the trees around it and store the wood.
+	static void GatherWood(PlanetManager pm, Vector3 near)
+	{
+		Player.Run("click Pin");
+		ClickLast("Forest");
+		Vector3 wood = Trees(pm, near).Take(8).Select(t => t.transform.localPosition)
+			.OrderByDescending(t => pm.GetWorldObjects().Count(w => w.m_Data.MainResource() == Resource.WOOD && Vector3.Distance(w.transform.localPosition, t) < 0.2f)).First();
+		Click(Seen(pm, wood, 9).Value);
+		Player.Run("frames 20");
+	}
+
+	static List<FarmObject> Crops(PlanetManager pm)
+	{
+		return pm.GetWorldObjects().OfType<FarmObject>().ToList();
+	}
+
+	// The panel a click on the building opens, a frame later (once no Peab walks in front of it).
+	static string Info(Building b)
+	{
+		for (int i = 0; i < 20; i++)
+		{
+			Vector3 s = Camera.main.WorldToScreenPoint(b.transform.position);
+			Player.Run(string.Format("mouse {0:0} {1:0}", s.x, s.y));
+			if (!UICamera.hoveredObject || !UICamera.hoveredObject.GetComponent<Creature>())
+				break;
+			Player.Run("frames 5");
+		}
+		Player.Run("press 0");
+		Player.Run("release 0");
+		Player.Run("frames 1");
+		return Player.Run("ui");
+	}
+
+	[Fact]
+	public void FarmBuiltFromTheHudIsSownOnItsWorkedFacesInSpringAndItsCropsGrow()
+	{
+		PlanetManager pm = NewGame();
+		Farm farm = Place<Farm>(pm, "Farming", "Grain");
+		GatherWood(pm, Landing(pm));
+		RunUntil(() => Crops(pm).Count(c => c.GetRelativeGrowth() > 0.01f) >= 3, 1500);
+
+		Assert.True(farm.IsErect());
+		List<FarmObject> sown = Crops(pm).FindAll(c => c.GetRelativeGrowth() > 0.01f);
+		Assert.True(sown.Count >= 3);
+		Assert.All(sown, c => Assert.Equal("Wheat", c.m_VisualData.m_Name));
+		Vector3 loc;
+		Assert.All(Crops(pm), c => Assert.Contains(pm.GetFaceIndexOnSurface(c.transform.localPosition, out loc), farm.m_WorkedFaceIndices));
+		Assert.Matches(@"Current crop maturity:\s*\[bar 0\.0*[1-9]", Info(farm));
+	}
+
+	// Construction done at once by the game's own developer switch, for what a building does once built.
+	static T PlaceBuilt<T>(PlanetManager pm, string menu, string button, bool land = true, Vector3? near = null) where T : Building
+	{
+		DebugController.InstantBuildings = true;
+		try
+		{
+			return Place<T>(pm, menu, button, land, near: near);
+		}
+		finally
+		{
+			DebugController.InstantBuildings = false;
+		}
+	}
+
+	[Fact]
+	public void NothingIsSownOutsideThePlantingSeason()
+	{
+		PlanetManager pm = NewGame(2);
+		Farm farm = PlaceBuilt<Farm>(pm, "Farming", "Grain");
+		Player.Run("frames 300");
+
+		Assert.Equal("Fall", GameController.GetSeasonName(GameController.GetSeasonValue()));
+		Assert.True(farm.IsErect() && Crops(pm).Count > 0);
+		Assert.DoesNotContain(Crops(pm), c => c.m_VisualData != null);
+		Assert.DoesNotContain(pm.GetJobs(), j => j.m_Type == Job.Type.PLANT);
+	}
+
+	[Fact]
+	public void ForestSowsPinesOnlyOnEveryOtherSlot()
+	{
+		PlanetManager pm = NewGame();
+		Farm forest = PlaceBuilt<Farm>(pm, "Farming", "Forest");
+		RunUntil(() => Crops(pm).Count(c => c.m_VisualData != null) >= 3, 1000);
+
+		List<FarmObject> sown = Crops(pm).FindAll(c => c.m_VisualData != null);
+		Assert.True(sown.Count >= 3);
+		Assert.All(sown, c => Assert.Equal("Pine", c.m_VisualData.m_Name));
+		Assert.All(sown, c => Assert.Equal(2, c.m_DitherLevel));
+		Assert.Contains(Crops(pm), c => c.m_DitherLevel < 2);
+		Assert.All(pm.GetJobs().FindAll(j => j.m_Type == Job.Type.PLANT), j => Assert.Equal(2, j.m_Target.GetComponent<FarmObject>().m_DitherLevel));
+	}
+
+	[Fact]
+	public void BoatOnTheWaterFishesFood()
+	{
+		PlanetManager pm = NewGame();
+		Building boat = PlaceBuilt<Boat>(pm, "Farming", "Fish", false);
+		RunUntil(() => boat.m_YieldTally.CountToday(Resource.FOOD) > 0, 1500);
+
+		Assert.True(boat.m_YieldTally.CountToday(Resource.FOOD) > 0);
+		Assert.Equal(Profession.FISHING, boat.m_Workers[0].m_Profession);
+	}
+
+	[Fact]
+	public void StorageAcceptsResourcesOnceBuilt()
+	{
+		PlanetManager pm = NewGame();
+		GatherWood(pm, Landing(pm));
+		Vector3 away = Trees(pm, Landing(pm)).First(t => Vector3.Distance(t.transform.localPosition, Landing(pm)) > 0.5f).transform.localPosition;
+		Storage storage = Place<Storage>(pm, "Office", "Storage", near: away);
+		RunUntil(() => storage.IsErect(), 1500);
+		Assert.Empty(storage.m_Inventory.m_Resources);
+		GatherWood(pm, storage.transform.localPosition);
+		RunUntil(() => storage.m_Inventory.GetCountForType(Resource.WOOD) > 0, 900);
+
+		Assert.True(storage.m_Inventory.GetCountForType(Resource.WOOD) > 0);
+		Assert.Contains("[bar 0.0", Info(storage));
+	}
+
+	static void ClosePanel()
+	{
+		ClickLast("WhiteSquare");
+	}
+
+	[Fact]
+	public void DumpTakesTheTrashOutOfStorageAndDisposesOfIt()
+	{
+		PlanetManager pm = NewGame();
+		Dump dump = PlaceBuilt<Dump>(pm, "Factory", "Worker");
+		Building ship = pm.GetBuildings().OfType<Ship>().First();
+		ship.m_Inventory.Add(Resource.TRASH, 10);	// as a foundry's trash is stored
+		int most = 0;
+		RunUntil(() => (most = Math.Max(most, dump.m_Inventory.GetCountForType(Resource.TRASH))) > dump.m_Inventory.GetCountForType(Resource.TRASH), 1500);
+
+		Assert.Equal(0, ship.m_Inventory.GetCountForType(Resource.TRASH));
+		Assert.True(dump.m_Inventory.GetCountForType(Resource.TRASH) < most);
+		Assert.Equal(Profession.DUMP, dump.m_Workers[0].m_Profession);
+		Assert.Contains("Workers assigned to this type of building.", Info(dump));
+	}
+
+	[Fact]
+	public void CemeteryClearsTreesAndRocksAroundItAndDrawsItsGround()
+	{
+		PlanetManager pm = NewGame();
+		Vector3 wood = Trees(pm, Landing(pm)).First(t => Vector3.Distance(t.transform.localPosition, Landing(pm)) > 0.2f).transform.localPosition;
+		Cemetery cemetery = PlaceBuilt<Cemetery>(pm, "House", "tombstone", near: wood);
+		List<WorldObject> around = pm.GetWorldObjects().FindAll(w => Vector3.Distance(w.transform.localPosition, cemetery.transform.localPosition) < cemetery.m_Data.m_WorkingRadius);
+
+		Assert.NotEmpty(around);
+		Assert.All(around, w => Assert.Contains(pm.GetJobs(), j => j.m_Type == Job.Type.HARVEST && j.m_Target == w.gameObject));
+		Assert.NotEmpty(cemetery.m_WorkedFaceIndices);
+		Assert.Contains(pm.GetComponentsInChildren<Transform>(), t => t.name == "Dirt");
+		Assert.DoesNotContain("[button] WhiteSquare", Info(cemetery));
+	}
+
+	[Fact]
+	public void WindmillsWorkerMakesEnergy()
+	{
+		PlanetManager pm = NewGame();
+		Windmill windmill = PlaceBuilt<Windmill>(pm, "Office", "Windmill");
+		RunUntil(() => windmill.m_YieldTally.CountToday(Resource.ENERGY) > 0, 1500);
+
+		Assert.Equal(Profession.GENERATOR, windmill.m_Workers[0].m_Profession);
+		Assert.Matches(@"Yield This Year:[\s\S]*ENERGY\s+2\s", Info(windmill));
+	}
+
+	[Fact]
+	public void ObservatoryShowsTheTimeUntilTheNextInvasion()
+	{
+		PlanetManager pm = NewGame();
+		Observatory observatory = PlaceBuilt<Observatory>(pm, "Office", "Office");
+		Assert.Contains("Time until next invasion:", Info(observatory));
+		Player.Run("frames 300");
+
+		Assert.True(pm.GetInvasionTimer() < 0.99f);
+		Assert.Contains(string.Format("{0:0.00} Years", pm.GetInvasionTimer()), Player.Run("ui"));
+	}
+
+	[Fact]
+	public void LaunchpadShowsTheShipBuiltOnIt()
+	{
+		PlanetManager pm = NewGame();
+		Launchpad launchpad = PlaceBuilt<Launchpad>(pm, "Factory", "Rocket");
+		Assert.DoesNotContain("[button] WhiteSquare", Info(launchpad));
+		Ship ship = GameController.SpawnShipOnRoute(pm, GameController.GetPlanets().First(p => p != pm), Ship.Type.COLONIZATION);
+		Player.Run("frames 2");
+
+		Assert.Equal(ship, launchpad.m_ActiveShip);
+		Assert.Contains("[button] Cancel", Info(launchpad));
+	}
+
+	[Fact]
+	public void SchoolTeachesTheChildren()
+	{
+		PlanetManager pm = NewGame();
+		Assert.All(pm.GetPeabs(), p => Assert.Equal(0f, p.m_Education));
+		PlaceBuilt<School>(pm, "House", "School");
+		Player.Run("frames 300");
+
+		Assert.All(pm.GetPeabs(), p => Assert.Equal(!p.IsAdult(), p.m_Education > 0f));
+		Assert.Contains(pm.GetPeabs(), p => !p.IsAdult());
+	}
+}

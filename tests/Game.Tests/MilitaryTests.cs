@@ -1,0 +1,159 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class MilitaryTests
+{
+	static void Click(Vector3 screen, int times = 1)
+	{
+		Player.Run(string.Format("mouse {0} {1}", (int)screen.x, (int)screen.y));
+		for (int i = 0; i < times; i++)
+		{
+			Player.Run("press 0");
+			Player.Run("release 0");
+		}
+	}
+
+	static void ClickAt(Vector3 world)
+	{
+		Click(Camera.main.WorldToScreenPoint(world));
+	}
+
+	// A click on the last button showing that icon: a sub-menu's, where the bar below shows the same icon.
+	static void ClickLast(string icon)
+	{
+		string line = Player.Run("ui").Split('\n').Last(l => l.Trim().StartsWith("[button] " + icon + " @"));
+		string[] xy = line.Substring(line.LastIndexOf('@') + 1).Split(',');
+		Click(new Vector3(float.Parse(xy[0]), float.Parse(xy[1])));
+	}
+
+	// The points that face the camera.
+	static IEnumerable<Vector3> Facing(PlanetManager pm, IEnumerable<Vector3> points)
+	{
+		Vector3 eye = Camera.main.transform.position;
+		return points.Where(p => Vector3.Dot((p - pm.transform.position).normalized, (eye - p).normalized) > 0.5f);
+	}
+
+	// Land farther than that from the planet's ship, nearest first.
+	static IEnumerable<Vector3> Land(PlanetManager pm, float distance)
+	{
+		Vector3 ship = pm.GetBuildings().OfType<Ship>().Single().transform.localPosition;
+		return pm.m_SurfaceGround.GetFaces(Surface.c_GetFacesForLandBuilding).Select(f => f.m_Centroid).Where(c => Vector3.Distance(c, ship) > distance)
+			.OrderBy(c => Vector3.Distance(c, ship)).Select(c => pm.transform.TransformPoint(c));
+	}
+
+	// A building from a build menu, placed as the player does, trying spot after spot until it can stand.
+	static ConstructionSite Place(PlanetManager pm, string menu, string icon, IEnumerable<Vector3> spots)
+	{
+		foreach (Vector3 at in spots)
+		{
+			Player.Run("click " + menu);
+			Player.Run("click " + icon);
+			ClickAt(at);
+			if (pm.GetBuildings().OfType<ConstructionSite>().Any())
+				break;
+		}
+		return pm.GetBuildings().OfType<ConstructionSite>().Single();
+	}
+
+	static void Until(System.Func<bool> done, int frames)
+	{
+		for (int i = 0; i < frames && !done(); i += 5)
+			Player.Run("frames 5");
+	}
+
+	// A troll world is generated with its ten trolls; the player views it from the space map and sets a Fort among
+	// them, which shoots once it has energy. Nobody lives there to build or fuel it: the build job's and the
+	// delivery's own completion handlers stand in for the Peabs' work.
+	[Fact]
+	public void ATrollWorldHoldsTrollsThatAFortShootsOnceItHasEnergy()
+	{
+		PlanetManager home = StartTests.NewGame();
+		PlanetManager world = null;
+		Until(() => (world = GameController.GetPlanets().Find(p => p != home && p.GetAllCreatures().Count > 0)) != null, 20000);
+		Assert.Equal(10, world.GetAllCreatures().Count(c => c is Troll && c.m_Faction == Creature.Faction.TROLL));
+
+		Player.Run("key M");
+		Until(() => MenuController.InViewMode(MenuController.View.SPACE), 300);
+		UIPlanet icon = Engine.GetRootGameObjects().SelectMany(g => g.GetComponentsInChildren<UIPlanet>()).First(u => u.m_Planet == world);
+		Click(UICamera.mainCamera.WorldToScreenPoint(icon.transform.position), 2);
+		Until(() => MenuController.InViewMode(MenuController.View.WORLD), 300);
+		Assert.Same(world, GameController.GetActivePlanet());
+
+		System.Func<IEnumerable<Vector3>> trolls = () => Facing(world, world.GetAllCreatures().Select(c => c.transform.position));
+		for (int i = 0; i < 120 && !trolls().Any(); i++)
+			Player.Run("key D");
+		Place(world, "Office", "Tower", trolls()).CompleteConstruction(null);
+		Player.Run("frames 30");
+		Fort fort = world.GetBuildings().OfType<Fort>().Single();
+		Assert.True(fort.IsErect());
+		Assert.All(world.GetAllCreatures(), c => Assert.Equal(1f, c.m_Health));
+
+		fort.CompleteDelivery(ResourceCube.Create(world, fort.transform.localPosition, Quaternion.identity, new ResourceCount(Resource.ENERGY, 5)));
+		Until(() => world.GetAllCreatures().Exists(c => c.m_Health < 1f), 300);
+		Assert.Contains(1f - (float)Tweak.GetGroup("Building - Fort")["Shot Damage"], world.GetAllCreatures().Select(c => c.m_Health));
+	}
+
+	// The Commands menu as the player uses it: a wood harvest flags the trees in its ring, a prioritize marks the
+	// jobs in its own ring, a rally calls every Peab, a click on the harvest's ground opens its panel whose Cancel
+	// takes its jobs back, and the food harvest is offered beside them.
+	[Fact]
+	public void CommandsHarvestPrioritizeRallyAndCancel()
+	{
+		PlanetManager pm = StartTests.NewGame();
+		Player.Run("click Pin");
+		Player.Run("click Forest");
+		ClickAt(Facing(pm, pm.GetWorldObjects().Where(w => w.m_Data.m_Name == "Pine").Select(w => w.transform.position)).First());
+		CommandHarvest harvest = pm.GetBuildings().OfType<CommandHarvest>().Single();
+		Player.Run("frames 1");
+		WorldObject[] trees = pm.GetWorldObjects().Where(w => w.m_Data.MainResource() == Resource.WOOD
+			&& Vector3.Distance(w.transform.localPosition, harvest.transform.localPosition) < harvest.m_Data.m_WorkingRadius).ToArray();
+		Job[] jobs = pm.GetJobs().Where(j => j.m_Type == Job.Type.HARVEST).ToArray();
+		Assert.Equal(trees.OrderBy(w => w.GetInstanceID()), jobs.Select(j => j.m_Target.GetComponent<WorldObject>()).Where(w => w.m_Data.MainResource() == Resource.WOOD).OrderBy(w => w.GetInstanceID()));
+
+		Player.Run("click Pin");
+		Player.Run("click Fast2x");
+		ClickAt(trees.Last().transform.position);
+		CommandPrioritize prioritize = pm.GetBuildings().OfType<CommandPrioritize>().Single();
+		Assert.All(jobs, j => Assert.Equal(Vector3.Distance(j.m_Target.transform.localPosition, prioritize.transform.localPosition) < prioritize.m_Data.m_WorkingRadius, j.m_Prioritized));
+
+		Player.Run("click Pin");
+		ClickLast("Pin");
+		ClickAt(Facing(pm, Land(pm, 0.4f)).First());
+		Until(() => pm.GetPeabs().All(p => p.m_State.Index == (int)Peab.State.RALLYING), 600);
+		Assert.Equal(pm.GetBuildings().OfType<CommandRally>().Single().transform.localPosition, pm.GetRallyPoint());
+		Assert.All(pm.GetPeabs(), p => Assert.Equal((int)Peab.State.RALLYING, p.m_State.Index));
+
+		ClickAt(harvest.transform.position);
+		ClickLast("Cancel");
+		Assert.False(harvest);
+		Assert.DoesNotContain(pm.GetJobs(), j => j.m_Type == Job.Type.HARVEST && trees.Contains(j.m_Target.GetComponent<WorldObject>()));
+
+		Player.Run("click Pin");
+		Player.Run("click Grain");
+		Assert.Equal(Resource.FOOD, ((CommandHarvest)Building.GetPlacementBuilding()).m_HarvestType);
+	}
+
+	// Research chosen in the Menus' Research panel progresses as the Lab, offered with the service buildings, completes
+	// its recipe; the building work is left to the construction job's own completion handler.
+	[Fact]
+	public void ALabsWorkAdvancesTheResearchChosenInTheMenu()
+	{
+		PlanetManager pm = StartTests.NewGame();
+		Player.Run("click MenuList");
+		Player.Run("click School");
+		Assert.Contains("No Active Research", Player.Run("ui"));
+		Player.Run("click Fish");
+		ResearchData research = GameController.GetCurrentResearch();
+		Assert.Equal(ResearchData.Type.MILITARY, research.m_Type);
+		Assert.Contains(Localize.Text(research.m_Name + "_Title"), Player.Run("ui"));
+
+		Place(pm, "Office", "School", Facing(pm, Land(pm, 0.1f))).CompleteConstruction(null);
+		Player.Run("key Alpha3");
+		Until(() => GameController.GetResearchProgress(research) > 0f, 1500);
+		Assert.True(pm.GetBuildings().OfType<Lab>().Single().IsErect());
+		Assert.Equal((float)HabitationManager.c_OccupancyCapacity / research.m_ResearchRequired, GameController.GetResearchProgress(research));
+		Assert.Contains(string.Format("[bar {0:0.00}]", GameController.GetResearchProgress(research)), Player.Run("ui"));
+	}
+}

@@ -1,0 +1,274 @@
+using System;
+using System.Linq;
+using System.Text.RegularExpressions;
+using UnityEngine;
+using Xunit;
+
+// Space view, planet info, star routes, colonization and trade (issue 13 job 19; issue 12: trade ships leave),
+// missions, notifications, info panels and HUD, stats and achievements (jobs 20-22, 27).
+public class SpaceAndInfoTests
+{
+	// A new game on the seed typed into the New Game menu, run until the ship's Peabs stand on the home world.
+	static PlanetManager NewGame(string seed)
+	{
+		StartTests.Start();
+		Player.Run("click New Game");
+		Player.Run("click " + GameController.GetRandomSeed());
+		Player.Run("type " + seed);
+		for (int i = 0; i < 50000 && !GameController.IsHomeWorldReady(); i += 10)
+			Player.Run("frames 10");
+		Player.Run("click Go");
+		for (int i = 0; i < 3000 && GameController.GetActivePlanet().GetPeabs().Count == 0; i += 10)
+			Player.Run("frames 10");
+		return GameController.GetActivePlanet();
+	}
+
+	static void MouseAt(Component c)
+	{
+		Vector3 s = UICamera.mainCamera.WorldToScreenPoint(c.transform.position);
+		Player.Run(string.Format("mouse {0} {1}", (int)s.x, (int)s.y));
+	}
+
+	static UIPlanet Icon(PlanetManager pm)
+	{
+		return Panel_Space.Shared().m_Content.GetComponentsInChildren<UIPlanet>().First(p => p.m_Planet == pm);
+	}
+
+	// Presses the mouse on one planet icon and lets it go on another.
+	static void Drag(PlanetManager from, PlanetManager to)
+	{
+		MouseAt(Icon(from));
+		Player.Run("press 0");
+		MouseAt(Icon(to));
+		Player.Run("frames 1");
+		Player.Run("release 0");
+		Player.Run("frames 1");
+	}
+
+	static void DoubleClick(PlanetManager pm)
+	{
+		MouseAt(Icon(pm));
+		foreach (string c in new[] { "press 0", "release 0", "press 0", "release 0", "frames 90" })
+			Player.Run(c);
+	}
+
+	// Clicks the n-th input field of the ui and types text into it.
+	static void TypeInto(int n, string text)
+	{
+		Match m = Regex.Matches(Player.Run("ui"), @"\[input(?: focused)?\] \S* @(\d+),(\d+)")[n];
+		Player.Run("mouse " + m.Groups[1] + " " + m.Groups[2]);
+		Player.Run("press 0");
+		Player.Run("release 0");
+		Player.Run("type " + text);
+	}
+
+	// A launchpad from the HUD on the first ground point where it stands, finished at once (the game's debug switch).
+	static void BuildLaunchpad(PlanetManager pm)
+	{
+		DebugController.InstantBuildings = true;
+		for (int y = 160; y <= 560 && !pm.CanLaunchShips(); y += 40)
+			for (int x = 380; x <= 940 && !pm.CanLaunchShips(); x += 40)
+			{
+				RaycastHit hit;
+				if (!Physics.Raycast(Camera.main.ScreenPointToRay(new Vector3(x, y, 0)), out hit, 100f, 1 << 9))
+					continue;
+				Player.Run("click Factory");
+				Player.Run("click Rocket");
+				Player.Run(string.Format("mouse {0} {1}", x, y));
+				Player.Run("press 0");
+				Player.Run("release 0");
+			}
+		DebugController.InstantBuildings = false;
+	}
+
+	static void RunUntil(Func<bool> done, int frames)
+	{
+		for (int i = 0; i < frames && !done(); i += 10)
+			Player.Run("frames 10");
+	}
+
+	[Fact]
+	public void ColonizingAndTradingFromTheSpaceView()
+	{
+		PlanetManager home = NewGame("20240611");
+		Inventory stock = home.GetBuildings().OfType<Ship>().First().m_Inventory;
+		stock.Add(new ResourceCount(Resource.IRON, 100));
+		stock.Add(new ResourceCount(Resource.WOOD, 100));
+		stock.Add(new ResourceCount(Resource.STONE, 100));
+		// Peab labour at full loads and at once: the game's debug switches, to stay within the first season.
+		DebugController.WideLoads = DebugController.InstantWork = true;
+		System.IO.TextWriter errors = Console.Error;
+		System.IO.StringWriter log = new System.IO.StringWriter();
+		Console.SetError(log);
+		try
+		{
+			Player.Run("key Alpha3");
+			Player.Run("key M");
+			Player.Run("frames 60");
+			PlanetManager colony = GameController.GetPlanets().First(p => p != home);
+
+			MouseAt(Icon(home));
+			Player.Run("press 0");
+			Player.Run("release 0");
+			Player.Run("frames 1");
+			Assert.Contains("Name " + home.m_PlanetName + " Type Temperate Adults 5 Children 2", Shown());
+			Player.Run("click ButtonClose(Clone)");
+			Drag(home, colony);
+			Assert.DoesNotContain("Colonization Mission", Player.Run("ui"));	// no launchpad yet
+
+			Player.Run("key M");
+			Player.Run("frames 60");
+			BuildLaunchpad(home);
+			Player.Run("key M");
+			Player.Run("frames 60");
+			Drag(home, colony);
+			TypeInto(1, "0");	// food
+			TypeInto(2, "0");	// energy
+			TypeInto(3, "0");	// iron
+			TypeInto(9, "0");	// wood
+			TypeInto(11, "1");	// colonists
+			Player.Run("click Okay");
+			Ship ship = GameController.GetShips().Single();
+			RunUntil(() => ship.ReadyToLaunch(), 3000);
+			MouseAt(Panel_Space.Shared().m_Content.GetComponentInChildren<UIStarRoute>());
+			Player.Run("press 0");
+			Player.Run("release 0");
+			Player.Run("frames 1");
+			Player.Run("click Launch");
+			RunUntil(() => colony.GetPeabs().Count > 0, 1500);
+			Assert.Single(colony.GetPeabs());
+			Assert.Equal(2, GameController.GetNumColonizedWorlds());
+			Assert.Equal(1, PlayerPrefs.GetInt(SocialController.c_Cheevo_OSS));
+
+			// Trade: a launchpad on the colony, then a route from home, 30 food there and 20 stone back.
+			DoubleClick(colony);
+			BuildLaunchpad(colony);
+			Player.Run("key M");
+			Player.Run("frames 60");
+			DoubleClick(home);
+			Player.Run("key M");
+			Player.Run("frames 60");
+			Drag(home, colony);
+			TypeInto(1, "30");
+			TypeInto(17, "20");
+			Player.Run("click Okay");
+			Ship trader = GameController.GetShips().Single();
+			RunUntil(() => trader.m_Planet == colony, 3000);
+			Assert.Equal(30, trader.m_Inventory.GetCountForType(Resource.FOOD));
+			RunUntil(() => trader.m_Planet != colony, 1500);
+			Assert.Equal(0, trader.m_Inventory.GetCountForType(Resource.FOOD));
+			Assert.Equal(20, trader.m_Inventory.GetCountForType(Resource.STONE));
+			RunUntil(() => trader.m_State.Index == (int)Ship.ShipState.TRADE_SETTLE_ACCOUNTS, 600);
+			Assert.Equal(home, trader.m_Planet);
+			Assert.Single(Regex.Matches(log.ToString(), "Achievement: " + SocialController.c_Cheevo_OSS));	// given every frame, recorded once
+		}
+		finally
+		{
+			Console.SetError(errors);
+			DebugController.WideLoads = DebugController.InstantWork = false;
+		}
+	}
+
+	static string Shown()
+	{
+		return Regex.Replace(Player.Run("ui"), @"\s*@\d+,\d+\s*|\s+", " ");
+	}
+
+	[Fact]
+	public void SurveyingThePlanetCompletesTheFirstMission()
+	{
+		StartTests.NewGame();
+		Player.Run("mouse 640 600");
+		foreach (string wheel in new[] { "scroll -1", "scroll 1", "scroll -1", "scroll 1" })
+			Player.Run(wheel);
+		for (int i = 0; i < 6; i++)
+			Player.Run("key A");
+		Player.Run("press 1");
+		for (int x = 650; x <= 720; x += 10)
+			Player.Run("mouse " + x + " 600");
+		Player.Run("release 1");
+		MouseAt(UICamera.mainCamera.GetComponentInChildren<MissionButton>());
+		Player.Run("frames 20");
+		Assert.Contains("[button] Survey the Planet [s]Rotate the planet [s]Zoom the camera in or out [s]Shift the camera Recenter the camera", Shown());
+
+		Player.Run("click MenuList");
+		Player.Run("click globe_center");
+		MouseAt(UICamera.mainCamera.GetComponentInChildren<MissionButton>());
+		Player.Run("frames 20");
+		Assert.Contains("[button] Collect Resources Harvest 25 wood Harvest 25 stone", Shown());
+		Player.Run("key V");
+		Assert.Contains("Mission complete: you have surveyed the planet.", Shown());
+	}
+
+	[Fact]
+	public void TheIntroNoteShowsItsMessageAndClosesOnClickButStaysInTheLog()
+	{
+		StartTests.NewGame();
+		RunUntil(() => Panel_Notifications.GetTransform().GetComponentInChildren<UINotificationItem>(), 300);
+		Player.Run("frames 60");
+		MouseAt(Panel_Notifications.GetTransform().GetComponentInChildren<UINotificationItem>());
+		Player.Run("frames 20");
+		const string intro = "Your ship has crashed! Gather wood and stone, then build farms and houses for your Peabs.";
+		Assert.Contains(intro + " Click to close", Shown());
+		Player.Run("press 0");
+		Player.Run("release 0");
+		Player.Run("frames 2");
+		Assert.DoesNotContain(intro, Shown());
+		Player.Run("key V");
+		Assert.Contains(intro, Shown());
+	}
+
+	[Fact]
+	public void TheHudAndTheInfoPanelsDescribeTheHomeWorld()
+	{
+		PlanetManager home = StartTests.NewGame();
+		Player.Run("frames 60");
+		Assert.Contains("[clickable] 450 [clickable] 200 [bar 0.65] [clickable] WhiteSquare 7", Shown());
+		foreach (string key in new[] { "I", "P", "C" })
+			Player.Run("key " + key);
+		string shown = Shown();
+		Assert.Contains("[clickable] FOOD 450 ENERGY 200", shown);
+		Assert.Contains("[clickable] Adults: 5 [bar 0.00] Children: 2 Housing: 7 / 0", shown);
+		Assert.Contains("[clickable] Spring, Year 1 Comfortable", shown);
+
+		Player.Run("key Space");
+		Peab peab = null;
+		for (int i = 0; i < 60 && !(peab = home.GetPeabs().FirstOrDefault(p =>
+			{
+				RaycastHit hit;
+				return Physics.Raycast(Camera.main.ScreenPointToRay(Camera.main.WorldToScreenPoint(p.transform.position)), out hit, 100f) && hit.collider.GetComponentInParent<Peab>() == p;
+			})); i++)
+			Player.Run("key A");	// turn the planet until a Peab shows
+		Vector3 at = Camera.main.WorldToScreenPoint(peab.transform.position);
+		Player.Run(string.Format("mouse {0} {1}", (int)at.x, (int)at.y));
+		Player.Run("press 0");
+		Player.Run("release 0");
+		Player.Run("frames 1");
+		Assert.Contains("[clickable] " + peab.m_GivenName + " Age " + (int)peab.m_Age + " Current job: NONE Holding: ", Shown());
+	}
+
+	[Fact]
+	public void StatsKeepTheirHighestValueIntoALaterGame()
+	{
+		StartTests.NewGame();
+		Assert.Equal(7f, PlayerPrefs.GetFloat(SocialController.c_Stat_LargestPop));
+		Player.Run("key Escape");
+		Player.Run("click Quit to Desktop");
+		Player.Run("click Okay");
+
+		// A later run on the same data, with few settlers.
+		GameScene.Build();
+		Player.Run("frames 1");
+		Player.Run("click New Game");
+		Match settlers = Regex.Matches(Player.Run("ui"), @"\[button\] ArrowLeft @(\d+),(\d+)")[2];
+		Player.Run("mouse " + settlers.Groups[1] + " " + settlers.Groups[2]);
+		Player.Run("press 0");
+		Player.Run("release 0");
+		RunUntil(GameController.IsHomeWorldReady, 50000);
+		Player.Run("click Go");
+		RunUntil(() => GameController.GetActivePlanet().GetPeabs().Count > 0, 3000);
+		Assert.Equal(4, GameController.GetUniversalPopulation());
+		Assert.Equal(7f, PlayerPrefs.GetFloat(SocialController.c_Stat_LargestPop));
+	}
+}
+
