@@ -95,6 +95,23 @@ public class MilitaryTests
 		Assert.Contains(1f - (float)Tweak.GetGroup("Building - Fort")["Shot Damage"], world.GetAllCreatures().Select(c => c.m_Health));
 	}
 
+	// A year after the landing, as the planet's own update counts it, trolls come by ship: it flies in from space,
+	// lands and lets out as many trolls as the difficulty asks, who go for the colony.
+	[Fact]
+	public void AYearOnAColonyBringsATrollInvasion()
+	{
+		PlanetManager pm = StartTests.NewGame();
+		pm.OfflineUpdate(GameController.RealSecondsPerGameYear);
+		Ship invader = GameController.GetShips().Single(s => s.m_Type == Ship.Type.INVASION);
+		Assert.Null(invader.m_Planet);
+		Until(() => pm.GetAllCreatures().OfType<Troll>().Any(t => t.m_Target), 3000);
+
+		Assert.Equal(pm, invader.m_Planet);
+		Assert.Equal(Mathf.CeilToInt(5 * GameController.DifficultyScale), pm.GetAllCreatures().OfType<Troll>().Count());
+		Assert.Contains(pm.GetAllCreatures().OfType<Troll>(), t => t.m_Target && t.m_Faction == Creature.Faction.TROLL);
+		Assert.True(pm.GetInvasionTimer() > 0.9f);
+	}
+
 	// The Commands menu as the player uses it: a wood harvest flags the trees in its ring, a prioritize marks the
 	// jobs in its own ring, a rally calls every Peab, a click on the harvest's ground opens its panel whose Cancel
 	// takes its jobs back, and the food harvest is offered beside them.
