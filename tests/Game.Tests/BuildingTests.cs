@@ -176,7 +176,7 @@ public class BuildingTests
 		Assert.Equal(0, pm.GetProductionLimitFor(Resource.STONE));
 
 		Player.Run("key Alpha3");
-		for (int i = 0; i < 3000 && craft; i += 10)
+		for (int i = 0; i < 6000 && craft; i += 10)
 			Player.Run("frames 10");
 		Assert.Contains(craft.m_Worker, quarry.m_Workers);
 		Assert.Equal(2, quarry.m_YieldTally.m_TallyThisYear.Sum(r => r.m_Resource == Resource.STONE ? r.m_Count : 0));

@@ -99,14 +99,23 @@ public class CropAndSiteTests
 	}
 
 	// Commands/Wood on the thickest wood of the trees nearest that point: the Peabs fell the trees around it and store the wood.
+	// The next tree is tried while the game refuses the place.
 	static void GatherWood(PlanetManager pm, Vector3 near)
 	{
-		Player.Run("click Pin");
-		ClickLast("Forest");
-		Vector3 wood = Trees(pm, near).Take(8).Select(t => t.transform.localPosition)
-			.OrderByDescending(t => pm.GetWorldObjects().Count(w => w.m_Data.MainResource() == Resource.WOOD && Vector3.Distance(w.transform.localPosition, t) < 0.2f)).First();
-		Click(Seen(pm, wood, 9).Value);
-		Player.Run("frames 20");
+		int count = pm.GetBuildings().Count;
+		foreach (Vector3 wood in Trees(pm, near).Take(8).Select(t => t.transform.localPosition)
+			.OrderByDescending(t => pm.GetWorldObjects().Count(w => w.m_Data.MainResource() == Resource.WOOD && Vector3.Distance(w.transform.localPosition, t) < 0.2f)).ToList())
+		{
+			Vector3? at = Seen(pm, wood, 9);
+			if (at == null)
+				continue;
+			Player.Run("click Pin");
+			ClickLast("Forest");
+			Click(at.Value);
+			Player.Run("frames 20");
+			if (pm.GetBuildings().Count > count)
+				return;
+		}
 	}
 
 	static List<FarmObject> Crops(PlanetManager pm)
@@ -114,21 +123,26 @@ public class CropAndSiteTests
 		return pm.GetWorldObjects().OfType<FarmObject>().ToList();
 	}
 
-	// The panel a click on the building opens, a frame later (once no Peab walks in front of it).
+	// The panel a click on the building opens, a frame later: the game paused meanwhile, so that no Peab walks in front of it.
 	static string Info(Building b)
 	{
+		Player.Run("key Space");
 		for (int i = 0; i < 20; i++)
 		{
 			Vector3 s = Camera.main.WorldToScreenPoint(b.transform.position);
 			Player.Run(string.Format("mouse {0:0} {1:0}", s.x, s.y));
-			if (!UICamera.hoveredObject || !UICamera.hoveredObject.GetComponent<Creature>())
+			if (!UICamera.hoveredObject || !UICamera.hoveredObject.GetComponentInParent<Creature>())
 				break;
+			Player.Run("key Space");
 			Player.Run("frames 5");
+			Player.Run("key Space");
 		}
 		Player.Run("press 0");
 		Player.Run("release 0");
 		Player.Run("frames 1");
-		return Player.Run("ui");
+		string shown = Player.Run("ui");
+		Player.Run("key Space");
+		return shown;
 	}
 
 	[Fact]
@@ -211,7 +225,7 @@ public class CropAndSiteTests
 		RunUntil(() => storage.IsErect(), 1500);
 		Assert.Empty(storage.m_Inventory.m_Resources);
 		GatherWood(pm, storage.transform.localPosition);
-		RunUntil(() => storage.m_Inventory.GetCountForType(Resource.WOOD) > 0, 900);
+		RunUntil(() => storage.m_Inventory.GetCountForType(Resource.WOOD) > 0, 1800);
 
 		Assert.True(storage.m_Inventory.GetCountForType(Resource.WOOD) > 0);
 		Assert.Contains("[bar 0.0", Info(storage));

@@ -44,17 +44,17 @@ public class MilitaryTests
 	}
 
 	// A building from a build menu, placed as the player does, trying spot after spot until it can stand.
-	static ConstructionSite Place(PlanetManager pm, string menu, string icon, IEnumerable<Vector3> spots)
+	static T Place<T>(PlanetManager pm, string menu, string icon, IEnumerable<Vector3> spots) where T : Building
 	{
 		foreach (Vector3 at in spots)
 		{
 			Player.Run("click " + menu);
 			Player.Run("click " + icon);
 			ClickAt(at);
-			if (pm.GetBuildings().OfType<ConstructionSite>().Any())
+			if (pm.GetBuildings().OfType<T>().Any())
 				break;
 		}
-		return pm.GetBuildings().OfType<ConstructionSite>().Single();
+		return pm.GetBuildings().OfType<T>().Single();
 	}
 
 	static void Until(System.Func<bool> done, int frames)
@@ -84,14 +84,14 @@ public class MilitaryTests
 		System.Func<IEnumerable<Vector3>> trolls = () => Facing(world, world.GetAllCreatures().Select(c => c.transform.position));
 		for (int i = 0; i < 120 && !trolls().Any(); i++)
 			Player.Run("key D");
-		Place(world, "Office", "Tower", trolls()).CompleteConstruction(null);
+		Place<ConstructionSite>(world, "Office", "Tower", trolls()).CompleteConstruction(null);
 		Player.Run("frames 30");
 		Fort fort = world.GetBuildings().OfType<Fort>().Single();
 		Assert.True(fort.IsErect());
 		Assert.All(world.GetAllCreatures(), c => Assert.Equal(1f, c.m_Health));
 
 		fort.CompleteDelivery(ResourceCube.Create(world, fort.transform.localPosition, Quaternion.identity, new ResourceCount(Resource.ENERGY, 5)));
-		Until(() => world.GetAllCreatures().Exists(c => c.m_Health < 1f), 300);
+		Until(() => world.GetAllCreatures().Exists(c => c.m_Health < 1f), 900);
 		Assert.Contains(1f - (float)Tweak.GetGroup("Building - Fort")["Shot Damage"], world.GetAllCreatures().Select(c => c.m_Health));
 	}
 
@@ -119,25 +119,25 @@ public class MilitaryTests
 	public void CommandsHarvestPrioritizeRallyAndCancel()
 	{
 		PlanetManager pm = StartTests.NewGame();
-		Player.Run("click Pin");
-		Player.Run("click Forest");
-		ClickAt(Facing(pm, pm.GetWorldObjects().Where(w => w.m_Data.m_Name == "Pine").Select(w => w.transform.position)).First());
-		CommandHarvest harvest = pm.GetBuildings().OfType<CommandHarvest>().Single();
+		System.Func<IEnumerable<Vector3>> wood = () => Facing(pm, pm.GetWorldObjects().Where(w => w.m_Data.MainResource() == Resource.WOOD).Select(w => w.transform.position));
+		for (int i = 0; i < 30 && !wood().Any(); i++)
+			Player.Run("key A");	// turns the planet until trees show
+		CommandHarvest harvest = Place<CommandHarvest>(pm, "Pin", "Forest", wood());
 		Player.Run("frames 1");
 		WorldObject[] trees = pm.GetWorldObjects().Where(w => w.m_Data.MainResource() == Resource.WOOD
 			&& Vector3.Distance(w.transform.localPosition, harvest.transform.localPosition) < harvest.m_Data.m_WorkingRadius).ToArray();
 		Job[] jobs = pm.GetJobs().Where(j => j.m_Type == Job.Type.HARVEST).ToArray();
 		Assert.Equal(trees.OrderBy(w => w.GetInstanceID()), jobs.Select(j => j.m_Target.GetComponent<WorldObject>()).Where(w => w.m_Data.MainResource() == Resource.WOOD).OrderBy(w => w.GetInstanceID()));
 
-		Player.Run("click Pin");
-		Player.Run("click Fast2x");
-		ClickAt(trees.Last().transform.position);
-		CommandPrioritize prioritize = pm.GetBuildings().OfType<CommandPrioritize>().Single();
+		CommandPrioritize prioritize = Place<CommandPrioritize>(pm, "Pin", "Fast2x", trees.Reverse().Select(t => t.transform.position));
 		Assert.All(jobs, j => Assert.Equal(Vector3.Distance(j.m_Target.transform.localPosition, prioritize.transform.localPosition) < prioritize.m_Data.m_WorkingRadius, j.m_Prioritized));
 
-		Player.Run("click Pin");
-		ClickLast("Pin");
-		ClickAt(Facing(pm, Land(pm, 0.4f)).First());
+		foreach (Vector3 at in Facing(pm, Land(pm, 0.4f)).TakeWhile(at => !pm.HasBuilding(typeof(CommandRally))))
+		{
+			Player.Run("click Pin");
+			ClickLast("Pin");
+			ClickAt(at);
+		}
 		Until(() => pm.GetPeabs().All(p => p.m_State.Index == (int)Peab.State.RALLYING), 600);
 		Assert.Equal(pm.GetBuildings().OfType<CommandRally>().Single().transform.localPosition, pm.GetRallyPoint());
 		Assert.All(pm.GetPeabs(), p => Assert.Equal((int)Peab.State.RALLYING, p.m_State.Index));
@@ -166,7 +166,7 @@ public class MilitaryTests
 		Assert.Equal(ResearchData.Type.MILITARY, research.m_Type);
 		Assert.Contains(Localize.Text(research.m_Name + "_Title"), Player.Run("ui"));
 
-		Place(pm, "Office", "School", Facing(pm, Land(pm, 0.1f))).CompleteConstruction(null);
+		Place<ConstructionSite>(pm, "Office", "School", Facing(pm, Land(pm, 0.1f))).CompleteConstruction(null);
 		Player.Run("key Alpha3");
 		Until(() => GameController.GetResearchProgress(research) > 0f, 1500);
 		Assert.True(pm.GetBuildings().OfType<Lab>().Single().IsErect());

@@ -235,12 +235,11 @@ public class SpaceAndInfoTests
 		Peab peab = null;
 		for (int i = 0; i < 60 && !(peab = home.GetPeabs().FirstOrDefault(p =>
 			{
-				RaycastHit hit;
-				return Physics.Raycast(Camera.main.ScreenPointToRay(Camera.main.WorldToScreenPoint(p.transform.position)), out hit, 100f) && hit.collider.GetComponentInParent<Peab>() == p;
+				Vector3 at = Camera.main.WorldToScreenPoint(p.transform.position);
+				Player.Run(string.Format("mouse {0} {1}", (int)at.x, (int)at.y));
+				return UICamera.hoveredObject && UICamera.hoveredObject.GetComponentInParent<Peab>() == p;
 			})); i++)
-			Player.Run("key A");	// turn the planet until a Peab shows
-		Vector3 at = Camera.main.WorldToScreenPoint(peab.transform.position);
-		Player.Run(string.Format("mouse {0} {1}", (int)at.x, (int)at.y));
+			Player.Run("key A");	// turn the planet until the mouse finds a Peab, not behind a panel
 		Player.Run("press 0");
 		Player.Run("release 0");
 		Player.Run("frames 1");
