@@ -10,7 +10,7 @@ namespace UnityEngine
 		public static bool isEditor => false;
 		public static bool isPlaying => true;
 		public static int targetFrameRate { get; set; } = -1;
-		public static string dataPath => AppDomain.CurrentDomain.BaseDirectory;
+		public static string dataPath => Path.GetDirectoryName(typeof(Application).Assembly.Location);	// the build's folder, whoever hosts it
 		public static string persistentDataPath => Environment.GetEnvironmentVariable("PERSISTENT_DATA_PATH") is string p && p != ""
 			? p : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".config", "unity3d", productName);
 

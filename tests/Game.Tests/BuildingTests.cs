@@ -152,7 +152,7 @@ public class BuildingTests
 		Assert.Equal(5, timber.m_ResourceCount.m_Count);
 
 		Player.Run("key Alpha3");
-		for (int i = 0; i < 3000 && timber; i += 10)
+		for (int i = 0; i < 3000 && (timber || storage.m_Inventory.GetCountForType(Resource.WOOD) < 5); i += 10)	// picked up, then carried
 			Player.Run("frames 10");
 		Assert.True(storage.m_Inventory.GetCountForType(Resource.WOOD) >= 5);
 		Assert.Equal(0, ship.m_Inventory.GetCountForType(Resource.WOOD));

@@ -99,11 +99,12 @@ public class CropAndSiteTests
 	}
 
 	// Commands/Wood on the thickest wood of the trees nearest that point: the Peabs fell the trees around it and store the wood.
-	// The next tree is tried while the game refuses the place.
+	// The next tree is tried while the game refuses the place; none nearer the ship than that point, so that the wood is
+	// stored there when a storage stands there.
 	static void GatherWood(PlanetManager pm, Vector3 near)
 	{
 		int count = pm.GetBuildings().Count;
-		foreach (Vector3 wood in Trees(pm, near).Take(8).Select(t => t.transform.localPosition)
+		foreach (Vector3 wood in Trees(pm, near).Take(8).Select(t => t.transform.localPosition).Where(t => Vector3.Distance(t, near) <= Vector3.Distance(t, Landing(pm)))
 			.OrderByDescending(t => pm.GetWorldObjects().Count(w => w.m_Data.MainResource() == Resource.WOOD && Vector3.Distance(w.transform.localPosition, t) < 0.2f)).ToList())
 		{
 			Vector3? at = Seen(pm, wood, 9);
