@@ -138,7 +138,6 @@ public class SpaceAndInfoTests
 			RunUntil(() => colony.GetPeabs().Count > 0, 1500);
 			Assert.Single(colony.GetPeabs());
 			Assert.Equal(2, GameController.GetNumColonizedWorlds());
-			Assert.Equal(1, PlayerPrefs.GetInt(SocialController.c_Cheevo_OSS));
 
 			// Trade: a launchpad on the colony, then a route from home, 30 food there and 20 stone back.
 			DoubleClick(colony);
@@ -160,6 +159,7 @@ public class SpaceAndInfoTests
 			Assert.Equal(20, trader.m_Inventory.GetCountForType(Resource.STONE));
 			RunUntil(() => trader.m_State.Index == (int)Ship.ShipState.TRADE_SETTLE_ACCOUNTS, 600);
 			Assert.Equal(home, trader.m_Planet);
+			Assert.Equal(1, PlayerPrefs.GetInt(SocialController.c_Cheevo_OSS));
 			Assert.Single(Regex.Matches(log.ToString(), "Achievement: " + SocialController.c_Cheevo_OSS));	// given every frame, recorded once
 		}
 		finally
