@@ -20,12 +20,10 @@ public class CropAndSiteTests
 		Player.Run("type 4242");
 		for (int i = 0; i < seasons; i++)
 			Player.Run("click ArrowRight");
-		RunUntil(GameController.IsHomeWorldReady, 50000);
-		Player.Run("click Go");
-		RunUntil(() => GameController.GetActivePlanet().GetPeabs().Count > 0, 3000);
+		PlanetManager pm = StartTests.Go();
 		Player.Run("key Alpha3");
-		FaceShip(GameController.GetActivePlanet());
-		return GameController.GetActivePlanet();
+		FaceShip(pm);
+		return pm;
 	}
 
 	static void RunUntil(Func<bool> done, int frames)

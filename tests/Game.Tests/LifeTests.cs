@@ -68,12 +68,7 @@ public class LifeTests
 		Player.Run("click New Game");
 		foreach (string a in arrows)
 			ClickAt(a.Split(' ')[0], int.Parse(a.Split(' ')[1]));
-		for (int i = 0; i < 50000 && !GameController.IsHomeWorldReady(); i += 10)
-			Player.Run("frames 10");
-		Player.Run("click Go");
-		for (int i = 0; i < 3000 && GameController.GetActivePlanet().GetPeabs().Count == 0; i += 10)
-			Player.Run("frames 10");
-		return GameController.GetActivePlanet();
+		return StartTests.Go();
 	}
 
 	// Runs until every Peab has left the ship and stands idle.

@@ -33,12 +33,7 @@ public class SaveLoadTests
 	static PlanetManager Play()
 	{
 		Player.Run("click New Game");
-		for (int i = 0; i < 50000 && !GameController.IsHomeWorldReady(); i += 10)
-			Player.Run("frames 10");
-		Player.Run("click Go");
-		for (int i = 0; i < 3000 && GameController.GetActivePlanet().GetPeabs().Count == 0; i += 10)
-			Player.Run("frames 10");
-		return GameController.GetActivePlanet();
+		return StartTests.Go();
 	}
 
 	static string[] Peabs(PlanetManager pm)

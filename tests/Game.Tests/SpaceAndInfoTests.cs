@@ -15,12 +15,7 @@ public class SpaceAndInfoTests
 		Player.Run("click New Game");
 		Player.Run("click " + GameController.GetRandomSeed());
 		Player.Run("type " + seed);
-		for (int i = 0; i < 50000 && !GameController.IsHomeWorldReady(); i += 10)
-			Player.Run("frames 10");
-		Player.Run("click Go");
-		for (int i = 0; i < 3000 && GameController.GetActivePlanet().GetPeabs().Count == 0; i += 10)
-			Player.Run("frames 10");
-		return GameController.GetActivePlanet();
+		return StartTests.Go();
 	}
 
 	static void MouseAt(Component c)
@@ -263,9 +258,7 @@ public class SpaceAndInfoTests
 		Player.Run("mouse " + settlers.Groups[1] + " " + settlers.Groups[2]);
 		Player.Run("press 0");
 		Player.Run("release 0");
-		RunUntil(GameController.IsHomeWorldReady, 50000);
-		Player.Run("click Go");
-		RunUntil(() => GameController.GetActivePlanet().GetPeabs().Count > 0, 3000);
+		StartTests.Go();
 		Assert.Equal(4, GameController.GetUniversalPopulation());
 		Assert.Equal(7f, PlayerPrefs.GetFloat(SocialController.c_Stat_LargestPop));
 	}

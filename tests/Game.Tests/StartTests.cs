@@ -24,6 +24,12 @@ public class StartTests
 	{
 		Start();
 		Player.Run("click New Game");
+		return Go();
+	}
+
+	// Go in the New Game menu once the home world is ready, then run until the ship's Peabs stand on it.
+	internal static PlanetManager Go()
+	{
 		for (int i = 0; i < 50000 && !GameController.IsHomeWorldReady(); i += 10)
 			Player.Run("frames 10");
 		Player.Run("click Go");
