@@ -35,24 +35,29 @@ public class MilitaryTests
 		return points.Where(p => Vector3.Dot((p - pm.transform.position).normalized, (eye - p).normalized) > 0.5f);
 	}
 
-	// Land farther than that from the planet's ship, nearest first.
-	static IEnumerable<Vector3> Land(PlanetManager pm, float distance)
+	// Land farther than that from the planet's ship (or from what is given), nearest first.
+	static IEnumerable<Vector3> Land(PlanetManager pm, float distance, Transform from = null)
 	{
-		Vector3 ship = pm.GetBuildings().OfType<Ship>().Single().transform.localPosition;
+		Vector3 ship = pm.transform.InverseTransformPoint((from ? from : pm.GetBuildings().OfType<Ship>().Single().transform).position);
 		return pm.m_SurfaceGround.GetFaces(Surface.c_GetFacesForLandBuilding).Select(f => f.m_Centroid).Where(c => Vector3.Distance(c, ship) > distance)
 			.OrderBy(c => Vector3.Distance(c, ship)).Select(c => pm.transform.TransformPoint(c));
 	}
 
 	// A building from a build menu, placed as the player does, trying spot after spot until it can stand.
-	static T Place<T>(PlanetManager pm, string menu, string icon, IEnumerable<Vector3> spots) where T : Building
+	static T Place<T>(PlanetManager pm, string menu, string icon, System.Func<IEnumerable<Vector3>> spots) where T : Building
 	{
-		foreach (Vector3 at in spots)
+		for (int turn = 0; turn < 30 && !pm.GetBuildings().OfType<T>().Any(); turn++)
 		{
-			Player.Run("click " + menu);
-			Player.Run("click " + icon);
-			ClickAt(at);
-			if (pm.GetBuildings().OfType<T>().Any())
-				break;
+			if (turn > 0)
+				Player.Run("key A");	// none of the spots in view took it: the planet turns to show others
+			foreach (Vector3 at in spots())
+			{
+				Player.Run("click " + menu);
+				Player.Run("click " + icon);
+				ClickAt(at);
+				if (pm.GetBuildings().OfType<T>().Any())
+					break;
+			}
 		}
 		return pm.GetBuildings().OfType<T>().Single();
 	}
@@ -84,7 +89,8 @@ public class MilitaryTests
 		System.Func<IEnumerable<Vector3>> trolls = () => Facing(world, world.GetAllCreatures().Select(c => c.transform.position));
 		for (int i = 0; i < 120 && !trolls().Any(); i++)
 			Player.Run("key D");
-		Place<ConstructionSite>(world, "Office", "Tower", trolls()).CompleteConstruction(null);
+		Transform troll = world.GetAllCreatures().First(c => trolls().Contains(c.transform.position)).transform;
+		Place<ConstructionSite>(world, "Office", "Tower", () => Facing(world, Land(world, 0f, troll))).CompleteConstruction(null);
 		Player.Run("frames 30");
 		Fort fort = world.GetBuildings().OfType<Fort>().Single();
 		Assert.True(fort.IsErect());
@@ -122,14 +128,14 @@ public class MilitaryTests
 		System.Func<IEnumerable<Vector3>> wood = () => Facing(pm, pm.GetWorldObjects().Where(w => w.m_Data.MainResource() == Resource.WOOD).Select(w => w.transform.position));
 		for (int i = 0; i < 30 && !wood().Any(); i++)
 			Player.Run("key A");	// turns the planet until trees show
-		CommandHarvest harvest = Place<CommandHarvest>(pm, "Pin", "Forest", wood());
+		CommandHarvest harvest = Place<CommandHarvest>(pm, "Pin", "Forest", wood);
 		Player.Run("frames 1");
 		WorldObject[] trees = pm.GetWorldObjects().Where(w => w.m_Data.MainResource() == Resource.WOOD
 			&& Vector3.Distance(w.transform.localPosition, harvest.transform.localPosition) < harvest.m_Data.m_WorkingRadius).ToArray();
 		Job[] jobs = pm.GetJobs().Where(j => j.m_Type == Job.Type.HARVEST).ToArray();
 		Assert.Equal(trees.OrderBy(w => w.GetInstanceID()), jobs.Select(j => j.m_Target.GetComponent<WorldObject>()).Where(w => w.m_Data.MainResource() == Resource.WOOD).OrderBy(w => w.GetInstanceID()));
 
-		CommandPrioritize prioritize = Place<CommandPrioritize>(pm, "Pin", "Fast2x", trees.Reverse().Select(t => t.transform.position));
+		CommandPrioritize prioritize = Place<CommandPrioritize>(pm, "Pin", "Fast2x", () => trees.Reverse().Select(t => t.transform.position));
 		Assert.All(jobs, j => Assert.Equal(Vector3.Distance(j.m_Target.transform.localPosition, prioritize.transform.localPosition) < prioritize.m_Data.m_WorkingRadius, j.m_Prioritized));
 
 		foreach (Vector3 at in Facing(pm, Land(pm, 0.4f)).TakeWhile(at => !pm.HasBuilding(typeof(CommandRally))))
@@ -166,7 +172,7 @@ public class MilitaryTests
 		Assert.Equal(ResearchData.Type.MILITARY, research.m_Type);
 		Assert.Contains(Localize.Text(research.m_Name + "_Title"), Player.Run("ui"));
 
-		Place<ConstructionSite>(pm, "Office", "School", Facing(pm, Land(pm, 0.1f))).CompleteConstruction(null);
+		Place<ConstructionSite>(pm, "Office", "School", () => Facing(pm, Land(pm, 0.1f))).CompleteConstruction(null);
 		Player.Run("key Alpha3");
 		Until(() => GameController.GetResearchProgress(research) > 0f, 1500);
 		Assert.True(pm.GetBuildings().OfType<Lab>().Single().IsErect());

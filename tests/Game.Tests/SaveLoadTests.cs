@@ -66,15 +66,22 @@ public class SaveLoadTests
 		ClickAt(Player.Run("ui").Split('\n').Last(l => l.Trim().StartsWith("[button] House @")));
 		// The mouse over the land faces that face the camera, until the marker offers to build there.
 		Camera cam = Camera.main;
-		foreach (Face f in pm.m_SurfaceGround.GetFaces(Surface.c_GetFacesForLandBuilding))
+		bool offered = false;
+		for (int turn = 0; turn < 30 && !offered; turn++)
 		{
-			Vector3 w = pm.transform.TransformPoint(f.m_Centroid);
-			if (Vector3.Dot((w - pm.transform.position).normalized, (cam.transform.position - w).normalized) < 0.5f)
-				continue;
-			Vector3 s = cam.WorldToScreenPoint(w);
-			Player.Run("mouse " + (int)s.x + " " + (int)s.y);
-			if (Player.Run("ui").Contains("Click to build here"))
-				break;
+			if (turn > 0)
+				Player.Run("key A");	// no face in view offered it: the planet turns to show others
+			foreach (Face f in pm.m_SurfaceGround.GetFaces(Surface.c_GetFacesForLandBuilding))
+			{
+				Vector3 w = pm.transform.TransformPoint(f.m_Centroid);
+				if (Vector3.Dot((w - pm.transform.position).normalized, (cam.transform.position - w).normalized) < 0.5f)
+					continue;
+				Vector3 s = cam.WorldToScreenPoint(w);
+				Player.Run("mouse " + (int)s.x + " " + (int)s.y);
+				offered = Player.Run("ui").Contains("Click to build here");
+				if (offered)
+					break;
+			}
 		}
 		Player.Run("press 0");
 		Player.Run("release 0");

@@ -19,11 +19,14 @@ public class StartTests
 		Player.Run("frames 1");
 	}
 
-	// A new game from the front end's defaults, run until the ship's Peabs stand on the home world.
+	// A new game from the front end's defaults but one seed, the same world for each test, run until the ship's Peabs
+	// stand on the home world.
 	internal static PlanetManager NewGame()
 	{
 		Start();
 		Player.Run("click New Game");
+		Player.Run("click " + GameController.GetRandomSeed());
+		Player.Run("type 12345678");
 		return Go();
 	}
 
