@@ -36,9 +36,9 @@ public class MilitaryTests
 	}
 
 	// Land farther than that from the planet's ship (or from what is given), nearest first.
-	static IEnumerable<Vector3> Land(PlanetManager pm, float distance, Transform from = null)
+	static IEnumerable<Vector3> Land(PlanetManager pm, float distance, Vector3? from = null)
 	{
-		Vector3 ship = pm.transform.InverseTransformPoint((from ? from : pm.GetBuildings().OfType<Ship>().Single().transform).position);
+		Vector3 ship = pm.transform.InverseTransformPoint(from ?? pm.GetBuildings().OfType<Ship>().Single().transform.position);
 		return pm.m_SurfaceGround.GetFaces(Surface.c_GetFacesForLandBuilding).Select(f => f.m_Centroid).Where(c => Vector3.Distance(c, ship) > distance)
 			.OrderBy(c => Vector3.Distance(c, ship)).Select(c => pm.transform.TransformPoint(c));
 	}
@@ -89,7 +89,7 @@ public class MilitaryTests
 		System.Func<IEnumerable<Vector3>> trolls = () => Facing(world, world.GetAllCreatures().Select(c => c.transform.position));
 		for (int i = 0; i < 120 && !trolls().Any(); i++)
 			Player.Run("key D");
-		Transform troll = world.GetAllCreatures().First(c => trolls().Contains(c.transform.position)).transform;
+		Vector3 troll = trolls().First();
 		Place<ConstructionSite>(world, "Office", "Tower", () => Facing(world, Land(world, 0f, troll))).CompleteConstruction(null);
 		Player.Run("frames 30");
 		Fort fort = world.GetBuildings().OfType<Fort>().Single();

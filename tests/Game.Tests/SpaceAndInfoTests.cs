@@ -8,16 +8,6 @@ using Xunit;
 // missions, notifications, info panels and HUD, stats and achievements (jobs 20-22, 27).
 public class SpaceAndInfoTests
 {
-	// A new game on the seed typed into the New Game menu, run until the ship's Peabs stand on the home world.
-	static PlanetManager NewGame(string seed)
-	{
-		StartTests.Start();
-		Player.Run("click New Game");
-		Player.Run("click " + GameController.GetRandomSeed());
-		Player.Run("type " + seed);
-		return StartTests.Go();
-	}
-
 	static void MouseAt(Component c)
 	{
 		Vector3 s = UICamera.mainCamera.WorldToScreenPoint(c.transform.position);
@@ -85,7 +75,7 @@ public class SpaceAndInfoTests
 	[Fact]
 	public void ColonizingAndTradingFromTheSpaceView()
 	{
-		PlanetManager home = NewGame("20240611");
+		PlanetManager home = StartTests.NewGame("20240611");
 		Inventory stock = home.GetBuildings().OfType<Ship>().First().m_Inventory;
 		stock.Add(new ResourceCount(Resource.IRON, 100));
 		stock.Add(new ResourceCount(Resource.WOOD, 100));

@@ -19,14 +19,14 @@ public class StartTests
 		Player.Run("frames 1");
 	}
 
-	// A new game from the front end's defaults but one seed, the same world for each test, run until the ship's Peabs
-	// stand on the home world.
-	internal static PlanetManager NewGame()
+	// A new game from the front end's defaults but the seed typed in (one world for every test that names none), run
+	// until the ship's Peabs stand on the home world.
+	internal static PlanetManager NewGame(string seed = "12345678")
 	{
 		Start();
 		Player.Run("click New Game");
 		Player.Run("click " + GameController.GetRandomSeed());
-		Player.Run("type 12345678");
+		Player.Run("type " + seed);
 		return Go();
 	}
 
