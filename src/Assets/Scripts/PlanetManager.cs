@@ -17,7 +17,6 @@ public class PlanetManager : MonoBehaviour
 	const float c_RecenterSpeed = 2.0f;
 	const float c_IntroSpeed = 0.2f;
 	const float c_BorderInset = 0.01f;
-	const int c_MaxLooseParts = 32;
 
 	public Surface m_SurfaceGround;
 	public Surface m_SurfaceOcean;
@@ -36,7 +35,6 @@ public class PlanetManager : MonoBehaviour
 	List<Peab> m_Peabs = new List<Peab>();
 	List<WorldObject> m_WorldObjects = new List<WorldObject>();
 	List<ResourceCube> m_ResourceCubes = new List<ResourceCube>();
-	List<Rigidbody> m_LooseParts = new List<Rigidbody>();
 	List<Job> m_Jobs = new List<Job>();
 	Dictionary<Resource, int> m_ProductionLimits = new Dictionary<Resource, int>();
 	GlobalYieldTally[] m_Yields = Enumerable.Range(0, (int)Resource.COUNT).Select(i => new GlobalYieldTally((Resource)i)).ToArray();
@@ -162,12 +160,6 @@ public class PlanetManager : MonoBehaviour
 	public void AddLoosePart(Rigidbody part)
 	{
 		part.transform.parent = transform;
-		m_LooseParts.Add(part);
-		if (Live(m_LooseParts).Count > c_MaxLooseParts)
-		{
-			Destroy(m_LooseParts[0].gameObject);
-			m_LooseParts.RemoveAt(0);
-		}
 	}
 
 	public List<Building> GetBuildings() { return Live(m_Buildings); }
@@ -594,19 +586,13 @@ public class PlanetManager : MonoBehaviour
 			return;
 		m_InvasionTimer = c_InvasionInterval;
 		CreatureData troll = Data.GetCreature("Troll");
-		if (troll == null)
-			return;
 		Ship ship = Ship.Spawn(1);
 		ship.m_Type = Ship.Type.INVASION;
 		ship.m_TargetPlanet = ship.m_NextPlanet = this;
 		ship.transform.position = transform.position + Random.onUnitSphere * c_InvasionDistance;
 		ship.m_State.Index = (int)Ship.ShipState.TRAVELING;
 		for (int i = Mathf.CeilToInt(c_MaxInvaders * GameController.DifficultyScale); i > 0; --i)
-		{
-			Creature t = Creature.SpawnFromDataType(troll, null, Vector3.zero);
-			if (t)
-				t.Embark(ship);
-		}
+			Creature.SpawnFromDataType(troll, null, Vector3.zero).Embark(ship);
 		GameController.RegisterShip(ship);
 	}
 
@@ -903,13 +889,12 @@ public class PlanetManager : MonoBehaviour
 		pb.EndTag();
 	}
 
-	void LoadBlocks<T>(SavePropertyBlock pb, string tag, System.Func<SavePropertyBlock, T> load, System.Action<T, SavePropertyBlock> postLoad) where T : UnityEngine.Object
+	void LoadBlocks<T>(SavePropertyBlock pb, string tag, System.Func<SavePropertyBlock, T> load, System.Action<T, SavePropertyBlock> postLoad)
 	{
 		foreach (SavePropertyBlock block in pb.LoadPropertyBlockList(tag))
 		{
 			T item = load(block);
-			if (item)
-				m_PostLoad.Add(() => postLoad(item, block));
+			m_PostLoad.Add(() => postLoad(item, block));
 		}
 	}
 
@@ -976,25 +961,23 @@ public class PlanetManager : MonoBehaviour
 		pm.m_PlanetData = Data.GetPlanet(pb.LoadInt("DataHash"));
 		pm.m_PlanetName = pb.LoadString("PlanetName");
 		pm.m_OceanHeight = pb.LoadFloat("OceanHeight");
-		pm.m_ResourceQualityIron = pb.LoadInt("QualityIron", 1);
-		pm.m_ResourceQualityCoal = pb.LoadInt("QualityCoal", 1);
+		pm.m_ResourceQualityIron = pb.LoadInt("QualityIron");
+		pm.m_ResourceQualityCoal = pb.LoadInt("QualityCoal");
 		pm.m_RallyActive = pb.LoadBool("RallyActive");
 		pm.m_RallyPoint = pb.LoadVector("RallyPoint");
 		pm.m_GrowthProgress = pb.LoadFloat("Growth");
-		pm.m_InvasionTimer = pb.LoadFloat("Invasion", c_InvasionInterval);
+		pm.m_InvasionTimer = pb.LoadFloat("Invasion");
 		pm.m_Luxuries = pb.LoadFloat("Luxuries");
 		pm.transform.position = pb.LoadVector("Position");
 		pm.SnapToRotation(pb.LoadQuat("Rotation"));
 		pm.SetCameraOffset(pb.LoadVector("CameraOffset"));
 		foreach (ResourceCount rc in pb.LoadResourceList("Limits"))
 			pm.m_ProductionLimits[rc.m_Resource] = rc.m_Count;
-		if (pb.GoToHashedPosition("Yields") >= 0)
-		{
-			foreach (GlobalYieldTally y in pm.m_Yields)
-				foreach (List<GlobalYieldTally.Contributor> list in new[] { y.m_ContributorsThisYear, y.m_ContributorsLastYear })
-					for (int n = r.ReadInt32(); n > 0; --n)
-						list.Add(new GlobalYieldTally.Contributor((GlobalYieldTally.Source)r.ReadInt32(), r.ReadInt32(), r.ReadInt32()));
-		}
+		pb.GoToHashedPosition("Yields");
+		foreach (GlobalYieldTally y in pm.m_Yields)
+			foreach (List<GlobalYieldTally.Contributor> list in new[] { y.m_ContributorsThisYear, y.m_ContributorsLastYear })
+				for (int n = r.ReadInt32(); n > 0; --n)
+					list.Add(new GlobalYieldTally.Contributor((GlobalYieldTally.Source)r.ReadInt32(), r.ReadInt32(), r.ReadInt32()));
 		pm.LoadBlocks(pb, "Buildings", block => Building.Load(pm, block), (b, block) => b.PostLoadInit(block));
 		pm.LoadBlocks(pb, "Creatures", block => Creature.Load(pm, block), (c, block) => c.PostLoadInit(block));
 		pm.LoadBlocks(pb, "WorldObjects", block => WorldObject.Load(pm, block), (o, block) => o.PostLoadInit(block));
