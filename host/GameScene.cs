@@ -9,6 +9,7 @@ using Object = UnityEngine.Object;
 public static class GameScene
 {
 	static readonly List<GameObject> s_Roots = new List<GameObject>();
+	const int c_UILayer = 5;
 
 	public static void Build()
 	{
@@ -36,6 +37,7 @@ public static class GameScene
 		CameraController cameras = world.gameObject.AddComponent<CameraController>();
 		cameras.m_Camera = world;
 		cameras.m_Atmosphere = Add<MeshRenderer>("Atmosphere", null).gameObject;
+		cameras.m_KeyboardSpeed = -0.02f;	// a step a frame toward m_MinZoom, the nearest, while ZoomIn is held
 		BackgroundController background = Add<BackgroundController>("Background", world.transform);
 		background.m_GradientRender = Add<MeshRenderer>("Gradient", background.transform);
 
@@ -44,7 +46,8 @@ public static class GameScene
 		audio.m_Entries = new List<AudioEntry>();
 		foreach (FieldInfo f in typeof(AudioController).GetFields())
 			if (f.Name.StartsWith("e_"))
-				audio.m_Entries.Add(new AudioEntry { m_ID = (string)f.GetValue(null), m_AudioList = new List<AudioClip> { Resources.Load<AudioClip>("Audio/" + f.GetValue(null)) } });
+				audio.m_Entries.Add(new AudioEntry { m_ID = (string)f.GetValue(null), m_AudioList = new List<AudioClip> { Resources.Load<AudioClip>("Audio/" + f.GetValue(null)) },
+					m_MinPitch = 1, m_MaxPitch = 1 });
 		MusicController music = Add<MusicController>("MusicController", null);
 		foreach (FieldInfo f in typeof(MusicController).GetFields())
 			if (f.FieldType == typeof(AudioClip))
@@ -55,15 +58,18 @@ public static class GameScene
 		Add<FishController>("FishController", null);
 		Add<EffectsController>("EffectsController", null).m_Entries = new List<VisualEntry>();
 
-		// NGUI's UI Root and its camera: one unit is a screen pixel from the centre; apart from the world so rays don't meet.
+		// NGUI's UI Root at the world origin, at its pixel scale (a local unit is a screen pixel from the centre), on the
+		// UI layer: its camera sees and casts rays at that layer only, and the world camera leaves it out.
 		Transform uiRoot = Add<Transform>("UI Root", null);
-		uiRoot.position = new Vector3(10000, 0, 0);
+		uiRoot.localScale = Vector3.one * (2f / Screen.height);
 		Camera ui = Add<Camera>("Camera", uiRoot);
 		ui.orthographic = true;
-		ui.orthographicSize = Screen.height / 2;
-		ui.nearClipPlane = -3600;	// NGUI's -10 at the root's pixel scale (2/720): rays start outside the widgets' colliders
+		ui.orthographicSize = 1;
+		ui.nearClipPlane = -10;
 		ui.farClipPlane = 10;
 		ui.depth = 1;
+		ui.cullingMask = 1 << c_UILayer;
+		world.cullingMask = ~ui.cullingMask;
 		ui.gameObject.AddComponent<UICamera>();
 		Transform root = ui.transform;
 
@@ -87,6 +93,7 @@ public static class GameScene
 		Panel<Panel_MenuPause>(root).gameObject.SetActive(false);
 		Panel<Panel_Notifications>(root);
 
+		Utils.SetLayerRecursively(uiRoot, c_UILayer, -1);
 		foreach (GameObject g in s_Roots)
 			g.SetActive(true);
 	}

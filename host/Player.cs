@@ -24,6 +24,7 @@ public static class Player
 				Console.WriteLine("> " + line.Trim());
 			Console.Write(Run(line));
 		}
+		Application.Quit();	// the player's end, whatever ended the input: the Unity player writes PlayerPrefs as it quits
 	}
 
 	// Runs one command and returns what it printed.
@@ -40,15 +41,24 @@ public static class Player
 					Frames(arg == "" ? 1 : int.Parse(arg));
 					break;
 				case "click":
-					GameObject target = Engine.GetRootGameObjects().SelectMany(g => g.GetComponentsInChildren<Transform>()).Select(t => t.gameObject)
-						.FirstOrDefault(g => (g.GetComponent<UIButton>() || g.GetComponent<UIToggle>() || g.GetComponent<UIInput>() || g.GetComponent<Collider>())
-							&& (Text(g) == arg || g.name == arg));
+					List<GameObject> found = Engine.GetRootGameObjects().SelectMany(g => g.GetComponentsInChildren<Transform>()).Select(t => t.gameObject)
+						.Where(g => (g.GetComponent<UIButton>() || g.GetComponent<UIToggle>() || g.GetComponent<UIInput>() || g.GetComponent<Collider>())
+							&& (Text(g) == arg || g.name == arg)).ToList();
+					GameObject target = found.FirstOrDefault(g => Under(g) == g) ?? found.FirstOrDefault();
 					if (!target)
 						o.WriteLine("no such button: " + arg);
+					else if (Under(target) != target)
+					{
+						Vector3 at = Pixel(target);
+						o.WriteLine(string.Format("{0} @{1:0},{2:0} is {3}", arg, at.x, at.y, Under(target) ? "under " + Under(target).name : "off-screen"));
+					}
 					else
 					{
-						UICamera.Click(target);
+						Engine.SetMousePosition(Pixel(target));
+						Engine.SetMouseButton(0, true);
 						Frames(1);
+						Engine.SetMouseButton(0, false);
+						Frames(2);
 					}
 					break;
 				case "key":
@@ -108,6 +118,24 @@ public static class Player
 			Engine.Frame();
 	}
 
+	// The screen pixel where the player points at g: its collider's centre, seen by the UI camera or the world's.
+	static Vector3 Pixel(GameObject g)
+	{
+		Collider c = g.GetComponent<Collider>();
+		Vector3 centre = c is BoxCollider ? ((BoxCollider)c).center : c is SphereCollider ? ((SphereCollider)c).center : Vector3.zero;
+		UICamera ui = g.GetComponentInParent<UICamera>();
+		return (ui ? ui.GetComponent<Camera>() : Camera.main).WorldToScreenPoint(g.transform.TransformPoint(centre));
+	}
+
+	// The object the mouse would meet at g's pixel, or null when that pixel is off-screen.
+	static GameObject Under(GameObject g)
+	{
+		Vector3 at = Pixel(g);
+		if (at.x < 0 || at.y < 0 || at.x >= Screen.width || at.y >= Screen.height || at.z < 0)
+			return null;
+		return UICamera.Raycast(at) ? UICamera.lastHit.collider.gameObject : UICamera.fallThrough;
+	}
+
 	// What a control shows: its label's text, else its icon.
 	static string Text(GameObject g)
 	{
@@ -138,7 +166,7 @@ public static class Player
 		string line = null;
 		if (kind != null)
 		{
-			Vector3 s = UICamera.mainCamera.WorldToScreenPoint(t.position);
+			Vector3 s = Pixel(g);
 			line = string.Format("{0} @{1:0},{2:0}", ("[" + kind + "] " + (bar ? "" : Text(g))).TrimEnd(), s.x, s.y);
 			shown.Add(g.GetComponentInChildren<UILabel>());
 		}

@@ -65,16 +65,6 @@ public class UICamera : MonoBehaviour
 			go.SendMessage(funcName, obj, SendMessageOptions.DontRequireReceiver);
 	}
 
-	// Host API (not NGUI's): what a left click on go sends, without moving the mouse.
-	public static void Click(GameObject go)
-	{
-		currentTouch = s_Mouse[0];
-		currentTouchID = -1;
-		currentTouch.current = go;
-		Hover(go);
-		ProcessTouch(true, true);
-	}
-
 	void Awake()
 	{
 		s_List.Add(this);
@@ -142,7 +132,7 @@ public class UICamera : MonoBehaviour
 
 	// The hit of the first camera (highest depth) that hits something: of its hits, the widget drawn on top, else the nearest.
 	// isOverUI: the hit is a 2-D UI camera's (orthographic).
-	static bool Raycast(Vector2 pos)
+	public static bool Raycast(Vector2 pos)
 	{
 		foreach (UICamera c in s_List)
 		{

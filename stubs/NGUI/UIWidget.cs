@@ -51,6 +51,14 @@ public class UIWidget : UIRect
 	public float alpha { get { return color.a; } set { color.a = value; } }
 	public Vector2 pivotOffset { get { int p = (int)m_Pivot; return new Vector2(p % 3 * 0.5f, 1f - p / 3 * 0.5f); } }
 
+	// NGUI moves a widget to the layer of the panel that draws it.
+	void Start()
+	{
+		UIPanel panel = GetComponentInParent<UIPanel>();
+		if (panel)
+			gameObject.layer = panel.gameObject.layer;
+	}
+
 	// No atlas: the size stays as set.
 	public void MakePixelPerfect()
 	{

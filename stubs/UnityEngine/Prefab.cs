@@ -1,8 +1,9 @@
 // Stand-in for Unity's prefab assets: reads the project's plain .prefab XML (DESIGN.md "Prefabs") into a GameObject
-// template. <GameObject name=".." active="false" layer="9" tag=".."> nests child GameObjects; any other element is a
-// component of that type whose attributes set its fields or properties: numbers, strings, bools, enums, "x,y,z"
-// vectors (a Quaternion also takes "x,y,z" Euler angles), "r,g,b[,a]" colours, references to objects of the prefab
-// by path from its root ("" or "." for the root; else the Resources asset of that path), lists separated by ';'.
+// template. <GameObject name=".." active="false" layer="9" tag=".."> nests child GameObjects (on their parent's layer
+// unless given); any other element is a component of that type whose attributes set its fields or properties: numbers,
+// strings, bools, enums, "x,y,z" vectors (a Quaternion also takes "x,y,z" Euler angles), "r,g,b[,a]" colours,
+// references to objects of the prefab by path from its root ("" or "." for the root; else the Resources asset of that
+// path), lists separated by ';'.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -39,7 +40,7 @@ namespace UnityEngine
 			var g = new GameObject(e.GetAttribute("name"));
 			g.transform.SetParent(parent, false);
 			g.m_ActiveSelf = e.GetAttribute("active") != "false";
-			if (e.HasAttribute("layer")) g.layer = int.Parse(e.GetAttribute("layer"));
+			g.layer = e.HasAttribute("layer") ? int.Parse(e.GetAttribute("layer")) : parent ? parent.gameObject.layer : 0;
 			if (e.HasAttribute("tag")) g.tag = e.GetAttribute("tag");
 			foreach (var c in e.ChildNodes.OfType<XmlElement>())
 			{

@@ -117,6 +117,28 @@ public class BuildingTests
 		Assert.Equal("BUILD DELIVER", string.Join(" ", done.OrderBy(t => t)));
 	}
 
+	// The build menu refuses a building whose research isn't complete, or whose population isn't reached, its tooltip
+	// saying why, and offers it once that research completes.
+	[Fact]
+	public void ABuildingIsOfferedOnceItsResearchCompletes()
+	{
+		World();
+		Pick("House", "Hospital");
+		Player.Run("frames 20");
+		Assert.Contains("Required population: 10", Player.Run("ui"));
+		Assert.False(Building.GetPlacementBuilding());
+
+		Pick("Farming", "Fish");
+		Player.Run("frames 20");
+		Assert.Contains("Research required", Player.Run("ui"));
+		Assert.False(Building.GetPlacementBuilding());
+
+		StartTests.Research("Boat");
+		Pick("Farming", "Fish");
+		Player.Run("frames 1");
+		Assert.IsType<Boat>(Building.GetPlacementBuilding());
+	}
+
 	[Fact]
 	public void AHouseCannotBePlacedOnTheSea()
 	{

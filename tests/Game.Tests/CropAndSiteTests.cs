@@ -207,6 +207,7 @@ public class CropAndSiteTests
 	public void BoatOnTheWaterFishesFood()
 	{
 		PlanetManager pm = NewGame();
+		StartTests.Research("Boat");
 		Building boat = PlaceBuilt<Boat>(pm, "Farming", "Fish", false);
 		RunUntil(() => boat.m_YieldTally.CountToday(Resource.FOOD) > 0, 1500);
 
@@ -270,11 +271,12 @@ public class CropAndSiteTests
 	public void WindmillsWorkerMakesEnergy()
 	{
 		PlanetManager pm = NewGame();
+		StartTests.Research("Windmill");
 		Windmill windmill = PlaceBuilt<Windmill>(pm, "Office", "Windmill");
 		RunUntil(() => windmill.m_YieldTally.CountToday(Resource.ENERGY) > 0, 1500);
 
 		Assert.Equal(Profession.GENERATOR, windmill.m_Workers[0].m_Profession);
-		Assert.Matches(@"Yield This Year:[\s\S]*ENERGY\s+2\s", Info(windmill));
+		Assert.Matches(@"Yield This Year:[\s\S]*ENERGY\s+3\s", Info(windmill));	// its recipe's 2 and the 1 that Turbines adds
 	}
 
 	[Fact]

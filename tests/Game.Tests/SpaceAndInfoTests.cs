@@ -146,6 +146,15 @@ public class SpaceAndInfoTests
 			Assert.Equal(home, trader.m_Planet);
 			Assert.Equal(1, PlayerPrefs.GetInt(SocialController.c_Cheevo_OSS));
 			Assert.Single(Regex.Matches(log.ToString(), "Achievement: " + SocialController.c_Cheevo_OSS));	// given every frame, recorded once
+			// The trade ship starts the trade route of the 7th mission, reached by the game's developer switch that completes
+			// the missions before it, one a frame.
+			MissionController missions = GameObject.Find("MissionController").GetComponent<MissionController>();
+			while (MissionController.GetCurrentMission().m_DescriptionLocTag != "Mission 7 Title - Grow Civilization")
+			{
+				missions.m_DebugCompleteMission = true;
+				Player.Run("frames 1");
+			}
+			Assert.True(MissionController.IsObjectiveComplete(2));
 		}
 		finally
 		{

@@ -41,6 +41,31 @@ public class StartTests
 		return GameController.GetActivePlanet();
 	}
 
+	// A click of the mouse on the last control that the ui shows with that text: a sub-menu's or a panel's, where the
+	// HUD's bar shows the same.
+	internal static void ClickLast(string text)
+	{
+		Match m = Regex.Matches(Player.Run("ui"), @"\] " + Regex.Escape(text) + @" @(-?\d+),(-?\d+)").Cast<Match>().Last();
+		Player.Run("mouse " + m.Groups[1] + " " + m.Groups[2]);
+		Player.Run("press 0");
+		Player.Run("release 0");
+	}
+
+	// The research that unlocks the building, and those before it in its line, each chosen in the Menus' Research panel
+	// and completed by the points of a Lab's work.
+	internal static void Research(string building)
+	{
+		ResearchData research = Data.GetResearchThatUnlocksBuilding(Data.GetBuilding(building));
+		Player.Run("click MenuList");
+		Player.Run("click School");
+		while (!GameController.IsResearchComplete(research))
+		{
+			ClickLast(new[] { "Fish", "Factory", "Farming", "School" }[(int)research.m_Type]);
+			GameController.MakeProgressOnResearch((int)GameController.GetCurrentResearch().m_ResearchRequired);
+		}
+		ClickLast("WhiteSquare");
+	}
+
 	// The ui's controls, without their screen positions.
 	internal static string[] Controls()
 	{

@@ -3,7 +3,7 @@ using UnityEngine;
 public static class UIWidgetExtensions
 {
     // Sizes the background to the widgets under children plus the border (in total, not per side)
-    // and moves the children so that they sit centred on it.
+    // and moves children, the background's child (or the background's own children), so that they sit centred on it.
     public static void CenterChildren(this UIWidget background, Transform children, float borderW, float borderH, bool includeInactive = false)
     {
         Matrix4x4 to_background = background.transform.worldToLocalMatrix;
@@ -34,6 +34,11 @@ public static class UIWidgetExtensions
         Vector2 bg_pivot = background.pivotOffset;
         Vector3 shift = new Vector3((0.5f - bg_pivot.x) * background.width - (x_min + x_max) * 0.5f,
                                     (0.5f - bg_pivot.y) * background.height - (y_min + y_max) * 0.5f, 0.0f);
+        if (children != background.transform)
+        {
+            children.localPosition += shift;
+            return;
+        }
         for (int i = 0; i < children.childCount; ++i)
         {
             children.GetChild(i).localPosition += shift;

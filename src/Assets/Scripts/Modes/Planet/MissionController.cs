@@ -123,7 +123,7 @@ public class MissionController: MonoBehaviour
                         break;
                     case ObjectiveType.TRADE:
                         int trade_routes = GameController.GetNumTradeRoutes();
-                        objective.m_Progress = trade_routes > 1 ? 1.0f : 0.0f;
+                        objective.m_Progress = trade_routes > 0 ? 1.0f : 0.0f;
                         break;
                 }
             }
