@@ -36,7 +36,7 @@ public abstract class UIRect : MonoBehaviour
 
 public class UIWidget : UIRect
 {
-	public enum Pivot { TopLeft, Top, TopRight, Left, Center, Right, BottomLeft, Bottom, BottomRight }
+	public enum Pivot { TopLeft, Top, Left = 3, Center, Right, Bottom = 7, BottomRight }
 
 	public Color color = Color.white;
 	public int depth;

@@ -8,7 +8,6 @@ namespace UnityEngine
 	{
 		public static string productName => "Peabs";
 		public static bool isEditor => false;
-		public static bool isPlaying => true;
 		public static int targetFrameRate { get; set; } = -1;
 		public static string dataPath => Path.GetDirectoryName(typeof(Application).Assembly.Location);	// the build's folder, whoever hosts it
 		public static string persistentDataPath => Environment.GetEnvironmentVariable("PERSISTENT_DATA_PATH") is string p && p != ""

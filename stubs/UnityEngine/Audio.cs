@@ -1,5 +1,5 @@
 // Stand-in for Unity's audio: nothing is played; sources keep their values. A blank clip lasts no time, so a
-// source plays on only while looping, until stopped.
+// source plays on only while looping.
 namespace UnityEngine
 {
 	public class AudioClip : Object { }
@@ -14,6 +14,5 @@ namespace UnityEngine
 		bool m_Playing;
 		public bool isPlaying => m_Playing && loop;
 		public void Play() => m_Playing = true;
-		public void Stop() => m_Playing = false;
 	}
 }

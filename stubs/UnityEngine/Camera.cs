@@ -5,13 +5,13 @@ namespace UnityEngine
 {
 	public class Camera : Behaviour
 	{
-		public float fieldOfView { get; set; } = 60;
+		public float fieldOfView { get; } = 60;
 		public float nearClipPlane { get; set; } = 0.3f;
 		public float farClipPlane { get; set; } = 1000;
 		public bool orthographic { get; set; }
 		public float orthographicSize { get; set; } = 5;
 		public float depth { get; set; }
-		public int cullingMask { get; set; } = -1;
+		public int cullingMask { get; } = -1;
 		public float aspect => (float)Screen.width / Screen.height;
 
 		public static Camera main
@@ -50,7 +50,6 @@ namespace UnityEngine
 		}
 
 		public Vector3 WorldToScreenPoint(Vector3 p) => Scale(WorldToViewportPoint(p), Screen.width, Screen.height);
-		public Vector3 ScreenToWorldPoint(Vector3 s) => ViewportToWorldPoint(Scale(s, 1f / Screen.width, 1f / Screen.height));
 		public Ray ScreenPointToRay(Vector3 s) => ViewportPointToRay(Scale(s, 1f / Screen.width, 1f / Screen.height));
 		static Vector3 Scale(Vector3 v, float x, float y) => new Vector3(v.x * x, v.y * y, v.z);
 	}

@@ -38,9 +38,6 @@ namespace UnityEngine
 		public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 		public Component AddComponent(Type type)
 		{
-			foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
-				foreach (var t in new[] { r.m_Type0, r.m_Type1, r.m_Type2 })
-					if (t != null && GetComponent(t) == null) AddComponent(t);
 			Component.s_Owner = this;
 			var c = (Component)Activator.CreateInstance(type, true);
 			m_Components.Add(c);
@@ -51,7 +48,7 @@ namespace UnityEngine
 		public T GetComponent<T>() { foreach (var c in m_Components) if (c is T t) return t; return default(T); }
 		public Component GetComponent(Type type) => m_Components.Find(type.IsInstanceOfType);
 
-		public T GetComponentInChildren<T>(bool includeInactive = false) { var a = GetComponentsInChildren<T>(includeInactive); return a.Length > 0 ? a[0] : default(T); }
+		public T GetComponentInChildren<T>() { var a = GetComponentsInChildren<T>(); return a.Length > 0 ? a[0] : default(T); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false)
 		{
 			var l = new List<T>();
@@ -65,10 +62,10 @@ namespace UnityEngine
 			foreach (var child in g.m_Transform.m_Children) Collect(child.gameObject, all, l);
 		}
 
-		public T GetComponentInParent<T>(bool includeInactive = false)
+		public T GetComponentInParent<T>()
 		{
 			for (var t = m_Transform; t != null; t = t.parent)
-				if (includeInactive || t.gameObject.ActiveChain) { var c = t.gameObject.GetComponent<T>(); if (c != null) return c; }
+				if (t.gameObject.ActiveChain) { var c = t.gameObject.GetComponent<T>(); if (c != null) return c; }
 			return default(T);
 		}
 
@@ -77,17 +74,17 @@ namespace UnityEngine
 		{
 			Check(Deliver(methodName, value), methodName, options);
 		}
-		public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
+		public void SendMessageUpwards(string methodName, object value, SendMessageOptions options)
 		{
 			bool any = false;
 			for (var t = m_Transform; t != null; t = t.parent) any |= t.gameObject.Deliver(methodName, value);
 			Check(any, methodName, options);
 		}
-		public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
+		public void BroadcastMessage(string methodName, object value = null)
 		{
 			bool any = false;
 			foreach (var g in GetComponentsInChildren<Transform>()) any |= g.gameObject.Deliver(methodName, value);
-			Check(any, methodName, options);
+			Check(any, methodName, SendMessageOptions.RequireReceiver);
 		}
 		static void Check(bool any, string methodName, SendMessageOptions options)
 		{

@@ -12,7 +12,6 @@ namespace UnityEngine
 		public static bool GetKey(KeyCode key) => s_Held.Contains(key);
 		public static bool GetKeyDown(KeyCode key) => s_Down.Contains(key);
 		public static bool GetKeyUp(KeyCode key) => s_Up.Contains(key);
-		public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
 		public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
 		public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
 		public static float GetAxis(string axisName) => axisName == "Mouse ScrollWheel" ? s_Scroll : 0;

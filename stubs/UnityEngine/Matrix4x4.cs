@@ -29,8 +29,6 @@ namespace UnityEngine
 			}
 		}
 
-		public static Matrix4x4 identity => new Matrix4x4 { m00 = 1, m11 = 1, m22 = 1, m33 = 1 };
-
 		public static Matrix4x4 TRS(Vector3 p, Quaternion q, Vector3 s)
 		{
 			Vector3 r = q * Vector3.right * s.x, u = q * Vector3.up * s.y, f = q * Vector3.forward * s.z;
@@ -57,11 +55,6 @@ namespace UnityEngine
 
 		public Vector3 MultiplyVector(Vector3 v) => new Vector3(
 			m00 * v.x + m01 * v.y + m02 * v.z, m10 * v.x + m11 * v.y + m12 * v.z, m20 * v.x + m21 * v.y + m22 * v.z);
-
-		public Matrix4x4 transpose
-		{
-			get { var m = new Matrix4x4(); for (int i = 0; i < 16; i++) m[i % 4, i / 4] = this[i / 4, i % 4]; return m; }
-		}
 
 		public Matrix4x4 inverse
 		{

@@ -48,7 +48,7 @@ namespace UnityEngine
 	public class MeshFilter : Component
 	{
 		Mesh m_Mesh;
-		public Mesh sharedMesh { get => m_Mesh; set => m_Mesh = value; }
+		public Mesh sharedMesh => m_Mesh;
 		public Mesh mesh { get => m_Mesh ?? (m_Mesh = new Mesh()); set => m_Mesh = value; }
 	}
 }

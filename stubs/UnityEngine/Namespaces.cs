@@ -1,14 +1,6 @@
-// Stand-in for the other Unity namespaces src imports: UnityEngine.Profiling (samples do nothing), UnityEngine.Audio,
+// Stand-in for the other Unity namespaces src imports: UnityEngine.Profiling, UnityEngine.Audio,
 // UnityEngine.Rendering, UnityEngine.Assertions, UnityEditor, and Standard Assets' image effects (they keep their values).
-namespace UnityEngine.Profiling
-{
-	public static class Profiler
-	{
-		public static void BeginSample(string name) { }
-		public static void EndSample() { }
-	}
-}
-
+namespace UnityEngine.Profiling { class Namespace { } }
 namespace UnityEngine.Audio { class Namespace { } }
 namespace UnityEngine.Rendering { class Namespace { } }
 namespace UnityEngine.Assertions { class Namespace { } }

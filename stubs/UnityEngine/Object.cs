@@ -22,10 +22,8 @@ namespace UnityEngine
 
 		public static void Destroy(Object obj) { if (obj) Engine.s_Pending.Add(obj); }
 		public static void DestroyImmediate(Object obj) => Engine.Kill(obj);
-		public static void DontDestroyOnLoad(Object obj) { }
 
 		public static Object Instantiate(Object original) => Instantiate(original, null);
-		public static T Instantiate<T>(T original) where T : Object => (T)Instantiate((Object)original, null);
 		public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Instantiate((Object)original, parent);
 
 		// Clones the GameObject tree (components built by their constructors, then their serialized fields copied,

@@ -9,18 +9,16 @@ namespace UnityEngine
 {
 	public static class Physics
 	{
-		public const int DefaultRaycastLayers = -5;
-
-		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
+		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask)
 			=> Cast(ray, 0, maxDistance, layerMask, out hitInfo);
-		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
+		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask)
 			=> Cast(new Ray(origin, direction), 0, maxDistance, layerMask, out hitInfo);
-		public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hitInfo, int layerMask = DefaultRaycastLayers)
+		public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hitInfo, int layerMask)
 			=> Cast(new Ray(start, end - start), 0, (end - start).magnitude, layerMask, out hitInfo);
-		public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
+		public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask)
 			=> Cast(new Ray(origin, direction), radius, maxDistance, layerMask, out hitInfo);
 
-		public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
+		public static RaycastHit[] RaycastAll(Ray ray, float maxDistance, int layerMask)
 			=> Hits(ray, 0, maxDistance, layerMask).ToArray();
 
 		static bool Cast(Ray ray, float radius, float max, int mask, out RaycastHit hit)
@@ -63,7 +61,7 @@ namespace UnityEngine
 
 	public class Collider : Component
 	{
-		public bool enabled { get; set; } = true;
+		public bool enabled { get; } = true;
 		internal virtual bool Hit(Ray ray, float radius, out RaycastHit hit) { hit = default(RaycastHit); return false; }
 
 		// world normal of a local-space normal
@@ -76,7 +74,7 @@ namespace UnityEngine
 
 	public class SphereCollider : Collider
 	{
-		public Vector3 center { get; set; }
+		public Vector3 center { get; }
 		public float radius { get; set; } = 0.5f;
 
 		internal override bool Hit(Ray ray, float r, out RaycastHit hit)
@@ -147,7 +145,7 @@ namespace UnityEngine
 				Vector3 q = o - a, qx = Vector3.Cross(q, e1);
 				if ((u = Vector3.Dot(q, p) / det) < 0 || u > 1 || (w = Vector3.Dot(d, qx) / det) < 0 || u + w > 1 || (t = Vector3.Dot(e2, qx) / det) < 0 || t >= best) continue;
 				best = t;
-				hit = new RaycastHit { distance = t, normal = WorldNormal(n.normalized), point = ray.GetPoint(t), triangleIndex = i / 3 };
+				hit = new RaycastHit { distance = t, normal = WorldNormal(n.normalized), point = ray.GetPoint(t) };
 			}
 			return best < float.PositiveInfinity;
 		}
@@ -156,11 +154,10 @@ namespace UnityEngine
 	public class Rigidbody : Component
 	{
 		public Vector3 velocity { get; set; }
-		Vector3 m_AngularVelocity;
 		public bool isKinematic { get; set; }
 		public bool detectCollisions { get; set; } = true;
 		public void AddForce(Vector3 force) => velocity += force * Time.fixedDeltaTime;
-		public void AddTorque(Vector3 torque) => m_AngularVelocity += torque * Time.fixedDeltaTime;
+		public void AddTorque(Vector3 torque) { }
 	}
 
 	public struct LayerMask

@@ -8,14 +8,12 @@ namespace UnityEngine
 		public static float deltaTime { get; internal set; }
 		public static float unscaledDeltaTime { get; private set; }
 		public static float time { get; private set; }
-		static float unscaledTime;
 		public static int frameCount { get; private set; }
 
 		internal static void Advance(float dt)
 		{
 			unscaledDeltaTime = dt;
 			deltaTime = dt * timeScale;
-			unscaledTime += dt;
 			time += deltaTime;
 			frameCount++;
 		}
@@ -24,7 +22,7 @@ namespace UnityEngine
 		{
 			timeScale = 1;
 			fixedDeltaTime = 0.02f;
-			deltaTime = unscaledDeltaTime = time = unscaledTime = 0;
+			deltaTime = unscaledDeltaTime = time = 0;
 			frameCount = 0;
 		}
 	}
