@@ -1,4 +1,4 @@
-// Stand-in for Unity's prefab assets: reads the project's plain .prefab XML (DESIGN.md "Prefabs") into a GameObject
+// Stand-in for Unity's prefab assets: reads the project's plain .prefab XML into a GameObject
 // template. <GameObject name=".." active="false" layer="9" tag=".."> nests child GameObjects; any other element is a
 // component of that type whose attributes set its fields or properties: numbers, strings, bools, enums, "x,y,z"
 // vectors (a Quaternion also takes "x,y,z" Euler angles), "r,g,b[,a]" colours, references to objects of the prefab
