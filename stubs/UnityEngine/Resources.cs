@@ -1,6 +1,8 @@
 // Stand-in for Unity's Resources and TextAsset: files under "Resources" beside the build, found case-insensitively
-// as Unity does. Text files are TextAssets (null when missing); .prefab files are GameObject templates (see Prefab.cs);
-// art with no file is a blank placeholder of the asked type.
+// as Unity does. Text files are TextAssets; .prefab files are GameObject templates (see Prefab.cs). Art with no file,
+// that is any path under Models/, Materials/, PlanetMaterials/, Textures/, VFX/, Audio/ or Music/, is a blank
+// placeholder of the asked type (asked for a component, an empty GameObject carrying it); anything else with no file
+// is null, as in Unity.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -21,6 +23,7 @@ namespace UnityEngine
 		static readonly Dictionary<string, Object> s_Loaded = new Dictionary<string, Object>(StringComparer.OrdinalIgnoreCase);
 		static readonly Dictionary<string, GameObject> s_Prefabs = new Dictionary<string, GameObject>();
 		static readonly string[] s_TextExtensions = { ".xml", ".txt", ".bytes", ".json", ".csv" };
+		static readonly string[] s_ArtFolders = { "Models/", "Materials/", "PlanetMaterials/", "Textures/", "VFX/", "Audio/", "Music/" };
 
 		public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
 		public static Object Load(string path) => Load(path, typeof(Object));
@@ -52,7 +55,7 @@ namespace UnityEngine
 				}
 				return s_Loaded[key] = type.IsAssignableFrom(typeof(TextAsset)) ? new TextAsset { name = name, bytes = File.ReadAllBytes(file) } : null;
 			}
-			if (type == typeof(TextAsset)) return null;
+			if (!Array.Exists(s_ArtFolders, f => path.StartsWith(f, StringComparison.OrdinalIgnoreCase))) return null;
 			Engine.s_Loading++;
 			try
 			{

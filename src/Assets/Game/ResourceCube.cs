@@ -49,7 +49,6 @@ public class ResourceCube : MonoBehaviour
         new_rc.transform.localPosition = position;
         new_rc.transform.localRotation = quat;
         new_rc.m_ResourceCount = rc;
-        new_rc.m_Planet = planet;
         new_rc.SetColorForResource(rc.m_Resource);
 
         planet.RegisterResourceCube(new_rc);

@@ -92,7 +92,7 @@ public class CoreButtonSet : MonoBehaviour
 
 		if( m_IsSubMenu )	// Sub menus have a bit extra, notably a back button
 		{
-			m_Connector = Utils.LoadPrefab< UISprite >( "UI/CoreButtonSet/Connector", transform );
+			m_Connector = Utils.LoadPrefab< UISprite >( "UI/CorebuttonSet/Connector", transform );
 			UIButton back = Utils.LoadPrefab< UIButton >( "UI/CoreButtonSet/ButtonClose", m_Children.transform );
 			back.onClick.Add( new EventDelegate( this, "OnClose" ) );
 			m_Buttons.Add( back );
@@ -501,7 +501,7 @@ public class CoreButtonSet : MonoBehaviour
 	void Update()
 	{
 		TweakGroup group = Tweak.GetGroup( "CoreButtonSet" );
-		group.Listen( gameObject, "Layout" );
+		group.Listen( gameObject, "OnTweaked" );
 
 		if( m_IsSubMenu && ( m_IntroParam < 1.0f ) )
 		{
