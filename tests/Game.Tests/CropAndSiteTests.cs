@@ -243,6 +243,8 @@ public class CropAndSiteTests
 		Dump dump = PlaceBuilt<Dump>(pm, "Factory", "Worker");
 		Building ship = pm.GetBuildings().OfType<Ship>().First();
 		ship.m_Inventory.Add(Resource.TRASH, 10);	// as a foundry's trash is stored
+		Assert.Matches(@"TRASH\s+10\s", Info(ship));	// the crashed ship's storage panel
+		StartTests.ClickLast("WhiteSquare");
 		int most = 0;
 		RunUntil(() => (most = Math.Max(most, dump.m_Inventory.GetCountForType(Resource.TRASH))) > dump.m_Inventory.GetCountForType(Resource.TRASH), 1500);
 

@@ -199,6 +199,11 @@ public class LifeTests
 		for (int i = 0; i < 4; ++i)
 			Player.Run("scroll 0.05");
 		Assert.True(distance() > far);
+		far = distance();
+		Player.Run("key Plus");
+		Assert.InRange(far - distance(), 0.01f, 0.5f);	// a step nearer
+		Player.Run("key Minus");
+		Assert.Equal(far, distance(), 3);
 		Vector3 centre = onScreen();
 		Player.Run("mouse 640 360");
 		Player.Run("press 1");

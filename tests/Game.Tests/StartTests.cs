@@ -72,6 +72,18 @@ public class StartTests
 		return Player.Run("ui").Split('\n').Where(l => l.StartsWith("[")).Select(l => Regex.Replace(l, @" @-?\d+,-?\d+\s*$", "")).ToArray();
 	}
 
+	// Typed input that ends, with no Exit of the game's, ends the run as the player quits it: its stats are kept.
+	[Fact]
+	public void TheEndOfTheInputKeepsTheRunsStats()
+	{
+		string commands = Path.GetTempFileName();
+		File.WriteAllLines(commands, new[] { "click New Game", "frames 3000", "click Go", "frames 100" });
+		Start();
+		Player.Main(new[] { commands });
+		GameScene.Build();
+		Assert.Equal(7f, UnityEngine.PlayerPrefs.GetFloat(SocialController.c_Stat_LargestPop));
+	}
+
 	[Fact]
 	public void NewGameThenGoLeavesTheFrontEndForTheWorldAndItsHud()
 	{
