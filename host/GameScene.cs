@@ -4,7 +4,7 @@ using System.Reflection;
 using UnityEngine;
 using Object = UnityEngine.Object;
 
-// The Unity scene, built in code (jobs.md 1.2): the controllers, the world and UI cameras and the scene-placed UI,
+// The Unity scene, built in code: the controllers, the world and UI cameras and the scene-placed UI,
 // with the fields the scene set. The host and the tests start the game through Build.
 public static class GameScene
 {

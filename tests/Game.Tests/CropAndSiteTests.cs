@@ -1,79 +1,25 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
+using static StartTests;
 
 public class CropAndSiteTests
 {
 	// A new game on a fixed seed, starting that many seasons after spring, run at x5 until the Peabs stand on the home world.
 	static PlanetManager NewGame(int seasons = 0)
 	{
-		StartTests.Start();
-		Player.Run("click New Game");
-		Match seed = Regex.Match(Player.Run("ui"), @"\[input\] \d+ @(\d+),(\d+)");
-		Player.Run("mouse " + seed.Groups[1] + " " + seed.Groups[2]);
-		Player.Run("press 0");
-		Player.Run("release 0");
-		Player.Run("type 4242");
-		for (int i = 0; i < seasons; i++)
-			Player.Run("click ArrowRight");
-		PlanetManager pm = StartTests.Go();
+		PlanetManager pm = StartTests.NewGame("4242", Enumerable.Repeat("ArrowRight 0", seasons).ToArray());
 		Player.Run("key Alpha3");
 		FaceShip(pm);
 		return pm;
 	}
 
-	static void RunUntil(Func<bool> done, int frames)
+	// A building from the HUD on the free land (or sea) nearest that point (the ship), with room around it.
+	static T Place<T>(PlanetManager pm, string menu, string button, bool land = true, Vector3? near = null, bool instantly = false) where T : Building
 	{
-		for (int i = 0; i < frames && !done(); i += 10)
-			Player.Run("frames 10");
-	}
-
-	// Clicks with the mouse the last button showing that icon or text (a sub-menu's, when the HUD bar shows the same icon).
-	static void ClickLast(string text)
-	{
-		Match m = Regex.Matches(Player.Run("ui"), @"\[button\] " + Regex.Escape(text) + @" @(\d+),(\d+)").Cast<Match>().Last();
-		Click(new Vector3(float.Parse(m.Groups[1].Value), float.Parse(m.Groups[2].Value)));
-	}
-
-	static void Click(Vector3 screen)
-	{
-		Player.Run(string.Format("mouse {0:0} {1:0}", screen.x, screen.y));
-		Player.Run("press 0");
-		Player.Run("release 0");
-	}
-
-	// The screen point of a planet point, if the camera sees it there, facing it, on the given layer (9 ground, 11 ocean).
-	static Vector3? Seen(PlanetManager pm, Vector3 local, int layer)
-	{
-		Vector3 world = pm.transform.TransformPoint(local), s = Camera.main.WorldToScreenPoint(world);
-		RaycastHit hit;
-		return s.x > 20 && s.x < 1260 && s.y > 150 && s.y < 700 && Vector3.Dot((world - pm.transform.position).normalized, (Camera.main.transform.position - world).normalized) > 0.5f && Physics.Raycast(Camera.main.ScreenPointToRay(s), out hit, 100f, 2560) && hit.collider.gameObject.layer == layer && Vector3.Distance(hit.point, world) < 0.05f ? s : (Vector3?)null;
-	}
-
-	// Builds from the HUD as the player does: menu, sub-menu button, then a click on free land (or water) near the ship,
-	// trying the next spot while the game refuses the place.
-	static T Place<T>(PlanetManager pm, string menu, string button, bool land = true, float room = 0.35f, Vector3? near = null) where T : Building
-	{
-		Surface surface = land ? pm.m_SurfaceGround : pm.m_SurfaceOcean;
-		Vector3 ship = Landing(pm);
-		List<Vector3> others = pm.GetBuildings().Where(b => !(b is Ship) && !(b is CommandBuilding)).Select(b => b.transform.localPosition).ToList();
-		foreach (Vector3? spot in surface.GetFaces(land ? Surface.c_GetFacesForLandBuilding : Surface.c_GetFacesForWaterBuilding)
-			.Where(f => Vector3.Distance(f.m_Centroid, ship) > 0.15f && !others.Exists(o => Vector3.Distance(o, f.m_Centroid) < room))
-			.OrderBy(f => Vector3.Distance(f.m_Centroid, near ?? ship)).Select(f => Seen(pm, f.m_Centroid, land ? 9 : 11)).Where(s => s != null).Take(20))
-		{
-			int count = pm.GetBuildings().Count;
-			Player.Run("click " + menu);
-			ClickLast(button);
-			Click(spot.Value);
-			Player.Run("frames 20");	// the camera's tap settles
-			if (pm.GetBuildings().Count > count)
-				return pm.GetBuildings().OfType<T>().Last();
-		}
-		return null;
+		return StartTests.Place<T>(pm, menu, button, () => Spots(pm, land, near ?? Landing(pm), 0.35f), instantly);
 	}
 
 	// Turns the planet with the rotate keys until the landing site faces the camera, as a player looks for it.
@@ -89,32 +35,13 @@ public class CropAndSiteTests
 		return pm.GetBuildings().OfType<Ship>().First().transform.localPosition;
 	}
 
-	// The trees the camera sees, nearest that point first.
-	static IEnumerable<WorldObject> Trees(PlanetManager pm, Vector3 near)
-	{
-		return pm.GetWorldObjects().Where(w => w.m_Data.MainResource() == Resource.WOOD && Seen(pm, w.transform.localPosition, 9) != null)
-			.OrderBy(w => Vector3.Distance(w.transform.localPosition, near));
-	}
-
 	// Commands/Wood on the thickest wood of the trees nearest that point: the Peabs fell the trees around it and store the wood.
-	// The next tree is tried while the game refuses the place; none nearer the ship than that point, so that the wood is
-	// stored there when a storage stands there.
+	// None nearer the ship than that point, so that the wood is stored there when a storage stands there.
 	static void GatherWood(PlanetManager pm, Vector3 near)
 	{
-		int count = pm.GetBuildings().Count;
-		foreach (Vector3 wood in Trees(pm, near).Take(8).Select(t => t.transform.localPosition).Where(t => Vector3.Distance(t, near) <= Vector3.Distance(t, Landing(pm)))
-			.OrderByDescending(t => pm.GetWorldObjects().Count(w => w.m_Data.MainResource() == Resource.WOOD && Vector3.Distance(w.transform.localPosition, t) < 0.2f)).ToList())
-		{
-			Vector3? at = Seen(pm, wood, 9);
-			if (at == null)
-				continue;
-			Player.Run("click Pin");
-			ClickLast("Forest");
-			Click(at.Value);
-			Player.Run("frames 20");
-			if (pm.GetBuildings().Count > count)
-				return;
-		}
+		StartTests.Place<CommandHarvest>(pm, "Pin", "Forest", () => Trees(pm, near).Take(8).Select(t => t.transform.localPosition).Where(t => Vector3.Distance(t, near) <= Vector3.Distance(t, Landing(pm)))
+			.OrderByDescending(t => pm.GetWorldObjects().Count(w => w.m_Data.MainResource() == Resource.WOOD && Vector3.Distance(w.transform.localPosition, t) < 0.2f))
+			.Select(t => Seen(pm, t, 9)).Where(v => v != null).Select(v => v.Value));
 	}
 
 	static List<FarmObject> Crops(PlanetManager pm)
@@ -161,25 +88,11 @@ public class CropAndSiteTests
 		Assert.Matches(@"Current crop maturity:\s*\[bar 0\.0*[1-9]", Info(farm));
 	}
 
-	// Construction done at once by the game's own developer switch, for what a building does once built.
-	static T PlaceBuilt<T>(PlanetManager pm, string menu, string button, bool land = true, Vector3? near = null) where T : Building
-	{
-		DebugController.InstantBuildings = true;
-		try
-		{
-			return Place<T>(pm, menu, button, land, near: near);
-		}
-		finally
-		{
-			DebugController.InstantBuildings = false;
-		}
-	}
-
 	[Fact]
 	public void NothingIsSownOutsideThePlantingSeason()
 	{
 		PlanetManager pm = NewGame(2);
-		Farm farm = PlaceBuilt<Farm>(pm, "Farming", "Grain");
+		Farm farm = Place<Farm>(pm, "Farming", "Grain", instantly: true);
 		Player.Run("frames 300");
 
 		Assert.Equal("Fall", GameController.GetSeasonName(GameController.GetSeasonValue()));
@@ -192,7 +105,7 @@ public class CropAndSiteTests
 	public void ForestSowsPinesOnlyOnEveryOtherSlot()
 	{
 		PlanetManager pm = NewGame();
-		Farm forest = PlaceBuilt<Farm>(pm, "Farming", "Forest");
+		Farm forest = Place<Farm>(pm, "Farming", "Forest", instantly: true);
 		RunUntil(() => Crops(pm).Count(c => c.m_VisualData != null) >= 3, 1000);
 
 		List<FarmObject> sown = Crops(pm).FindAll(c => c.m_VisualData != null);
@@ -207,8 +120,8 @@ public class CropAndSiteTests
 	public void BoatOnTheWaterFishesFood()
 	{
 		PlanetManager pm = NewGame();
-		StartTests.Research("Boat");
-		Building boat = PlaceBuilt<Boat>(pm, "Farming", "Fish", false);
+		Research("Boat");
+		Building boat = Place<Boat>(pm, "Farming", "Fish", false, instantly: true);
 		RunUntil(() => boat.m_YieldTally.CountToday(Resource.FOOD) > 0, 1500);
 
 		Assert.True(boat.m_YieldTally.CountToday(Resource.FOOD) > 0);
@@ -231,20 +144,15 @@ public class CropAndSiteTests
 		Assert.Contains("[bar 0.0", Info(storage));
 	}
 
-	static void ClosePanel()
-	{
-		ClickLast("WhiteSquare");
-	}
-
 	[Fact]
 	public void DumpTakesTheTrashOutOfStorageAndDisposesOfIt()
 	{
 		PlanetManager pm = NewGame();
-		Dump dump = PlaceBuilt<Dump>(pm, "Factory", "Worker");
+		Dump dump = Place<Dump>(pm, "Factory", "Worker", instantly: true);
 		Building ship = pm.GetBuildings().OfType<Ship>().First();
 		ship.m_Inventory.Add(Resource.TRASH, 10);	// as a foundry's trash is stored
 		Assert.Matches(@"TRASH\s+10\s", Info(ship));	// the crashed ship's storage panel
-		StartTests.ClickLast("WhiteSquare");
+		Click(Control("WhiteSquare", -1));
 		int most = 0;
 		RunUntil(() => (most = Math.Max(most, dump.m_Inventory.GetCountForType(Resource.TRASH))) > dump.m_Inventory.GetCountForType(Resource.TRASH), 1500);
 
@@ -259,7 +167,7 @@ public class CropAndSiteTests
 	{
 		PlanetManager pm = NewGame();
 		Vector3 wood = Trees(pm, Landing(pm)).First(t => Vector3.Distance(t.transform.localPosition, Landing(pm)) > 0.2f).transform.localPosition;
-		Cemetery cemetery = PlaceBuilt<Cemetery>(pm, "House", "tombstone", near: wood);
+		Cemetery cemetery = Place<Cemetery>(pm, "House", "tombstone", near: wood, instantly: true);
 		List<WorldObject> around = pm.GetWorldObjects().FindAll(w => Vector3.Distance(w.transform.localPosition, cemetery.transform.localPosition) < cemetery.m_Data.m_WorkingRadius);
 
 		Assert.NotEmpty(around);
@@ -273,8 +181,8 @@ public class CropAndSiteTests
 	public void WindmillsWorkerMakesEnergy()
 	{
 		PlanetManager pm = NewGame();
-		StartTests.Research("Windmill");
-		Windmill windmill = PlaceBuilt<Windmill>(pm, "Office", "Windmill");
+		Research("Windmill");
+		Windmill windmill = Place<Windmill>(pm, "Office", "Windmill", instantly: true);
 		RunUntil(() => windmill.m_YieldTally.CountToday(Resource.ENERGY) > 0, 1500);
 
 		Assert.Equal(Profession.GENERATOR, windmill.m_Workers[0].m_Profession);
@@ -285,7 +193,7 @@ public class CropAndSiteTests
 	public void ObservatoryShowsTheTimeUntilTheNextInvasion()
 	{
 		PlanetManager pm = NewGame();
-		Observatory observatory = PlaceBuilt<Observatory>(pm, "Office", "Office");
+		Observatory observatory = Place<Observatory>(pm, "Office", "Office", instantly: true);
 		Assert.Contains("Time until next invasion:", Info(observatory));
 		Player.Run("frames 300");
 
@@ -297,7 +205,7 @@ public class CropAndSiteTests
 	public void LaunchpadShowsTheShipBuiltOnIt()
 	{
 		PlanetManager pm = NewGame();
-		Launchpad launchpad = PlaceBuilt<Launchpad>(pm, "Factory", "Rocket");
+		Launchpad launchpad = Place<Launchpad>(pm, "Factory", "Rocket", instantly: true);
 		Assert.DoesNotContain("[button] WhiteSquare", Info(launchpad));
 		Ship ship = GameController.SpawnShipOnRoute(pm, GameController.GetPlanets().First(p => p != pm), Ship.Type.COLONIZATION);
 		Player.Run("frames 2");
@@ -311,7 +219,7 @@ public class CropAndSiteTests
 	{
 		PlanetManager pm = NewGame();
 		Assert.All(pm.GetPeabs(), p => Assert.Equal(0f, p.m_Education));
-		PlaceBuilt<School>(pm, "House", "School");
+		Place<School>(pm, "House", "School", instantly: true);
 		Player.Run("frames 300");
 
 		Assert.All(pm.GetPeabs(), p => Assert.Equal(!p.IsAdult(), p.m_Education > 0f));

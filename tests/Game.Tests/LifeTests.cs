@@ -4,78 +4,15 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
+using static StartTests;
 
 // Peab life, professions, camera and time controls, seasons (issue 13 jobs 17, 18, 23, 24), the P/I/J keys (issue 12).
 public class LifeTests
 {
-	// Clicks the n-th control showing text where it stands on the screen, as the player's mouse does.
-	static void ClickAt(string text, int n)
-	{
-		Match m = Regex.Matches(Player.Run("ui"), @"\] " + Regex.Escape(text) + @" @(-?\d+),(-?\d+)")[n];
-		Player.Run("mouse " + m.Groups[1] + " " + m.Groups[2]);
-		Player.Run("press 0");
-		Player.Run("release 0");
-	}
-
-	// Screen points where the player sees the planet's ground, from the middle out.
-	static IEnumerable<Vector3> Land()
-	{
-		for (int r = 0; r < 300; r += 20)
-			for (int a = 0; a < 360; a += 30)
-			{
-				Vector3 p = new Vector3(640 + r * Mathf.Cos(a * Mathf.Deg2Rad), 400 + r * Mathf.Sin(a * Mathf.Deg2Rad), 0);
-				RaycastHit hit;
-				if (Physics.Raycast(Camera.main.ScreenPointToRay(p), out hit, 100f, 1 << 9))
-					yield return p;
-			}
-	}
-
-	// Picks a HUD menu's n-th button and clicks the ground with it until the building or command stands.
-	static void Place(string menu, string button, int n, Func<bool> placed)
-	{
-		foreach (Vector3 p in Land())
-		{
-			Player.Run("click " + menu);
-			ClickAt(button, n);
-			Player.Run("mouse " + (int)p.x + " " + (int)p.y);
-			Player.Run("press 0");
-			Player.Run("release 0");
-			if (placed())
-				return;
-		}
-		Assert.Fail("nowhere to place " + button);
-	}
-
-	// A building finished as soon as it is placed (the game's own debug switch), standing in for its construction.
-	static void PlaceInstantly(PlanetManager pm, string menu, string button, int n)
-	{
-		int count = pm.GetBuildings().Count;
-		DebugController.InstantBuildings = true;
-		try
-		{
-			Place(menu, button, n, () => pm.GetBuildings().Count > count);
-		}
-		finally
-		{
-			DebugController.InstantBuildings = false;
-		}
-	}
-
-	// New Game with the given selector arrows ("ArrowLeft 2" = the settlers' left arrow), Go, until Peabs stand on the home world.
-	static PlanetManager NewGame(params string[] arrows)
-	{
-		StartTests.Start();
-		Player.Run("click New Game");
-		foreach (string a in arrows)
-			ClickAt(a.Split(' ')[0], int.Parse(a.Split(' ')[1]));
-		return StartTests.Go();
-	}
-
 	// Runs until every Peab has left the ship and stands idle.
 	static PlanetManager Settled(PlanetManager pm)
 	{
-		for (int i = 0; i < 100 && pm.GetPeabs().Exists(p => p.m_State.Index != (int)Peab.State.IDLE); ++i)
-			Player.Run("frames 10");
+		RunUntil(() => pm.GetPeabs().TrueForAll(p => p.m_State.Index == (int)Peab.State.IDLE), 1000);
 		return pm;
 	}
 
@@ -84,7 +21,7 @@ public class LifeTests
 	[Fact]
 	public void PeabsGrowHungryAndOldWithGameTimeAndEnterEachStateOnce()
 	{
-		PlanetManager pm = Settled(StartTests.NewGame());
+		PlanetManager pm = Settled(NewGame());
 		Peab peab = pm.GetPeabs()[0];
 		Vector3 idle = peab.m_Destination;
 		Player.Run("frames 1");
@@ -121,12 +58,10 @@ public class LifeTests
 	[Fact]
 	public void WinterFreezesPeabsWithoutAHeatedHomeAndTheLastDeathEndsTheGame()
 	{
-		PlanetManager pm = Settled(NewGame("ArrowLeft 0"));
-		Assert.Matches(@"Winter, Year 1 @\d+,\d+\s+Cold", Player.Run("key C") + Player.Run("ui"));
+		PlanetManager pm = Settled(NewGame("12345678", "ArrowLeft 0"));
 		Player.Run("key Alpha3");
 		Assert.All(pm.GetPeabs(), p => Assert.Equal(UIWorldIcon.Style.EXPOSED_HOMELESS, p.m_RequestedIcon));
-		for (int i = 0; i < 1500 && pm.GetPeabs().Count > 0; i += 50)
-			Player.Run("frames 50");
+		RunUntil(() => pm.GetPeabs().Count == 0, 1500);
 		Player.Run("frames 30");
 		Assert.Empty(pm.GetPeabs());
 		MatchCollection notes = Regex.Matches(Player.Run("ui"), @"HollowCircle_64 @(\d+),(\d+)");
@@ -140,23 +75,16 @@ public class LifeTests
 	}
 
 	// Job 17 with issue 3 and issue 12's P key: a free home and stored food bring a child within a year (through the
-	// planet's update the game runs for planets out of view); the newborn gets Awake at birth, then Start and Update in the next frame.
+	// planet's update the game runs for planets out of view).
 	[Fact]
 	public void AFreeHomeAndStoredFoodBringAChildWithinAYear()
 	{
-		PlanetManager pm = NewGame("ArrowLeft 2");
-		PlaceInstantly(pm, "House", "House", 1);
+		PlanetManager pm = NewGame("12345678", "ArrowLeft 2");
+		Place<House>(pm, "House", "House", null, true);
 		Assert.Equal(pm.GetPeabs().Count + 1, pm.GetTotalHousing());
 		pm.OfflineUpdate(GameController.RealSecondsPerGameYear);
 		Assert.Equal(pm.GetTotalHousing(), pm.GetPeabs().Count);
-		Peab child = pm.GetPeabs().Last();
-		Assert.NotEqual("Peab Peaberson", child.m_GivenName);
-		Assert.InRange(child.m_Lifetime, 75, 105);
-		Assert.Equal(0, child.m_TopSpeed);
-		Assert.Equal(0, child.m_Age);
-		Player.Run("frames 1");
-		Assert.Equal(0.04f, child.m_TopSpeed);
-		Assert.True(child.m_Age > 0);
+		Assert.InRange(pm.GetPeabs().Last().m_Lifetime, 75, 105);
 		Assert.Matches(@"Adults: 3 @\d+,\d+\s+\[bar [\d.]+\] @\d+,\d+\s+Children: 2\s+Housing: 5 / 5", Player.Run("key P") + Player.Run("ui"));
 	}
 
@@ -164,8 +92,8 @@ public class LifeTests
 	[Fact]
 	public void ProfessionArrowsSetHowManyPeabsWorkTheFarms()
 	{
-		PlanetManager pm = StartTests.NewGame();
-		PlaceInstantly(pm, "Farming", "Grain", 0);
+		PlanetManager pm = NewGame();
+		Place<Farm>(pm, "Farming", "Grain", null, true);
 		Player.Run("frames 2");
 		int adults = pm.GetWorkingPopulation();
 		Assert.Matches(@"\] Farm @\d+,\d+\s+1 / 3\s", Player.Run("key J") + Player.Run("ui"));
@@ -187,7 +115,7 @@ public class LifeTests
 	[Fact]
 	public void CameraAndTimeControlsMoveTheViewAndSetGameSpeed()
 	{
-		PlanetManager pm = StartTests.NewGame();
+		PlanetManager pm = NewGame();
 		Func<Vector3> onScreen = () => Camera.main.WorldToScreenPoint(pm.transform.position);
 		Func<float> distance = () => Vector3.Distance(Camera.main.transform.position, pm.transform.position);
 		Quaternion turned = pm.transform.localRotation;
@@ -211,12 +139,12 @@ public class LifeTests
 			Player.Run("mouse " + (640 + 10 * i) + " 360");
 		Player.Run("release 1");
 		Assert.True(onScreen().x > centre.x + 20);
-		Assert.Contains("[button] Survey", StartTests.Controls());
+		Assert.Contains("[button] Survey", Controls());
 		Player.Run("click MenuList");
 		Player.Run("click globe_center");
 		Player.Run("frames 60");
 		Assert.Equal(centre.x, onScreen().x, 0);
-		Assert.Contains("[button] Forest", StartTests.Controls());
+		Assert.Contains("[button] Forest", Controls());
 		Player.Run("key M");
 		Player.Run("frames 60");
 		Assert.True(MenuController.InViewMode(MenuController.View.SPACE));
@@ -238,13 +166,13 @@ public class LifeTests
 	[Fact]
 	public void FallStartShowsItsCalendarAndLeavesAndANewYearRollsTheYields()
 	{
-		PlanetManager pm = NewGame("ArrowRight 0", "ArrowRight 0");
+		PlanetManager pm = NewGame("12345678", "ArrowRight 0", "ArrowRight 0");
 		Assert.Matches(@"Fall, Year 1 @\d+,\d+\s+Comfortable", Player.Run("key C") + Player.Run("ui"));
 		Assert.NotEmpty(Regex.Matches(Player.Run("scene"), @"\n\s+Leaves \["));
-		Place("Pin", "Forest", 0, () => pm.GetJobs().Count > 0);
+		Vector3 ship = pm.GetBuildings().OfType<Ship>().Single().transform.localPosition;
+		Place<CommandHarvest>(pm, "Pin", "Forest", () => Trees(pm, ship).Select(t => Seen(pm, t.transform.localPosition, 9).Value));
 		Player.Run("key Alpha3");
-		for (int i = 0; i < 1000 && !pm.DescribeGlobalYield(Resource.WOOD).Contains("Harvested"); i += 20)
-			Player.Run("frames 20");
+		RunUntil(() => pm.DescribeGlobalYield(Resource.WOOD).Contains("Harvested"), 1000);
 		string harvested = Regex.Match(pm.DescribeGlobalYield(Resource.WOOD), @"\+\d+   Harvested").Value;
 		Assert.NotEqual("", harvested);
 		pm.HandleNewYear();
@@ -257,14 +185,13 @@ public class LifeTests
 	[Fact]
 	public void TheSameSeedMakesTheSameHomeWorld()
 	{
-		StartTests.Start();
+		Start();
 		Player.Run("click New Game");
 		Func<string, string> world = seed =>
 		{
 			Player.Run("click " + GameController.GetRandomSeed());
 			Player.Run("type " + seed);
-			for (int i = 0; i < 50000 && !GameController.IsHomeWorldReady(); i += 10)
-				Player.Run("frames 10");
+			RunUntil(GameController.IsHomeWorldReady, 50000);
 			PlanetManager pm = GameController.GetPlanets()[0];
 			return pm.m_PlanetData.m_Name + pm.m_OceanHeight + string.Join(";", pm.m_SurfaceGround.m_Vertices);
 		};

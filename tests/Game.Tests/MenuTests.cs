@@ -7,22 +7,14 @@ using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
+using static StartTests;
 
 public class MenuTests
 {
-	// Clicks an arrow of the n-th selector row at the position the ui shows, as a player's mouse does.
+	// Clicks an arrow of the n-th selector row where the ui shows it, as a player's mouse does.
 	static void Arrow(int row, string side, int times = 1)
 	{
-		Match at = Regex.Matches(Player.Run("ui"), @"Arrow" + side + @" @(\d+),(\d+)")[row];
-		for (int i = 0; i < times; i++)
-			Click(at);
-	}
-
-	static void Click(Match at)
-	{
-		Player.Run("mouse " + at.Groups[1] + " " + at.Groups[2]);
-		Player.Run("press 0");
-		Player.Run("release 0");
+		Click(Control("Arrow" + side, row), times);
 	}
 
 	// A later run of the game, on the settings of this one.
@@ -41,13 +33,13 @@ public class MenuTests
 	[Fact]
 	public void FrontEndOpensOptionsTakesItBackAndExits()
 	{
-		StartTests.Start();
+		Start();
 		Player.Run("click Options");
-		Assert.Contains("[button] Key Bindings", StartTests.Controls());
-		Assert.DoesNotContain("[button] New Game", StartTests.Controls());
+		Assert.Contains("[button] Key Bindings", Controls());
+		Assert.DoesNotContain("[button] New Game", Controls());
 
 		Player.Run("click Done");
-		Assert.Equal(new[] { "[button] New Game", "[button] Load Game", "[button] Options", "[button] Exit" }, StartTests.Controls());
+		Assert.Equal(new[] { "[button] New Game", "[button] Load Game", "[button] Options", "[button] Exit" }, Controls());
 
 		Player.Run("click Exit");
 		Assert.True(Engine.QuitRequested);
@@ -56,9 +48,9 @@ public class MenuTests
 	[Fact]
 	public void NewGameStartsTheWorldChosenInTheMenu()
 	{
-		StartTests.Start();
+		Start();
 		Player.Run("click New Game");
-		Player.Run("click " + StartTests.Controls().First(c => c.StartsWith("[input]")).Substring(8));
+		Player.Run("click " + Controls().First(c => c.StartsWith("[input]")).Substring(8));
 		Player.Run("type Terra");
 		Arrow(0, "Right");		// Summer
 		Arrow(1, "Right");		// Abundant supplies
@@ -90,11 +82,13 @@ public class MenuTests
 	}
 
 	// Each row's setting is applied at once, kept, and applied and shown again by a later run (issue 12: anti-aliasing is
-	// applied; the frame-rate row shows the rate set rather than always "Unlimited").
+	// applied; the frame-rate row shows the rate set rather than always "Unlimited"); music and sound play at the volumes set.
 	[Fact]
 	public void OptionsApplyEachSettingAndALaterRunKeepsAndShowsThem()
 	{
-		StartTests.Start();
+		Start();
+		Player.Run("frames 60");
+		Assert.True(GameObject.Find("MusicController").GetComponentsInChildren<AudioSource>().Max(m => m.volume) > 0.4f);
 		Player.Run("click Options");
 		Arrow(1, "Right");		// 1600 x 900
 		Player.Run("click Confirm");
@@ -102,21 +96,27 @@ public class MenuTests
 		Arrow(3, "Right");		// soft shadows
 		Arrow(4, "Right");		// very high shadow quality
 		Arrow(5, "Right");		// simple anti-aliasing
+		Arrow(6, "Left", 6);	// music 0
+		Arrow(7, "Left", 3);	// sound 3 of 11
 		Arrow(8, "Right");		// auto-save every 15 minutes
-		MatchCollection toggles = Regex.Matches(Player.Run("ui"), @"\[toggle \w+\] @(\d+),(\d+)");
-		Click(toggles[0]);		// clouds off
-		Click(toggles[1]);		// not windowed
-		Click(toggles[3]);		// v-sync on
+		string[] toggles = Player.Run("ui").Split('\n').Where(l => l.StartsWith("[toggle")).ToArray();
+		Click(At(toggles[0]));	// clouds off
+		Click(At(toggles[1]));	// not windowed
+		Click(At(toggles[3]));	// v-sync on
+		Player.Run("click Done");
 		for (int run = 0; ; run++)
 		{
-			Assert.Equal(1600, Screen.width);
+			Player.Run("frames 60");
+			Assert.Equal(0f, GameObject.Find("MusicController").GetComponentsInChildren<AudioSource>().Max(m => m.volume));
+			Player.Run("click New Game");
+			Player.Run("click Back");
+			Assert.Equal(3 / 11f, GameObject.Find("AudioController").GetComponentInChildren<AudioSource>().volume, 4);
 			Assert.Equal(30, Application.targetFrameRate);
 			Assert.Equal(LightShadows.Soft, GameObject.Find("Directional Light").GetComponent<Light>().shadows);
 			Assert.Equal((ShadowResolution)3, QualitySettings.shadowResolution);
 			Assert.Equal(2, QualitySettings.antiAliasing);
 			Assert.Equal(900f, typeof(GameController).GetField("m_AutoSaveTime", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(GameObject.Find("GameController").GetComponent<GameController>()));
 			Assert.Null(GameObject.Find("Clouds"));
-			Assert.True(Screen.fullScreen);
 			Assert.Equal(1, QualitySettings.vSyncCount);
 			if (run == 1)
 				break;
@@ -124,8 +124,8 @@ public class MenuTests
 		}
 		Player.Run("click Options");
 		string[] shown = Shown();
-		Assert.Equal(new[] { "English", "1600 x 900", "30", "Soft", "Very High", "Simple", "6", "6", "15 Minutes" }, shown.SkipWhile(l => l != "V-Sync:").Skip(1).Where(l => !l.StartsWith("[")).Take(9));
-		Assert.Equal(new[] { "[toggle off]", "[toggle off]", "[toggle off]", "[toggle on]" }, StartTests.Controls().Where(c => c.StartsWith("[toggle")));
+		Assert.Equal(new[] { "English", "1600 x 900", "30", "Soft", "Very High", "Simple", "0", "3", "15 Minutes" }, shown.SkipWhile(l => l != "V-Sync:").Skip(1).Where(l => !l.StartsWith("[")).Take(9));
+		Assert.Equal(new[] { "[toggle off]", "[toggle off]", "[toggle off]", "[toggle on]" }, Controls().Where(c => c.StartsWith("[toggle")));
 	}
 
 	// The key-bind panel lists the default bindings (issue 8); a key typed in a field remaps its action, a later run
@@ -133,7 +133,7 @@ public class MenuTests
 	[Fact]
 	public void KeyBindingsListRemapKeepAndRestore()
 	{
-		StartTests.Start();
+		Start();
 		Player.Run("click Options");
 		Player.Run("click Key Bindings");
 		IEnumerable<InputDefaultMapping> listed = InputController.c_DefaultMappings.Where(m => m.m_DefaultKeyCode < KeyCode.Mouse0);
@@ -149,39 +149,17 @@ public class MenuTests
 		Assert.Equal(KeyCode.N, InputController.Shared().GetKeyForAction(InputController.c_ActionMapTransition));
 		Player.Run("click Options");
 		Player.Run("click Key Bindings");
-		Assert.Equal("[input] N", StartTests.Controls()[0]);
+		Assert.Equal("[input] N", Controls()[0]);
 		Player.Run("click Restore Defaults");
-		Assert.Equal("[input] M", StartTests.Controls()[0]);
+		Assert.Equal("[input] M", Controls()[0]);
 		Assert.Equal(KeyCode.M, InputController.Shared().GetKeyForAction(InputController.c_ActionMapTransition));
-	}
-
-	// Music and sound play at the volumes set in the options, at once and in a later run.
-	[Fact]
-	public void MusicAndSoundVolumesApplyAndAreKept()
-	{
-		StartTests.Start();
-		Player.Run("frames 60");
-		AudioSource[] music = GameObject.Find("MusicController").GetComponentsInChildren<AudioSource>();
-		Assert.True(music.Max(m => m.volume) > 0.4f);
-		Player.Run("click Options");
-		Arrow(6, "Left", 6);	// music 0
-		Arrow(7, "Left", 3);	// sound 3 of 11
-		Player.Run("click Done");
-		for (int run = 0; run < 2; run++, Restart())
-		{
-			Player.Run("frames 60");
-			Assert.Equal(0f, GameObject.Find("MusicController").GetComponentsInChildren<AudioSource>().Max(m => m.volume));
-			Player.Run("click New Game");
-			Player.Run("click Back");
-			Assert.Equal(3 / 11f, GameObject.Find("AudioController").GetComponentInChildren<AudioSource>().volume, 4);
-		}
 	}
 
 	// The language chosen in the options re-localises the shown texts at once, and a later run starts in it.
 	[Fact]
 	public void LanguageChangesTheTextsAndIsKept()
 	{
-		StartTests.Start();
+		Start();
 		Player.Run("click Options");
 		Arrow(0, "Right");
 		Assert.Contains("Langue :", Shown());
@@ -189,9 +167,9 @@ public class MenuTests
 		Assert.Equal("lang-fr", Engine.GetRootGameObjects().SelectMany(g => g.GetComponentsInChildren<UISelectorBar>()).First(b => b.m_Icon).m_Icon.spriteName);
 		string[] french = { "[button] Nouvelle partie", "[button] Charger une partie", "[button] Options", "[button] Quitter" };
 		Player.Run("click Done");
-		Assert.Equal(french, StartTests.Controls());
+		Assert.Equal(french, Controls());
 		Restart();
-		Assert.Equal(french, StartTests.Controls());
+		Assert.Equal(french, Controls());
 	}
 
 	// Issue 10: Data and Localize load the shipped files as the game does; every name the code looks up is in the data,

@@ -2,9 +2,9 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
+using static StartTests;
 
 public class SaveLoadTests
 {
@@ -13,27 +13,18 @@ public class SaveLoadTests
 		return Path.Combine(Environment.GetEnvironmentVariable("PERSISTENT_DATA_PATH"), "Saves");
 	}
 
-	// The mouse's click on the control of a ui line.
-	static void ClickAt(string uiLine)
-	{
-		Match m = Regex.Match(uiLine, @"@(-?\d+),(-?\d+)\s*$");
-		Player.Run("mouse " + m.Groups[1] + " " + m.Groups[2]);
-		Player.Run("press 0");
-		Player.Run("release 0");
-	}
-
 	// The load list's element of a save file: its button stands above the file's name.
 	static void ClickSave(string file)
 	{
 		string[] ui = Player.Run("ui").Split('\n');
-		ClickAt(ui.Take(Array.FindIndex(ui, l => l.Trim() == file)).Last(l => l.Contains("[button]")));
+		Click(At(ui.Take(Array.FindIndex(ui, l => l.Trim() == file)).Last(l => l.Contains("[button]"))));
 	}
 
 	// New Game from the front end with its defaults, until the ship's Peabs stand on the home world.
 	static PlanetManager Play()
 	{
 		Player.Run("click New Game");
-		return StartTests.Go();
+		return Go();
 	}
 
 	static string[] Peabs(PlanetManager pm)
@@ -61,30 +52,8 @@ public class SaveLoadTests
 	[Fact]
 	public void SavedFromThePauseMenuLoadsBackInALaterRun()
 	{
-		PlanetManager pm = StartTests.NewGame();
-		Player.Run("click House");
-		ClickAt(Player.Run("ui").Split('\n').Last(l => l.Trim().StartsWith("[button] House @")));
-		// The mouse over the land faces that face the camera, until the marker offers to build there.
-		Camera cam = Camera.main;
-		bool offered = false;
-		for (int turn = 0; turn < 30 && !offered; turn++)
-		{
-			if (turn > 0)
-				Player.Run("key A");	// no face in view offered it: the planet turns to show others
-			foreach (Face f in pm.m_SurfaceGround.GetFaces(Surface.c_GetFacesForLandBuilding))
-			{
-				Vector3 w = pm.transform.TransformPoint(f.m_Centroid);
-				if (Vector3.Dot((w - pm.transform.position).normalized, (cam.transform.position - w).normalized) < 0.5f)
-					continue;
-				Vector3 s = cam.WorldToScreenPoint(w);
-				Player.Run("mouse " + (int)s.x + " " + (int)s.y);
-				offered = Player.Run("ui").Contains("Click to build here");
-				if (offered)
-					break;
-			}
-		}
-		Player.Run("press 0");
-		Player.Run("release 0");
+		PlanetManager pm = NewGame();
+		Place<ConstructionSite>(pm, "House", "House");
 		Player.Run("frames 30");
 		Player.Run("key Escape");
 		string name = pm.m_PlanetName;
@@ -119,11 +88,11 @@ public class SaveLoadTests
 	[Fact]
 	public void PauseMenuSavesUnderAnEmptyNameAndLoadsBackButNotADamagedSave()
 	{
-		PlanetManager pm = StartTests.NewGame();
+		PlanetManager pm = NewGame();
 		Player.Run("key Escape");
 		string[] peabs = Peabs(pm);
 		Player.Run("click Save Game");
-		ClickAt(Player.Run("ui").Split('\n').Single(l => l.StartsWith("[input] " + pm.m_PlanetName + " @")));
+		Click(Control(pm.m_PlanetName));
 		Player.Run("type ");
 		Player.Run("click Save");
 		string saved = Path.Combine(Saves(), ".sav"), damaged = Path.Combine(Saves(), "Damaged.sav");
@@ -154,23 +123,23 @@ public class SaveLoadTests
 	[Fact]
 	public void PauseMenuStopsTimeUntilResumedAndQuitsToTheMainMenuOnceConfirmed()
 	{
-		PlanetManager pm = StartTests.NewGame();
+		PlanetManager pm = NewGame();
 		string[] menu = { "[button] Save Game", "[button] Load Game", "[button] Resume", "[button] Quit to Main Menu", "[button] Quit to Desktop" };
 		Player.Run("key Escape");
-		Assert.Equal(menu, StartTests.Controls().Intersect(menu));
+		Assert.Equal(menu, Controls().Intersect(menu));
 		Assert.Equal(0f, Time.timeScale);
 		Player.Run("key Escape");
-		Assert.Empty(StartTests.Controls().Intersect(menu));
+		Assert.Empty(Controls().Intersect(menu));
 		Assert.Equal(1f, Time.timeScale);
 
 		Player.Run("key Escape");
 		Player.Run("click Quit to Main Menu");
 		Assert.Contains("Do you really want to quit?", Player.Run("ui"));
 		Player.Run("click Cancel");
-		Assert.Equal(menu, StartTests.Controls().Intersect(menu));
+		Assert.Equal(menu, Controls().Intersect(menu));
 		Player.Run("click Quit to Main Menu");
 		Player.Run("click Okay");
-		Assert.Equal(new[] { "[button] New Game", "[button] Load Game", "[button] Options", "[button] Exit" }, StartTests.Controls());
+		Assert.Equal(new[] { "[button] New Game", "[button] Load Game", "[button] Options", "[button] Exit" }, Controls());
 		Assert.True(MenuController.InViewMode(MenuController.View.FRONT_END));
 		Assert.False(pm);
 	}
@@ -179,7 +148,7 @@ public class SaveLoadTests
 	[Fact]
 	public void AutosaveSavesOnItsTimerWhileTimeRunsAndNotWhenOff()
 	{
-		StartTests.Start();
+		Start();
 		Play();
 		string autosave = Path.Combine(Saves(), "Autosave.sav");
 		Player.Run("key Escape");
@@ -195,7 +164,7 @@ public class SaveLoadTests
 		Player.Run("click Okay");
 		Player.Run("click Options");
 		string[] ui = Player.Run("ui").Split('\n');
-		ClickAt(ui.Skip(Array.FindIndex(ui, l => l.Trim() == "5 Minutes")).First(l => l.Contains("[button] ArrowLeft")));
+		Click(At(ui.Skip(Array.FindIndex(ui, l => l.Trim() == "5 Minutes")).First(l => l.Contains("[button] ArrowLeft"))));
 		Assert.Contains("Off", Player.Run("ui").Split('\n'));
 		Player.Run("click Done");
 		Play();

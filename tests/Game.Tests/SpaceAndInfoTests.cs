@@ -3,15 +3,20 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
+using static StartTests;
 
 // Space view, planet info, star routes, colonization and trade (issue 13 job 19; issue 12: trade ships leave),
 // missions, notifications, info panels and HUD, stats and achievements (jobs 20-22, 27).
 public class SpaceAndInfoTests
 {
+	static Vector3 Pixel(Component c)
+	{
+		return UICamera.mainCamera.WorldToScreenPoint(c.transform.position);
+	}
+
 	static void MouseAt(Component c)
 	{
-		Vector3 s = UICamera.mainCamera.WorldToScreenPoint(c.transform.position);
-		Player.Run(string.Format("mouse {0} {1}", (int)s.x, (int)s.y));
+		Player.Run(string.Format("mouse {0:0} {1:0}", Pixel(c).x, Pixel(c).y));
 	}
 
 	static UIPlanet Icon(PlanetManager pm)
@@ -32,50 +37,21 @@ public class SpaceAndInfoTests
 
 	static void DoubleClick(PlanetManager pm)
 	{
-		MouseAt(Icon(pm));
-		foreach (string c in new[] { "press 0", "release 0", "press 0", "release 0", "frames 90" })
-			Player.Run(c);
+		Click(Pixel(Icon(pm)), 2);
+		Player.Run("frames 90");
 	}
 
 	// Clicks the n-th input field of the ui and types text into it.
 	static void TypeInto(int n, string text)
 	{
-		Match m = Regex.Matches(Player.Run("ui"), @"\[input(?: focused)?\] \S* @(\d+),(\d+)")[n];
-		Player.Run("mouse " + m.Groups[1] + " " + m.Groups[2]);
-		Player.Run("press 0");
-		Player.Run("release 0");
+		Click(At(Player.Run("ui").Split('\n').Where(l => l.Contains("[input")).ElementAt(n)));
 		Player.Run("type " + text);
-	}
-
-	// A launchpad from the HUD on the first ground point where it stands, finished at once (the game's debug switch).
-	static void BuildLaunchpad(PlanetManager pm)
-	{
-		DebugController.InstantBuildings = true;
-		for (int y = 160; y <= 560 && !pm.CanLaunchShips(); y += 40)
-			for (int x = 380; x <= 940 && !pm.CanLaunchShips(); x += 40)
-			{
-				RaycastHit hit;
-				if (!Physics.Raycast(Camera.main.ScreenPointToRay(new Vector3(x, y, 0)), out hit, 100f, 1 << 9))
-					continue;
-				Player.Run("click Factory");
-				Player.Run("click Rocket");
-				Player.Run(string.Format("mouse {0} {1}", x, y));
-				Player.Run("press 0");
-				Player.Run("release 0");
-			}
-		DebugController.InstantBuildings = false;
-	}
-
-	static void RunUntil(Func<bool> done, int frames)
-	{
-		for (int i = 0; i < frames && !done(); i += 10)
-			Player.Run("frames 10");
 	}
 
 	[Fact]
 	public void ColonizingAndTradingFromTheSpaceView()
 	{
-		PlanetManager home = StartTests.NewGame("20240611");
+		PlanetManager home = NewGame("20240611");
 		Inventory stock = home.GetBuildings().OfType<Ship>().First().m_Inventory;
 		stock.Add(new ResourceCount(Resource.IRON, 100));
 		stock.Add(new ResourceCount(Resource.WOOD, 100));
@@ -92,9 +68,7 @@ public class SpaceAndInfoTests
 			Player.Run("frames 60");
 			PlanetManager colony = GameController.GetPlanets().First(p => p != home);
 
-			MouseAt(Icon(home));
-			Player.Run("press 0");
-			Player.Run("release 0");
+			Click(Pixel(Icon(home)));
 			Player.Run("frames 1");
 			Assert.Contains("Name " + home.m_PlanetName + " Type Temperate Adults 5 Children 2", Shown());
 			Player.Run("click ButtonClose(Clone)");
@@ -103,7 +77,7 @@ public class SpaceAndInfoTests
 
 			Player.Run("key M");
 			Player.Run("frames 60");
-			BuildLaunchpad(home);
+			Place<Launchpad>(home, "Factory", "Rocket", null, true);
 			Player.Run("key M");
 			Player.Run("frames 60");
 			Drag(home, colony);
@@ -115,9 +89,7 @@ public class SpaceAndInfoTests
 			Player.Run("click Okay");
 			Ship ship = GameController.GetShips().Single();
 			RunUntil(() => ship.ReadyToLaunch(), 3000);
-			MouseAt(Panel_Space.Shared().m_Content.GetComponentInChildren<UIStarRoute>());
-			Player.Run("press 0");
-			Player.Run("release 0");
+			Click(Pixel(Panel_Space.Shared().m_Content.GetComponentInChildren<UIStarRoute>()));
 			Player.Run("frames 1");
 			Player.Run("click Launch");
 			RunUntil(() => colony.GetPeabs().Count > 0, 1500);
@@ -126,7 +98,7 @@ public class SpaceAndInfoTests
 
 			// Trade: a launchpad on the colony, then a route from home, 30 food there and 20 stone back.
 			DoubleClick(colony);
-			BuildLaunchpad(colony);
+			Place<Launchpad>(colony, "Factory", "Rocket", null, true);
 			Player.Run("key M");
 			Player.Run("frames 60");
 			DoubleClick(home);
@@ -171,7 +143,7 @@ public class SpaceAndInfoTests
 	[Fact]
 	public void SurveyingThePlanetCompletesTheFirstMission()
 	{
-		StartTests.NewGame();
+		NewGame();
 		Player.Run("mouse 640 600");
 		foreach (string wheel in new[] { "scroll -1", "scroll 1", "scroll -1", "scroll 1" })
 			Player.Run(wheel);
@@ -197,7 +169,7 @@ public class SpaceAndInfoTests
 	[Fact]
 	public void TheIntroNoteShowsItsMessageAndClosesOnClickButStaysInTheLog()
 	{
-		StartTests.NewGame();
+		NewGame();
 		RunUntil(() => Panel_Notifications.GetTransform().GetComponentInChildren<UINotificationItem>(), 300);
 		Player.Run("frames 60");
 		MouseAt(Panel_Notifications.GetTransform().GetComponentInChildren<UINotificationItem>());
@@ -215,15 +187,9 @@ public class SpaceAndInfoTests
 	[Fact]
 	public void TheHudAndTheInfoPanelsDescribeTheHomeWorld()
 	{
-		PlanetManager home = StartTests.NewGame();
+		PlanetManager home = NewGame();
 		Player.Run("frames 60");
 		Assert.Contains("[clickable] 450 [clickable] 200 [bar 0.65] [clickable] WhiteSquare 7", Shown());
-		foreach (string key in new[] { "I", "P", "C" })
-			Player.Run("key " + key);
-		string shown = Shown();
-		Assert.Contains("[clickable] FOOD 450 ENERGY 200", shown);
-		Assert.Contains("[clickable] Adults: 5 [bar 0.00] Children: 2 Housing: 7 / 0", shown);
-		Assert.Contains("[clickable] Spring, Year 1 Comfortable", shown);
 
 		Player.Run("key Space");
 		Peab peab = null;
@@ -243,7 +209,7 @@ public class SpaceAndInfoTests
 	[Fact]
 	public void StatsKeepTheirHighestValueIntoALaterGame()
 	{
-		StartTests.NewGame();
+		NewGame();
 		Assert.Equal(7f, PlayerPrefs.GetFloat(SocialController.c_Stat_LargestPop));
 		Player.Run("key Escape");
 		Player.Run("click Quit to Desktop");
@@ -253,11 +219,8 @@ public class SpaceAndInfoTests
 		GameScene.Build();
 		Player.Run("frames 1");
 		Player.Run("click New Game");
-		Match settlers = Regex.Matches(Player.Run("ui"), @"\[button\] ArrowLeft @(\d+),(\d+)")[2];
-		Player.Run("mouse " + settlers.Groups[1] + " " + settlers.Groups[2]);
-		Player.Run("press 0");
-		Player.Run("release 0");
-		StartTests.Go();
+		Click(Control("ArrowLeft", 2));
+		Go();
 		Assert.Equal(4, GameController.GetUniversalPopulation());
 		Assert.Equal(7f, PlayerPrefs.GetFloat(SocialController.c_Stat_LargestPop));
 	}

@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using UnityEngine;
 using Xunit;
 
 // The game and its stand-ins are static: one game at a time.
@@ -19,36 +21,127 @@ public class StartTests
 		Player.Run("frames 1");
 	}
 
-	// A new game from the front end's defaults but the seed typed in (one world for every test that names none), run
-	// until the ship's Peabs stand on the home world.
-	internal static PlanetManager NewGame(string seed = "12345678")
+	// A new game from the front end's defaults but the seed typed in (one world for every test that names none) and the
+	// selector arrows clicked ("ArrowLeft 2": the third row's left arrow), run until the ship's Peabs stand on the home world.
+	internal static PlanetManager NewGame(string seed = "12345678", params string[] arrows)
 	{
 		Start();
 		Player.Run("click New Game");
 		Player.Run("click " + GameController.GetRandomSeed());
 		Player.Run("type " + seed);
+		foreach (string a in arrows)
+			Click(Control(a.Split(' ')[0], int.Parse(a.Split(' ')[1])));
 		return Go();
 	}
 
 	// Go in the New Game menu once the home world is ready, then run until the ship's Peabs stand on it.
 	internal static PlanetManager Go()
 	{
-		for (int i = 0; i < 50000 && !GameController.IsHomeWorldReady(); i += 10)
-			Player.Run("frames 10");
+		RunUntil(GameController.IsHomeWorldReady, 50000);
 		Player.Run("click Go");
-		for (int i = 0; i < 3000 && GameController.GetActivePlanet().GetPeabs().Count == 0; i += 10)
-			Player.Run("frames 10");
+		RunUntil(() => GameController.GetActivePlanet().GetPeabs().Count > 0, 3000);
 		return GameController.GetActivePlanet();
 	}
 
-	// A click of the mouse on the last control that the ui shows with that text: a sub-menu's or a panel's, where the
-	// HUD's bar shows the same.
-	internal static void ClickLast(string text)
+	internal static void RunUntil(Func<bool> done, int frames)
 	{
-		Match m = Regex.Matches(Player.Run("ui"), @"\] " + Regex.Escape(text) + @" @(-?\d+),(-?\d+)").Cast<Match>().Last();
-		Player.Run("mouse " + m.Groups[1] + " " + m.Groups[2]);
-		Player.Run("press 0");
-		Player.Run("release 0");
+		for (int i = 0; i < frames && !done(); i += 10)
+			Player.Run("frames 10");
+	}
+
+	// The screen pixel that a line of the ui gives its control.
+	internal static Vector3 At(string uiLine)
+	{
+		Match m = Regex.Match(uiLine, @"@(-?\d+),(-?\d+)\s*$");
+		return new Vector3(float.Parse(m.Groups[1].Value), float.Parse(m.Groups[2].Value));
+	}
+
+	static bool Shows(string uiLine, string text)
+	{
+		return Regex.IsMatch(uiLine, @"\] " + Regex.Escape(text) + " @");
+	}
+
+	// Where the ui shows the n-th control with that text (counted from the last when n is negative: a panel's, where
+	// the HUD shows the same).
+	internal static Vector3 Control(string text, int n = 0)
+	{
+		string[] lines = Player.Run("ui").Split('\n').Where(l => Shows(l, text)).ToArray();
+		return At(lines[n < 0 ? lines.Length + n : n]);
+	}
+
+	// The mouse's click at a screen pixel, as the player clicks, that many times.
+	internal static void Click(Vector3 screen, int times = 1)
+	{
+		Player.Run(string.Format("mouse {0:0} {1:0}", screen.x, screen.y));
+		for (int i = 0; i < times; i++)
+		{
+			Player.Run("press 0");
+			Player.Run("release 0");
+		}
+	}
+
+	// A menu of the HUD's bar, then a button of its sub-menu: the first after the menu's own.
+	internal static void Pick(string menu, string button)
+	{
+		Click(Control(menu));
+		Click(At(Player.Run("ui").Split('\n').SkipWhile(l => !Shows(l, menu)).Skip(1).First(l => Shows(l, button))));
+	}
+
+	// The screen pixel of a planet point, if the camera sees it there, facing it, on the given layer (9 ground, 11 ocean).
+	internal static Vector3? Seen(PlanetManager pm, Vector3 local, int layer)
+	{
+		Vector3 world = pm.transform.TransformPoint(local), s = Camera.main.WorldToScreenPoint(world);
+		RaycastHit hit;
+		return s.x > 20 && s.x < 1260 && s.y > 150 && s.y < 700 && Vector3.Dot((world - pm.transform.position).normalized, (Camera.main.transform.position - world).normalized) > 0.5f
+			&& Physics.Raycast(Camera.main.ScreenPointToRay(s), out hit, 100f, 2560) && hit.collider.gameObject.layer == layer && Vector3.Distance(hit.point, world) < 0.05f ? s : (Vector3?)null;
+	}
+
+	// The screen pixels of the land (or sea) faces in view that a building may take, nearest that planet point first
+	// (the one facing the camera when none is given), none within room of a building but the ship.
+	internal static IEnumerable<Vector3> Spots(PlanetManager pm, bool land = true, Vector3? near = null, float room = 0f)
+	{
+		Vector3 from = near ?? pm.transform.InverseTransformPoint(Camera.main.transform.position);
+		List<Vector3> others = pm.GetBuildings().Where(b => !(b is Ship)).Select(b => b.transform.localPosition).ToList();
+		return (land ? pm.m_SurfaceGround : pm.m_SurfaceOcean).GetFaces(land ? Surface.c_GetFacesForLandBuilding : Surface.c_GetFacesForWaterBuilding)
+			.Where(f => !others.Exists(o => Vector3.Distance(o, f.m_Centroid) < room)).OrderBy(f => Vector3.Distance(f.m_Centroid, from))
+			.Select(f => Seen(pm, f.m_Centroid, land ? 9 : 11)).Where(v => v != null).Select(v => v.Value);
+	}
+
+	// The trees in view, nearest that planet point first.
+	internal static IEnumerable<WorldObject> Trees(PlanetManager pm, Vector3 near)
+	{
+		return pm.GetWorldObjects().Where(w => w.m_Data.MainResource() == Resource.WOOD && Seen(pm, w.transform.localPosition, 9) != null)
+			.OrderBy(w => Vector3.Distance(w.transform.localPosition, near));
+	}
+
+	// Builds from the HUD as the player does: the menu, the sub-menu's button, then a click at each spot in view (of
+	// Spots' when none are given) until the game takes the place; the planet turns to show others while none in view
+	// does. Instantly: finished at once by the game's own developer switch, for what a building does once built.
+	internal static T Place<T>(PlanetManager pm, string menu, string button, Func<IEnumerable<Vector3>> spots = null, bool instantly = false) where T : Building
+	{
+		DebugController.InstantBuildings = instantly;
+		try
+		{
+			for (int turn = 0; turn < 30; turn++)
+			{
+				if (turn > 0)
+					Player.Run("key A");
+				foreach (Vector3 spot in (spots ?? (() => Spots(pm)))().Take(20).ToList())
+				{
+					int count = pm.GetBuildings().Count;
+					Pick(menu, button);
+					Click(spot);
+					Player.Run("frames 20");	// the camera's tap settles
+					if (pm.GetBuildings().Count > count)
+						return pm.GetBuildings().OfType<T>().Last();
+				}
+			}
+			throw new Exception("nowhere to place " + button);
+		}
+		finally
+		{
+			DebugController.InstantBuildings = false;
+		}
 	}
 
 	// The research that unlocks the building, and those before it in its line, each chosen in the Menus' Research panel
@@ -60,10 +153,10 @@ public class StartTests
 		Player.Run("click School");
 		while (!GameController.IsResearchComplete(research))
 		{
-			ClickLast(new[] { "Fish", "Factory", "Farming", "School" }[(int)research.m_Type]);
+			Click(Control(new[] { "Fish", "Factory", "Farming", "School" }[(int)research.m_Type], -1));
 			GameController.MakeProgressOnResearch((int)GameController.GetCurrentResearch().m_ResearchRequired);
 		}
-		ClickLast("WhiteSquare");
+		Click(Control("WhiteSquare", -1));
 	}
 
 	// The ui's controls, without their screen positions.
@@ -81,7 +174,7 @@ public class StartTests
 		Start();
 		Player.Main(new[] { commands });
 		GameScene.Build();
-		Assert.Equal(7f, UnityEngine.PlayerPrefs.GetFloat(SocialController.c_Stat_LargestPop));
+		Assert.Equal(7f, PlayerPrefs.GetFloat(SocialController.c_Stat_LargestPop));
 	}
 
 	[Fact]
@@ -91,8 +184,7 @@ public class StartTests
 		Assert.Equal(new[] { "[button] New Game", "[button] Load Game", "[button] Options", "[button] Exit" }, Controls());
 
 		Player.Run("click New Game");
-		for (int i = 0; i < 50000 && !GameController.IsHomeWorldReady(); i += 10)
-			Player.Run("frames 10");
+		RunUntil(GameController.IsHomeWorldReady, 50000);
 		Assert.Equal("", Player.Run("click Go"));
 
 		string[] hud = CoreButtonSet.FetchButtonData("Main").Where(d => d.m_Type != CoreButtonData.ButtonType.MISSION).Select(d => "[button] " + d.m_Icon).ToArray();
