@@ -44,13 +44,14 @@ public static class Player
 					List<GameObject> found = Engine.GetRootGameObjects().SelectMany(g => g.GetComponentsInChildren<Transform>()).Select(t => t.gameObject)
 						.Where(g => (g.GetComponent<UIButton>() || g.GetComponent<UIToggle>() || g.GetComponent<UIInput>() || g.GetComponent<Collider>())
 							&& (Text(g) == arg || g.name == arg)).ToList();
-					GameObject target = found.FirstOrDefault(g => Under(g) == g) ?? found.FirstOrDefault();
-					if (!target)
+					GameObject target = found.FirstOrDefault(g => Under(g) == g);
+					if (found.Count == 0)
 						o.WriteLine("no such button: " + arg);
-					else if (Under(target) != target)
+					else if (!target)
 					{
-						Vector3 at = Pixel(target);
-						o.WriteLine(string.Format("{0} @{1:0},{2:0} is {3}", arg, at.x, at.y, Under(target) ? "under " + Under(target).name : "off-screen"));
+						Vector3 at = Pixel(found[0]);
+						GameObject under = Under(found[0]);
+						o.WriteLine(string.Format("{0} @{1:0},{2:0} is {3}", arg, at.x, at.y, under ? "under " + under.name : "off-screen"));
 					}
 					else
 					{

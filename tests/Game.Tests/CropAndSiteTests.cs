@@ -39,9 +39,8 @@ public class CropAndSiteTests
 	// None nearer the ship than that point, so that the wood is stored there when a storage stands there.
 	static void GatherWood(PlanetManager pm, Vector3 near)
 	{
-		StartTests.Place<CommandHarvest>(pm, "Pin", "Forest", () => Trees(pm, near).Take(8).Select(t => t.transform.localPosition).Where(t => Vector3.Distance(t, near) <= Vector3.Distance(t, Landing(pm)))
-			.OrderByDescending(t => pm.GetWorldObjects().Count(w => w.m_Data.MainResource() == Resource.WOOD && Vector3.Distance(w.transform.localPosition, t) < 0.2f))
-			.Select(t => Seen(pm, t, 9)).Where(v => v != null).Select(v => v.Value));
+		StartTests.Place<CommandHarvest>(pm, "Pin", "Forest", () => Pixels(pm, Trees(pm, near).Take(8).Select(t => t.transform.localPosition).Where(t => Vector3.Distance(t, near) <= Vector3.Distance(t, Landing(pm)))
+			.OrderByDescending(t => pm.GetWorldObjects().Count(w => w.m_Data.MainResource() == Resource.WOOD && Vector3.Distance(w.transform.localPosition, t) < 0.2f)), 9));
 	}
 
 	static List<FarmObject> Crops(PlanetManager pm)

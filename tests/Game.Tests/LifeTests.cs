@@ -170,7 +170,7 @@ public class LifeTests
 		Assert.Matches(@"Fall, Year 1 @\d+,\d+\s+Comfortable", Player.Run("key C") + Player.Run("ui"));
 		Assert.NotEmpty(Regex.Matches(Player.Run("scene"), @"\n\s+Leaves \["));
 		Vector3 ship = pm.GetBuildings().OfType<Ship>().Single().transform.localPosition;
-		Place<CommandHarvest>(pm, "Pin", "Forest", () => Trees(pm, ship).Select(t => Seen(pm, t.transform.localPosition, 9).Value));
+		Place<CommandHarvest>(pm, "Pin", "Forest", () => Pixels(pm, Trees(pm, ship).Select(t => t.transform.localPosition), 9));
 		Player.Run("key Alpha3");
 		RunUntil(() => pm.DescribeGlobalYield(Resource.WOOD).Contains("Harvested"), 1000);
 		string harvested = Regex.Match(pm.DescribeGlobalYield(Resource.WOOD), @"\+\d+   Harvested").Value;

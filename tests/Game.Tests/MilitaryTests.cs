@@ -64,7 +64,7 @@ public class MilitaryTests
 	{
 		PlanetManager pm = NewGame();
 		Vector3 ship = pm.GetBuildings().OfType<Ship>().Single().transform.localPosition;
-		CommandHarvest harvest = Place<CommandHarvest>(pm, "Pin", "Forest", () => Trees(pm, ship).Select(t => Seen(pm, t.transform.localPosition, 9).Value));
+		CommandHarvest harvest = Place<CommandHarvest>(pm, "Pin", "Forest", () => Pixels(pm, Trees(pm, ship).Select(t => t.transform.localPosition), 9));
 		Player.Run("frames 1");
 		WorldObject[] trees = pm.GetWorldObjects().Where(w => w.m_Data.MainResource() == Resource.WOOD
 			&& Vector3.Distance(w.transform.localPosition, harvest.transform.localPosition) < harvest.m_Data.m_WorkingRadius).ToArray();

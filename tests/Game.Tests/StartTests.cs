@@ -96,15 +96,20 @@ public class StartTests
 			&& Physics.Raycast(Camera.main.ScreenPointToRay(s), out hit, 100f, 2560) && hit.collider.gameObject.layer == layer && Vector3.Distance(hit.point, world) < 0.05f ? s : (Vector3?)null;
 	}
 
+	// The screen pixels of those planet points that the camera sees, in their order.
+	internal static IEnumerable<Vector3> Pixels(PlanetManager pm, IEnumerable<Vector3> locals, int layer)
+	{
+		return locals.Select(l => Seen(pm, l, layer)).Where(v => v != null).Select(v => v.Value);
+	}
+
 	// The screen pixels of the land (or sea) faces in view that a building may take, nearest that planet point first
 	// (the one facing the camera when none is given), none within room of a building but the ship.
 	internal static IEnumerable<Vector3> Spots(PlanetManager pm, bool land = true, Vector3? near = null, float room = 0f)
 	{
 		Vector3 from = near ?? pm.transform.InverseTransformPoint(Camera.main.transform.position);
 		List<Vector3> others = pm.GetBuildings().Where(b => !(b is Ship)).Select(b => b.transform.localPosition).ToList();
-		return (land ? pm.m_SurfaceGround : pm.m_SurfaceOcean).GetFaces(land ? Surface.c_GetFacesForLandBuilding : Surface.c_GetFacesForWaterBuilding)
-			.Where(f => !others.Exists(o => Vector3.Distance(o, f.m_Centroid) < room)).OrderBy(f => Vector3.Distance(f.m_Centroid, from))
-			.Select(f => Seen(pm, f.m_Centroid, land ? 9 : 11)).Where(v => v != null).Select(v => v.Value);
+		return Pixels(pm, (land ? pm.m_SurfaceGround : pm.m_SurfaceOcean).GetFaces(land ? Surface.c_GetFacesForLandBuilding : Surface.c_GetFacesForWaterBuilding)
+			.Select(f => f.m_Centroid).Where(c => !others.Exists(o => Vector3.Distance(o, c) < room)).OrderBy(c => Vector3.Distance(c, from)), land ? 9 : 11);
 	}
 
 	// The trees in view, nearest that planet point first.
