@@ -40,8 +40,19 @@ public class TweakGroup
 
 		public static implicit operator float(Value v) { return v.Numbers(1)[0]; }
 		public static explicit operator int(Value v) { return (int)v.Numbers(1)[0]; }
-		public static explicit operator Vector3(Value v) { float[] f = v.Numbers(3); return new Vector3(f[0], f[1], f[2]); }
-		public static implicit operator Color(Value v) { float[] f = v.Numbers(4); return new Color(f[0], f[1], f[2], f[3]); }
+
+		public static explicit operator Vector3(Value v)
+		{
+			float[] f = v.Numbers(3);
+			return new Vector3(f[0], f[1], f[2]);
+		}
+
+		public static implicit operator Color(Value v)
+		{
+			float[] f = v.Numbers(4);
+			return new Color(f[0], f[1], f[2], f[3]);
+		}
+
 		public static explicit operator string(Value v) { return v.m_Text; }
 	}
 

@@ -7,7 +7,10 @@ public static class UIWidgetExtensions
     public static void CenterChildren(this UIWidget background, Transform children, float borderW, float borderH, bool includeInactive = false)
     {
         Matrix4x4 to_background = background.transform.worldToLocalMatrix;
-        float x_min = float.MaxValue, y_min = float.MaxValue, x_max = float.MinValue, y_max = float.MinValue;
+        float x_min = float.MaxValue;
+        float y_min = float.MaxValue;
+        float x_max = float.MinValue;
+        float y_max = float.MinValue;
         foreach (UIWidget w in children.GetComponentsInChildren<UIWidget>(includeInactive))
         {
             if (w == background)

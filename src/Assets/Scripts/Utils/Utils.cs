@@ -235,8 +235,10 @@ public static class Utils
 	{
 		title.alignment = NGUIText.Alignment.Left;
 		value.alignment = NGUIText.Alignment.Right;
-		title.width = value.width = width;
-		title.transform.localPosition = value.transform.localPosition = pos;
+		title.width = width;
+		value.width = width;
+		title.transform.localPosition = pos;
+		value.transform.localPosition = pos;
 	}
 
 	public static List<UIResourceCounter> CreateStandardInventory(Transform parent)
