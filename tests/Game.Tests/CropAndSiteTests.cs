@@ -48,7 +48,8 @@ public class CropAndSiteTests
 		return pm.GetWorldObjects().OfType<FarmObject>().ToList();
 	}
 
-	// The panel a click on the building opens, a frame later: the game paused meanwhile, so that no Peab walks in front of it.
+	// The panel a click on the building opens, a frame later: the game paused meanwhile, so that no Peab (nor the icon over
+	// one) walks in front of it.
 	static string Info(Building b)
 	{
 		Player.Run("key Space");
@@ -56,7 +57,7 @@ public class CropAndSiteTests
 		{
 			Vector3 s = Camera.main.WorldToScreenPoint(b.transform.position);
 			Player.Run(string.Format("mouse {0:0} {1:0}", s.x, s.y));
-			if (!UICamera.hoveredObject || !UICamera.hoveredObject.GetComponentInParent<Creature>())
+			if (!UICamera.hoveredObject || !UICamera.hoveredObject.GetComponentInParent<Creature>() && !UICamera.hoveredObject.GetComponent<UIWorldIcon>())
 				break;
 			Player.Run("key Space");
 			Player.Run("frames 5");

@@ -51,7 +51,7 @@ public class SpaceAndInfoTests
 	[Fact]
 	public void ColonizingAndTradingFromTheSpaceView()
 	{
-		PlanetManager home = NewGame("20240611");
+		PlanetManager home = NewGame("20240611", "ArrowLeft 3", "ArrowLeft 3");	// no monsters: no trolls on the colony
 		Inventory stock = home.GetBuildings().OfType<Ship>().First().m_Inventory;
 		stock.Add(new ResourceCount(Resource.IRON, 100));
 		stock.Add(new ResourceCount(Resource.WOOD, 100));
