@@ -82,7 +82,7 @@ public class FarmObject : WorldObject
                     m_Growth += Time.deltaTime / GameController.RealSecondsPerGameYear;
                 }
 
-                if (GameController.CheckSeason(m_VisualData.m_WitheringSeasonCenter, m_VisualData.m_WitheringSeasonRange * m_Randomizer))
+                if (m_BaseArt && GameController.CheckSeason(m_VisualData.m_WitheringSeasonCenter, m_VisualData.m_WitheringSeasonRange * m_Randomizer))
                 {
                     m_BaseArt.SetActive(false);
                 }

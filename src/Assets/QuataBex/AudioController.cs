@@ -20,7 +20,7 @@ public class AudioController : MonoBehaviour
     
 
 
-    public AudioController()
+    public void Awake()
     {
         if(s_Shared != null)
         {

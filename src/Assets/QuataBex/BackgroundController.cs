@@ -30,7 +30,7 @@ public class BackgroundController : MonoBehaviour
 
     private Quaternion m_RotationOffset = Quaternion.identity;
 
-    public BackgroundController()
+    void Awake()
     {
         if(s_Shared != null)
         {
@@ -204,6 +204,7 @@ public class BackgroundController : MonoBehaviour
     {
         // Rotate the background and shift the stars therein accordingly
         s_Shared.transform.rotation = s_Shared.transform.rotation * rotation;
+        s_Shared.m_RotationOffset = s_Shared.m_RotationOffset * rotation;
         UpdateRotations();
     }
 
@@ -213,7 +214,7 @@ public class BackgroundController : MonoBehaviour
         Vector3 localMove = s_Shared.transform.worldToLocalMatrix.MultiplyVector(v);
         s_Shared.m_Offset += localMove;
 
-        Vector3 newOffset = s_Shared.m_Offset + localMove;
+        Vector3 newOffset = s_Shared.m_Offset;
         // Reset the offset and reposition the stars accordingly
         for (int i = 0; i < 3; i++)
         {

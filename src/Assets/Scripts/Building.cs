@@ -1082,7 +1082,7 @@ public class Building : MonoBehaviour
                 continue; // not an unwanted tree or rock, so keep harvesting as normal
             }
 
-            if (Vector3.Distance(transform.localPosition, obj.transform.localPosition) < m_Data.m_WorkingRadius)
+            if (Vector3.Distance(transform.localPosition, obj.transform.localPosition) < radius)
             {
                 obj.SetNeedsHarvesting(true);
             }

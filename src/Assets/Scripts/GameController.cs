@@ -581,7 +581,7 @@ public class GameController : MonoBehaviour {
             case Season.SPRING:
                 return (s_Shared.m_Season >= 0.125f && s_Shared.m_Season <= 0.375f);
             case Season.SUMMER:
-                return (s_Shared.m_Season >= 0.325f && s_Shared.m_Season <= 0.625f);
+                return (s_Shared.m_Season > 0.375f && s_Shared.m_Season <= 0.625f);
             case Season.FALL:
                 return (s_Shared.m_Season >= 0.625f && s_Shared.m_Season <= 0.875f);
             case Season.WINTER:
@@ -1495,6 +1495,8 @@ public class GameController : MonoBehaviour {
             Ship ship = Building.Load(null, ship_blocks[i]) as Ship;
             if (ship) {
                 m_Ships.Add(ship);
+            } else {
+                ship_blocks.RemoveAt(i--);
             }
         }
 

@@ -154,11 +154,11 @@ public class PlanetSpawner : MonoBehaviour
 						if (m_RunThreaded)
 						{
 							m_DoProfiling = false;
+							m_GeneratedDataComplete = false;
 							m_ThreadGeneration = new Thread(CoreGeneration);
 							m_ThreadGeneration.Start();
 							m_Recreate = false;
 							m_State = State.GENERATING_RAW_DATA;
-							m_GeneratedDataComplete = false;
 						}
 						else
 						{
@@ -745,8 +745,8 @@ public class PlanetSpawner : MonoBehaviour
 					}
 				}
 				GameController.RegisterShip(spawnedShip);
+				spawnedShip.SetupForIntro();
 			}
-			spawnedShip.SetupForIntro();
 
 			Quaternion upRotation = Quaternion.AngleAxis(-60.0f, Science.UnitX) * Quaternion.FromToRotation(m_ShipPos, Vector3.up);
 			m_Planet.SnapToRotation(upRotation);
@@ -934,6 +934,7 @@ public class PlanetSpawner : MonoBehaviour
 		pb.SaveVector("Position", transform.position);
 		pb.SaveString("PlanetName", m_PlanetName);
 		pb.SaveUInt("Seed", m_RandomSeed);
+		pb.SaveInt("Landform", (int)m_Landform);
 		sf.FinishPropertyBlock(pb);
 	}
 
@@ -946,6 +947,7 @@ public class PlanetSpawner : MonoBehaviour
 		var seed = pb.LoadUInt("Seed", 0);
 		var spawner = PlanetSpawner.SpawnWithStyle(data, pos, seed, false);
 		spawner.m_PlanetName = pb.LoadString("PlanetName", null);
+		spawner.m_Landform = (Landform)pb.LoadInt("Landform", (int)spawner.m_Landform);
 		return spawner;
 	}
 

@@ -516,7 +516,7 @@ public class Peab : Creature
         }
         else if (m_State.Index == (int)State.DELIVERING_DELIVERY)
         {
-            if (!m_Job)
+            if (!m_Job || !m_Job.m_Target)
             {
                 m_State.Index = (int)State.IDLE;
             }
@@ -825,6 +825,7 @@ public class Peab : Creature
         pb.SaveFloat("Education", m_Education);
         pb.SaveFloat("Happiness", m_Happiness);
         pb.SaveFloat("Toolness", m_Toolness);
+        pb.SaveFloat("Weaponness", m_Weaponness);
         pb.SaveUInt("RandIndex", m_RandIndex);
         pb.SaveFloat("TimeOnWorld", m_TimeOnWorld);
     }
@@ -840,6 +841,7 @@ public class Peab : Creature
         m_Education = pb.LoadFloat("Education", 0);
         m_Happiness = pb.LoadFloat("Happiness", 0);
         m_Toolness = pb.LoadFloat("Toolness", 0);
+        m_Weaponness = pb.LoadFloat("Weaponness", 0);
         m_TimeOnWorld = pb.LoadFloat("TimeOnWorld", 0);
     }
 }

@@ -81,6 +81,11 @@ public class UINotificationItem : MonoBehaviour
 
     public static UINotificationItem Create(string note_id)
     {
+        if (DebugController.SupressNotifications)
+        {
+            return null;
+        }
+
         //Get the notification data
         NotificationData d = Data.GetNotification(note_id);
 
@@ -247,6 +252,7 @@ public class UINotificationItem : MonoBehaviour
         if (isOver)
         {
             m_PingTimer = float.MaxValue;
+            m_PingRadius = 0;
             m_TextBox.gameObject.SetActive(true);
         }
         else

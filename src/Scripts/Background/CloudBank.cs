@@ -51,21 +51,21 @@ public class CloudBank : WorldObject
         float maxElev = tweaks["Max Elevation"];
         float spacing = tweaks["Spacing"];
         float jitter = tweaks["Random Jitter"];
-        int rings = Mathf.Max( 1, (int)(2.0f * Mathf.PI * height / (Mathf.Deg2Rad * maxElev * 2.0f) / spacing) );
+        int rings = Mathf.Max( 1, (int)(height * (Mathf.Deg2Rad * maxElev * 2.0f) / spacing) );
         m_Elements = new List<List<Element>>(rings);
 
         var circlePos = new Vector3();
         for (int r=0; r<rings; ++r)
         {
             // base circle center, angle from elevation
-            float rlat = Mathf.Lerp(maxElev, -maxElev, (float)r / (float)(rings-1));
+            float rlat = Mathf.Lerp(maxElev, -maxElev, (float)r / (float)Mathf.Max(1, rings-1));
             float circleRadius = height * Mathf.Cos(rlat*Mathf.Deg2Rad);
             float circumference = circleRadius * 2.0f * Mathf.PI;
             int elements = Mathf.FloorToInt(circumference / spacing);
             var ring = new List<Element>(elements);
 
             // repeat angle
-            float rnorm = (float)r / (float)(rings - 1);
+            float rnorm = (float)r / (float)Mathf.Max(1, rings - 1);
             float lat = Mathf.Lerp(maxElev, -maxElev, rnorm) * Mathf.Deg2Rad;
             circlePos.y = Mathf.Sin(lat);
             float ringRad = Mathf.Sqrt( 1.0f - circlePos.y*circlePos.y );
@@ -73,7 +73,7 @@ public class CloudBank : WorldObject
             for (int e=0; e<elements; ++e)
             {
                 // azimuth angle
-                float enorm = (float)e / (float)(elements - 1);
+                float enorm = (float)e / (float)elements;
                 float lon = 2.0f * Mathf.PI * enorm;
                 circlePos.x = Mathf.Cos(lon) * ringRad;
                 circlePos.z = Mathf.Sin(lon) * ringRad;
@@ -132,7 +132,7 @@ public class CloudBank : WorldObject
             List<Element> ring = m_Elements[r];
 
             // base circle center, angle from elevation
-            float rnorm = (float)r / (float)(m_Elements.Count - 1);
+            float rnorm = (float)r / (float)Mathf.Max(1, m_Elements.Count - 1);
             float lat = Mathf.Lerp(maxElev, -maxElev, rnorm) * Mathf.Deg2Rad;
             circlePos.y = Mathf.Sin(lat);
             float ringRad = Mathf.Sqrt( 1.0f - circlePos.y*circlePos.y );
@@ -141,7 +141,7 @@ public class CloudBank : WorldObject
             for (int e=0; e<ring.Count; ++e)
             {
                 // azimuth angle
-                float enorm = (float)e / (float)(ring.Count - 1);
+                float enorm = (float)e / (float)ring.Count;
                 float lon = 2.0f * Mathf.PI * enorm;
                 circlePos.x = Mathf.Cos(lon) * ringRad;
                 circlePos.z = Mathf.Sin(lon) * ringRad;

@@ -54,9 +54,9 @@ public class TestPlanetPopulater : MonoBehaviour
         {
             BuildingData storageData = Data.GetBuilding("Storage");
             Storage storage = Utils.LoadPrefab<Storage>("Buildings/" + Utils.RandomString(storageData.m_PrefabPaths), m_Planet.transform);
-            storage.m_Data = storageData;
             if (storage)
             {
+                storage.m_Data = storageData;
                 storage.transform.localPosition = cornerpost.m_Pos;
                 storage.transform.localRotation = Quaternion.FromToRotation(Vector3.up, storage.transform.localPosition.normalized);
                 storage.m_Planet = m_Planet;

@@ -122,7 +122,7 @@ public class ConstructionSite : Building {
             bool finished = ManageStockingInventory(null);
             if (finished) {
                 RemoveSelf();
-                Destroy(m_Product);
+                Destroy(m_Product.gameObject);
             }
         }
     }
@@ -198,12 +198,12 @@ public class ConstructionSite : Building {
     }
 
     public override void PostLoadInit(SavePropertyBlock pb) {
-        m_ConstructionProgress = pb.LoadFloat("ConstructionProgress");
-
         base.PostLoadInit(pb);
 
         Building prod = m_Planet.GetBuildingByIndex(pb.LoadInt("Product"));
 
         InitForBuilding(prod);
+
+        m_ConstructionProgress = pb.LoadFloat("ConstructionProgress");
     }
 }

@@ -276,8 +276,13 @@ public class InputController : MonoBehaviour {
 	void Update () {
 
 		//Chat box is selected
-		if(UICamera.selectedObject && UICamera.selectedObject.GetComponent<UIInput>())
+		if(UICamera.selectedObject && UICamera.selectedObject.GetComponent<UIInput>()){
+			for(int i = 0; i < m_Keys.Length; ++i)
+				m_Keys[i].m_JustChanged = false;
+			for(int i = 0; i < m_Actions.Count; ++i)
+				m_Actions[i].m_JustChanged = false;
 			return;
+		}
 
 		//Update key states
 		float deltaTime = Time.unscaledDeltaTime;
@@ -337,7 +342,7 @@ public class InputController : MonoBehaviour {
 
 		//If the mapping has an alternate key, add it as a second input
 		if(map.m_AltDefaultKeyCode != KeyCode.None){
-			KeyCode ak = (KeyCode)PlayerPrefs.GetInt(this.name + "_alt", (int)map.m_AltDefaultKeyCode);
+			KeyCode ak = (KeyCode)PlayerPrefs.GetInt(map.m_ActionName + "_alt", (int)map.m_AltDefaultKeyCode);
 			a.m_Source.m_Inputs.Add(ak);
 		}
 
@@ -496,7 +501,7 @@ public class InputController : MonoBehaviour {
 		new InputDefaultMapping(){ m_ActionName = c_ActionShowPopulation, m_DefaultKeyCode = KeyCode.P },
 		new InputDefaultMapping(){ m_ActionName = c_ActionShowInventory, m_DefaultKeyCode = KeyCode.I },
 		new InputDefaultMapping(){ m_ActionName = c_ActionShowEvents, m_DefaultKeyCode = KeyCode.V },
-		new InputDefaultMapping(){ m_ActionName = c_ActionShowClock, m_DefaultKeyCode = KeyCode.C },
+		new InputDefaultMapping(){ m_ActionName = c_ActionCenterCamera, m_DefaultKeyCode = KeyCode.C },
 		new InputDefaultMapping(){ m_ActionName = c_ActionShowProfessions, m_DefaultKeyCode = KeyCode.J },
 
 		new InputDefaultMapping(){ m_ActionName = c_ActionRotateClockwise, m_DefaultKeyCode = KeyCode.E },

@@ -31,13 +31,6 @@ public class MenuController : MonoBehaviour {
 	public UIPanel m_PauseNote;														/** An object for storing the global pause note that shows up when game time is paused. **/
 	
 	public MenuController() {
-		//Setup singleton
-		if(s_Shared != null){
-			Destroy(this);
-			return;
-		}
-		s_Shared = this;
-		
 		//Instantiate
 		m_WorldPanels = new List<UIPanel>();
 		m_SpacePanels = new List<UIPanel>();
@@ -46,6 +39,13 @@ public class MenuController : MonoBehaviour {
 	}
 	
 	public void Awake() {
+		//Setup singleton
+		if(s_Shared != null){
+			Destroy(this);
+			return;
+		}
+		s_Shared = this;
+		
 		if(m_PermanentWorldPanels != null)
 			this.m_WorldPanels.AddRange(m_PermanentWorldPanels);
 		if(m_PermanentSpacePanels != null)

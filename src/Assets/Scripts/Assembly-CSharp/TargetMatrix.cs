@@ -41,7 +41,7 @@ public class TargetMatrix
 		{
 			TargetMatrix a = matrix[i];
 
-			float discount = -0.1f;
+			float discount = 0.1f;
 			float num_targeters_weight = (a.m_Faction == Creature.Faction.PEAB) ? 0 : 0.5f;
 
 

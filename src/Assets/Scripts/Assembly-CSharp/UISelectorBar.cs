@@ -29,7 +29,7 @@ public class UISelectorBar : MonoBehaviour
     {
         var go = new GameObject("SelectorBar");
         go.transform.parent = parent;
-        go.transform.localPosition = Science.OneVec;
+        go.transform.localPosition = Vector3.zero;
         go.transform.localScale = Science.OneVec;
 
         var bar = go.AddComponent<UISelectorBar>();
@@ -123,8 +123,8 @@ public class UISelectorBar : MonoBehaviour
 
     public void SetIndex(int index)
     {
-        m_Index = index;
-        UISelectorInfo info = m_Info[index % m_Info.Count];
+        m_Index = index % m_Info.Count;
+        UISelectorInfo info = m_Info[m_Index];
         if (info.m_Localize)
             m_LabelText.locTag = info.m_Text;
         else

@@ -183,7 +183,7 @@ public class Ship : Building
                             if (!m_CrashAudioTriggered)
                             {
                                 AudioController.PlayAudio(AudioController.e_ShipCrash);
-                                m_ReentryAudioTriggered = true;
+                                m_CrashAudioTriggered = true;
                                 // settle it down as part of the planet
                                 if (m_Art)
                                 {

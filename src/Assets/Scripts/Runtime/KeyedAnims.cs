@@ -286,7 +286,7 @@ namespace KeyedAnims
 
 			for(int i=0;i<m_Events.Count;i++)
 			{
-				if(IsTimeBetween( prevTime, m_Time, m_Events[i].m_Time ) )
+				if(IsTimeBetween( prevTime, m_Time, m_Events[i].m_Time ) || (!m_Looping && prevTime < m_TotalTime && m_Time == m_TotalTime && m_Events[i].m_Time == m_TotalTime) )
 				{
 					m_Events [i].m_Callback ();
 				}

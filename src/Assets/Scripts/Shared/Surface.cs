@@ -720,7 +720,7 @@ public class Surface
 				Face fa = new Face(this, v00, v01, v11);
 				Face fb = new Face(this, v11, v10, v00);
 
-				fa.m_Neighbors = new List<int> { i, k };
+				fa.m_Neighbors = new List<int> { i, f.m_Neighbors[k] };
 				fb.m_Neighbors = fa.m_Neighbors;
 
 				//add faces
@@ -1087,7 +1087,7 @@ public class Surface
 				Vector3 tempVert = m_Vertices[idx];
 				backFace.m_Vertices.Add(idx);
 				backFace.m_VertexNormals.Add(tempVert.normalized * -1.0f);
-				backFace.m_UVs.Add(uv);
+				backFace.m_UVs[k] = uv;
 			}
 		}
 	}

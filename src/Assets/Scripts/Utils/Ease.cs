@@ -224,7 +224,7 @@ public static class Ease
 	public static float InBounce( float i, float begin, float end, int count = 4, float factor = 2.0f )
 	{
 		// Precalc.
-		float sum, range = 0.0f;
+		float sum, range = 1.0f;
 		sum = 1.0f;
 		for (int j = 0; j < count; ++j)
 		{

@@ -163,6 +163,10 @@ public class CoreButtonSet : MonoBehaviour
 		for( int i = 0; i < m_ActiveSets.Count; ++i )
 		{
 			CoreButtonSet set = m_ActiveSets[ i ];
+			if( !set )
+			{
+				continue;
+			}
 			for( int b = 0; b < set.m_Data.Count; ++b )
 			{
 				if( set.m_Data[ b ].m_Target == target )
@@ -455,7 +459,7 @@ public class CoreButtonSet : MonoBehaviour
 			if( data.m_Type == CoreButtonData.ButtonType.LIST )
 			{
 				List< CoreButtonData > subdata = FetchButtonData( data.m_Target );
-				m_CoreButtons[ coreIndex ].m_NotificationIcon.gameObject.SetActive( NotificationMatches( subdata, m_Notifications ) );
+				m_CoreButtons[ coreIndex ].m_NotificationIcon.gameObject.SetActive( NotificationMatches( data, m_Notifications ) || NotificationMatches( subdata, m_Notifications ) );
 			}
 
 			coreIndex++;

@@ -51,7 +51,7 @@ public class MusicController: MonoBehaviour
     List<FancyAudioSource>  m_Sources;
 
 
-    public MusicController()
+    void Awake()
     {
         if (s_Shared != null)
         {
@@ -133,6 +133,12 @@ public class MusicController: MonoBehaviour
             AudioSource nas = Utils.LoadPrefab<AudioSource>("Prefabs/AudioSource", transform);
             nas.transform.localPosition = Vector3.zero;
             new_source = new FancyAudioSource(nas);
+        }
+        else if (new_source.Clip == new_clip && new_source.m_BaseVolume > 0f)
+        {
+            // Still fading out, so fade it back in from where it is
+            m_Sources.Insert(0, new_source);
+            return;
         }
 
         new_source.Clip = new_clip;

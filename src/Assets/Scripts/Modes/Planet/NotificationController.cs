@@ -6,7 +6,7 @@ public class NotificationController: MonoBehaviour
     private List<NotificationImpl>  m_Notes;
     private static NotificationController s_Shared;
 
-    public NotificationController()
+    void Awake()
     {
         if (s_Shared != null)
         {

@@ -68,6 +68,6 @@ public class InfoCreature : MonoBehaviour {
 
     void UpdateTargetInfo() {
         m_LabelName.text = m_Target.m_Data.m_Name;
-        m_LabelHealth.text = Mathf.RoundToInt(Mathf.Min(100f, 100f * m_Target.m_Health + 0.5f)).ToString();
+        m_LabelHealth.text = Mathf.FloorToInt(Mathf.Min(100f, 100f * m_Target.m_Health + 0.5f)).ToString();
     }
 }

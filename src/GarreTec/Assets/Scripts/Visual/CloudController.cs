@@ -30,7 +30,7 @@ public class CloudController : MonoBehaviour
    private Vector3[] m_CloudData;
    private Vector4[] m_CloudPoses;
 
-   public CloudController()
+   void Awake()
    {
       if (s_Shared != null)
       {
@@ -78,7 +78,7 @@ public class CloudController : MonoBehaviour
          m_WorkingNormals[vI]  = Science.UnitX;
       }
 
-      for (int tI = 0; tI < c_WorkingVertSize / (6 * 4); ++tI)
+      for (int tI = 0; tI < c_WorkingVertSize / 6; ++tI)
       {
          int ind = tI * 24;
          int vInd = tI * 6;

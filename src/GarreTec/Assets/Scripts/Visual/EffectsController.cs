@@ -9,7 +9,7 @@ public class EffectsController : MonoBehaviour
 
    private List<ParticleSystem> m_ExistingEffects;
 
-   public EffectsController()
+   void Awake()
    {
       if (s_Shared != null)
       {
@@ -87,5 +87,6 @@ public class EffectsController : MonoBehaviour
       go.transform.parent = transform;
       go.transform.localPosition = position;
 		go.transform.localRotation = rotation;
+      s_Shared.m_ExistingEffects.Add(go.GetComponent<ParticleSystem>());
 	}
 }

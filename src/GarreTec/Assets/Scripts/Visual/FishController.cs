@@ -11,7 +11,7 @@ public class FishController : MonoBehaviour
    private List<float>           m_Wobbles;
    private bool                  m_Paused = true;
 
-   public FishController()
+   void Awake()
    {
       if (s_Shared != null)
       {

@@ -700,7 +700,7 @@ public class Creature : MonoBehaviour
         }
         else if (target is Building)
         {
-            (target as Building).TakeDamage(m_MeleeDamage, transform.localPosition);
+            (target as Building).TakeDamage(damage, transform.localPosition);
         }
 
         // Display how hard we hit!

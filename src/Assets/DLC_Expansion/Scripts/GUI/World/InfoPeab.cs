@@ -155,11 +155,11 @@ public class InfoPeab : MonoBehaviour
 		m_LabelAge.text = "Age " + (int)m_Target.m_Age;
 		m_LabelOccupation.text = m_Target.m_Profession.ToString();
 		
-		m_LabelHealth.text = Mathf.RoundToInt(Mathf.Min(100.0f, 100.0f * m_Target.m_Health + 0.5f)).ToString() + "%";
-		m_LabelHunger.text = Mathf.RoundToInt(Mathf.Min(100.0f, 100.0f * m_Target.m_Hunger + 0.5f)).ToString() + "%";
-		m_LabelCombat.text = Mathf.RoundToInt(Mathf.Min(100.0f, 100.0f * m_Target.m_CombatSkill + 0.5f)).ToString() + "%";
-		m_LabelEducation.text = Mathf.RoundToInt(Mathf.Min(100.0f, 100.0f * m_Target.m_Education + 0.5f)).ToString() + "%";
-		m_LabelHappiness.text = Mathf.RoundToInt(Mathf.Min(100.0f, 100.0f * m_Target.m_Happiness + 0.5f)).ToString() + "%";
+		m_LabelHealth.text = Mathf.FloorToInt(Mathf.Min(100.0f, 100.0f * m_Target.m_Health + 0.5f)).ToString() + "%";
+		m_LabelHunger.text = Mathf.FloorToInt(Mathf.Min(100.0f, 100.0f * m_Target.m_Hunger + 0.5f)).ToString() + "%";
+		m_LabelCombat.text = Mathf.FloorToInt(Mathf.Min(100.0f, 100.0f * m_Target.m_CombatSkill + 0.5f)).ToString() + "%";
+		m_LabelEducation.text = Mathf.FloorToInt(Mathf.Min(100.0f, 100.0f * m_Target.m_Education + 0.5f)).ToString() + "%";
+		m_LabelHappiness.text = Mathf.FloorToInt(Mathf.Min(100.0f, 100.0f * m_Target.m_Happiness + 0.5f)).ToString() + "%";
 		m_LabelTool.text = Localize.Text(m_Target.m_Toolness > 0 ? "Yes" : "No");
 		m_LabelWeapon.text = Localize.Text(m_Target.m_Weaponness > 0 ? "Yes" : "No");
 		
