@@ -145,6 +145,14 @@ public class LifeTests
 		Player.Run("frames 60");
 		Assert.Equal(centre.x, onScreen().x, 0);
 		Assert.Contains("[button] Forest", Controls());
+		Player.Run("mouse 640 360");
+		Player.Run("press 1");
+		Player.Run("mouse 720 360");
+		Player.Run("release 1");
+		Assert.True(onScreen().x > centre.x + 20);
+		Player.Run("key C");	// Center Camera's shortcut
+		Player.Run("frames 60");
+		Assert.Equal(centre.x, onScreen().x, 0);
 		Player.Run("key M");
 		Player.Run("frames 60");
 		Assert.True(MenuController.InViewMode(MenuController.View.SPACE));

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -29,12 +30,20 @@ public class SaveLoadTests
 
 	static string[] Peabs(PlanetManager pm)
 	{
-		return pm.GetPeabs().Select(p => p.m_GivenName).OrderBy(n => n).ToArray();
+		return pm.GetPeabs().Select(p => p.m_GivenName + (p.m_Weaponness > 0 ? " armed" : "")).OrderBy(n => n).ToArray();
 	}
 
+	// Each building with its place, and a construction site's progress.
 	static string[] Buildings(PlanetManager pm)
 	{
-		return pm.GetBuildings().Select(b => string.Format("{0} {1:F4} {2:F4} {3:F4}", b.m_Data.m_Name, b.transform.localPosition.x, b.transform.localPosition.y, b.transform.localPosition.z)).ToArray();
+		return pm.GetBuildings().Select(b => string.Format("{0} {1:F4} {2:F4} {3:F4} {4}", b.m_Data.m_Name, b.transform.localPosition.x, b.transform.localPosition.y, b.transform.localPosition.z,
+			b is ConstructionSite ? ((ConstructionSite)b).m_ConstructionProgress : 0)).ToArray();
+	}
+
+	// The worlds still to be generated, each with its landform.
+	static string[] Spawners()
+	{
+		return Engine.GetRootGameObjects().SelectMany(g => g.GetComponentsInChildren<PlanetSpawner>()).Select(s => s.m_PlanetName + " " + s.m_Landform).ToArray();
 	}
 
 	static string[] Storage(PlanetManager pm)
@@ -48,17 +57,23 @@ public class SaveLoadTests
 		typeof(GameController).GetField("m_AutoSaveTimer", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(GameObject.Find("GameController").GetComponent<GameController>(), 0f);
 	}
 
-	// A house begun, the game saved from the pause menu and quit to the desktop; a later run loads it from the front end.
+	// A house partly built and Peabs armed from the ship's storage, the game saved from the pause menu and quit to the
+	// desktop; a later run loads it from the front end.
 	[Fact]
 	public void SavedFromThePauseMenuLoadsBackInALaterRun()
 	{
 		PlanetManager pm = NewGame();
-		Place<ConstructionSite>(pm, "House", "House");
-		Player.Run("frames 30");
+		Ship ship = pm.GetBuildings().OfType<Ship>().Single();
+		ship.m_Inventory.Add(Resource.WOOD, 10);	// the timber a House takes, as if harvested
+		ship.m_Inventory.Add(Resource.WEAPONS, 3);	// as an armory's weapons are stored
+		ConstructionSite site = Place<ConstructionSite>(pm, "House", "House");
+		Player.Run("key Alpha3");
+		RunUntil(() => site.m_ConstructionProgress > 0f && pm.GetPeabs().Exists(p => p.m_Weaponness > 0), 900);
 		Player.Run("key Escape");
 		string name = pm.m_PlanetName;
 		string[] buildings = Buildings(pm), peabs = Peabs(pm), storage = Storage(pm);
-		Assert.Contains(buildings, b => b.StartsWith("ConstructionSite "));
+		Assert.Contains(buildings, b => b.StartsWith("ConstructionSite ") && !b.EndsWith(" 0") && !b.EndsWith(" 1"));
+		Assert.Contains(peabs, p => p.EndsWith(" armed"));
 
 		Player.Run("click Save Game");
 		Player.Run("click Save");
@@ -90,7 +105,7 @@ public class SaveLoadTests
 	{
 		PlanetManager pm = NewGame();
 		Player.Run("key Escape");
-		string[] peabs = Peabs(pm);
+		string[] peabs = Peabs(pm), spawners = Spawners();
 		Player.Run("click Save Game");
 		Click(Control(pm.m_PlanetName));
 		Player.Run("type ");
@@ -118,6 +133,8 @@ public class SaveLoadTests
 		Assert.NotSame(pm, GameController.GetActivePlanet());
 		Assert.Equal(pm.m_PlanetName, GameController.GetActivePlanet().m_PlanetName);
 		Assert.Equal(peabs, Peabs(GameController.GetActivePlanet()));
+		Assert.NotEmpty(Spawners());
+		Assert.Subset(new HashSet<string>(spawners), new HashSet<string>(Spawners()));
 	}
 
 	[Fact]

@@ -195,5 +195,13 @@ public class StartTests
 		string[] hud = CoreButtonSet.FetchButtonData("Main").Where(d => d.m_Type != CoreButtonData.ButtonType.MISSION).Select(d => "[button] " + d.m_Icon).ToArray();
 		Assert.Equal(hud, Controls().Take(hud.Length));
 		Assert.True(MenuController.InViewMode(MenuController.View.WORLD));
+
+		// Clouds gather over the world, more than two hundred, each with its texture coordinates.
+		Mesh clouds = GameObject.Find("Clouds").GetComponent<MeshFilter>().mesh;
+		Func<Vector3[], int[]> shown = v => Enumerable.Range(0, v.Length).Where(i => v[i] != Vector3.zero).ToArray();
+		RunUntil(() => shown(clouds.vertices).Length > 6 * 200, 3000);
+		Vector2[] uv = clouds.uv;
+		Assert.True(shown(clouds.vertices).Length > 6 * 200);
+		Assert.All(shown(clouds.vertices), i => Assert.Equal(i % 6 < 3 ? 0f : 1f, uv[i].x));
 	}
 }

@@ -204,6 +204,7 @@ public class ConstructionSite : Building {
 
         InitForBuilding(prod);
 
+        pb.LoadInventory("Inventory", ref m_Inventory);
         m_ConstructionProgress = pb.LoadFloat("ConstructionProgress");
     }
 }
