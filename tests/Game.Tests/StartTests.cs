@@ -200,8 +200,9 @@ public class StartTests
 		Mesh clouds = GameObject.Find("Clouds").GetComponent<MeshFilter>().mesh;
 		Func<Vector3[], int[]> shown = v => Enumerable.Range(0, v.Length).Where(i => v[i] != Vector3.zero).ToArray();
 		RunUntil(() => shown(clouds.vertices).Length > 6 * 200, 3000);
+		int[] seen = shown(clouds.vertices);
 		Vector2[] uv = clouds.uv;
-		Assert.True(shown(clouds.vertices).Length > 6 * 200);
-		Assert.All(shown(clouds.vertices), i => Assert.Equal(i % 6 < 3 ? 0f : 1f, uv[i].x));
+		Assert.True(seen.Length > 6 * 200);
+		Assert.All(seen, i => Assert.Equal(i % 6 < 3 ? 0f : 1f, uv[i].x));
 	}
 }
