@@ -6,7 +6,7 @@ using UnityEngine;
 using Xunit;
 using static StartTests;
 
-// Peab life, professions, camera and time controls, seasons (issue 13 jobs 17, 18, 23, 24), the P/I/J keys (issue 12).
+// Peab life, professions, camera and time controls, seasons, the P/I/J keys.
 public class LifeTests
 {
 	// Runs until every Peab has left the ship and stands idle.
@@ -16,8 +16,8 @@ public class LifeTests
 		return pm;
 	}
 
-	// Job 17 with issue 6's StateMachine trigger and issue 12's I key: Peabs get hungry and older with game time,
-	// children twice as fast; a Peab runs a state's entry code once each time it enters the state.
+	// Peabs get hungry and older with game time, children twice as fast; a Peab runs a state's entry code once each time
+	// it enters the state; the I key shows the planet's stores.
 	[Fact]
 	public void PeabsGrowHungryAndOldWithGameTimeAndEnterEachStateOnce()
 	{
@@ -54,7 +54,7 @@ public class LifeTests
 		Assert.Matches(@"\] FOOD @\d+,\d+\s+450\s+ENERGY\s+200\s", Player.Run("key I") + Player.Run("ui"));
 	}
 
-	// Job 17: in winter a Peab without a heated home freezes; the last death ends the game with one notification.
+	// In winter a Peab without a heated home freezes; the last death ends the game with one notification.
 	[Fact]
 	public void WinterFreezesPeabsWithoutAHeatedHomeAndTheLastDeathEndsTheGame()
 	{
@@ -74,8 +74,8 @@ public class LifeTests
 		Assert.Matches(@"\n0\n", ui);
 	}
 
-	// Job 17 with issue 3 and issue 12's P key: a free home and stored food bring a child within a year (through the
-	// planet's update the game runs for planets out of view).
+	// A free home and stored food bring a child within a year (through the planet's update the game runs for planets out
+	// of view); the P key shows the population.
 	[Fact]
 	public void AFreeHomeAndStoredFoodBringAChildWithinAYear()
 	{
@@ -88,7 +88,7 @@ public class LifeTests
 		Assert.Matches(@"Adults: 3 @\d+,\d+\s+\[bar [\d.]+\] @\d+,\d+\s+Children: 2\s+Housing: 5 / 5", Player.Run("key P") + Player.Run("ui"));
 	}
 
-	// Job 18 with issue 12's J key: the professions panel's arrows set how many Peabs work at the planet's farms.
+	// The arrows of the professions panel (the J key) set how many Peabs work at the planet's farms.
 	[Fact]
 	public void ProfessionArrowsSetHowManyPeabsWorkTheFarms()
 	{
@@ -110,7 +110,7 @@ public class LifeTests
 		Assert.Contains("Free Workers: " + (adults - 2) + " / " + adults, Player.Run("ui"));
 	}
 
-	// Job 23: rotate keys, the wheel, a right-button drag and Center Camera move the view and complete the survey
+	// Rotate keys, the wheel, a right-button drag and Center Camera move the view and complete the survey
 	// mission; M flies to the map and back; the speed keys and buttons set game time and stopped time shows the note.
 	[Fact]
 	public void CameraAndTimeControlsMoveTheViewAndSetGameSpeed()
@@ -169,7 +169,7 @@ public class LifeTests
 		}
 	}
 
-	// Job 24: the start season sets the calendar and the seasonal look (fallen leaves in the fall); at a new year the
+	// The start season sets the calendar and the seasonal look (fallen leaves in the fall); at a new year the
 	// planet's yields of this year become last year's.
 	[Fact]
 	public void FallStartShowsItsCalendarAndLeavesAndANewYearRollsTheYields()
@@ -189,7 +189,7 @@ public class LifeTests
 		Assert.Contains(harvested, year[1]);
 	}
 
-	// Issue 6: the same seed typed in New Game makes the same home world again; another seed makes another.
+	// The same seed typed in New Game makes the same home world again; another seed makes another.
 	[Fact]
 	public void TheSameSeedMakesTheSameHomeWorld()
 	{

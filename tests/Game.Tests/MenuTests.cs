@@ -29,7 +29,7 @@ public class MenuTests
 		return Player.Run("ui").Split('\n').Select(l => l.Trim()).ToArray();
 	}
 
-	// Issues 4 and 8: a click sent as UICamera sends it on the front end's own buttons runs their handlers.
+	// A click sent as UICamera sends it on the front end's own buttons runs their handlers.
 	[Fact]
 	public void FrontEndOpensOptionsTakesItBackAndExits()
 	{
@@ -81,7 +81,7 @@ public class MenuTests
 		Assert.Equal(4, GameController.GetActivePlanet().GetPeabs().Count);
 	}
 
-	// Each row's setting is applied at once, kept, and applied and shown again by a later run (issue 12: anti-aliasing is
+	// Each row's setting is applied at once, kept, and applied and shown again by a later run (anti-aliasing is
 	// applied; the frame-rate row shows the rate set rather than always "Unlimited"); music and sound play at the volumes set.
 	[Fact]
 	public void OptionsApplyEachSettingAndALaterRunKeepsAndShowsThem()
@@ -128,7 +128,7 @@ public class MenuTests
 		Assert.Equal(new[] { "[toggle off]", "[toggle off]", "[toggle off]", "[toggle on]" }, Controls().Where(c => c.StartsWith("[toggle")));
 	}
 
-	// The key-bind panel lists the default bindings (issue 8); a key typed in a field remaps its action, a later run
+	// The key-bind panel lists the default bindings; a key typed in a field remaps its action, a later run
 	// keeps it, and "Restore Defaults" brings the default back.
 	[Fact]
 	public void KeyBindingsListRemapKeepAndRestore()
@@ -172,7 +172,7 @@ public class MenuTests
 		Assert.Equal(french, Controls());
 	}
 
-	// Issue 10: Data and Localize load the shipped files as the game does; every name the code looks up is in the data,
+	// Data and Localize load the shipped files as the game does; every name the code looks up is in the data,
 	// and every localisation key the code and data show has a text in each language.
 	[Fact]
 	public void DataAndLocalizationHoldEveryNameAndKeyTheGameAsksFor()

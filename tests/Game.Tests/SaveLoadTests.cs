@@ -161,7 +161,7 @@ public class SaveLoadTests
 		Assert.False(pm);
 	}
 
-	// Autosave: on its timer while time runs, not while paused, and never once the Options set it Off (issue 12).
+	// Autosave: on its timer while time runs, not while paused, and never once the Options set it Off.
 	[Fact]
 	public void AutosaveSavesOnItsTimerWhileTimeRunsAndNotWhenOff()
 	{

@@ -5,8 +5,8 @@ using UnityEngine;
 using Xunit;
 using static StartTests;
 
-// Space view, planet info, star routes, colonization and trade (issue 13 job 19; issue 12: trade ships leave),
-// missions, notifications, info panels and HUD, stats and achievements (jobs 20-22, 27).
+// Space view, planet info, star routes, colonization and trade (the trade ships leave), missions, notifications, info
+// panels and HUD, stats and achievements.
 public class SpaceAndInfoTests
 {
 	static Vector3 Pixel(Component c)
