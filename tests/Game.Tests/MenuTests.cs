@@ -113,7 +113,7 @@ public class MenuTests
 			Assert.Equal(3 / 11f, GameObject.Find("AudioController").GetComponentInChildren<AudioSource>().volume, 4);
 			Assert.Equal(30, Application.targetFrameRate);
 			Assert.Equal(LightShadows.Soft, GameObject.Find("Directional Light").GetComponent<Light>().shadows);
-			Assert.Equal((ShadowResolution)3, QualitySettings.shadowResolution);
+			Assert.Equal(ShadowResolution.VeryHigh, QualitySettings.shadowResolution);
 			Assert.Equal(2, QualitySettings.antiAliasing);
 			Assert.Equal(900f, typeof(GameController).GetField("m_AutoSaveTime", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(GameObject.Find("GameController").GetComponent<GameController>()));
 			Assert.Null(GameObject.Find("Clouds"));
