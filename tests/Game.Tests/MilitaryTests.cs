@@ -107,7 +107,7 @@ public class MilitaryTests
 		Player.Run("key Alpha3");
 		RunUntil(() => GameController.GetResearchProgress(research) > 0f, 1500);
 		Assert.True(pm.GetBuildings().OfType<Lab>().Single().IsErect());
-		Assert.Equal((float)HabitationManager.c_OccupancyCapacity / research.m_ResearchRequired, GameController.GetResearchProgress(research));
+		Assert.Equal(HabitationManager.c_OccupancyCapacity / research.m_ResearchRequired, GameController.GetResearchProgress(research));
 		Assert.Contains(string.Format("[bar {0:0.00}]", GameController.GetResearchProgress(research)), Player.Run("ui"));
 	}
 }
