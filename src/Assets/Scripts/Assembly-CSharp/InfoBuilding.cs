@@ -23,8 +23,8 @@ public class InfoBuilding : MonoBehaviour
         info.m_Target = target;
         info.UpdateTargetInfo();
 
-        string nombre = target.m_Data != null ? target.m_Data.m_Name : name;
-        FloatingFrame frame = FloatingFrame.Create(MenuController.View.WORLD, nombre, xform, UICamera.mainCamera.transform, true, true);
+        string title = target.m_Data != null ? target.m_Data.m_Name : name;
+        FloatingFrame frame = FloatingFrame.Create(MenuController.View.WORLD, title, xform, UICamera.mainCamera.transform, true, true);
         frame.SetFollowTarget(target.gameObject, true);
         info.m_Frame = frame;
         return frame;

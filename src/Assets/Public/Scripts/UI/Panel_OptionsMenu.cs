@@ -252,7 +252,7 @@ public class Panel_OptionsMenu : MonoBehaviour
 
     //- EVENTS --
 
-    public void OnSelectLanguage(int inc)
+    public void OnSelectLanguage(int index)
     {
         Localize.Language language = (Localize.Language)m_SelectLanguage.GetData();
         Localize.SetLanguage(language);
@@ -260,7 +260,7 @@ public class Panel_OptionsMenu : MonoBehaviour
         m_SelectLanguage.SetIcon("lang-" + Localize.CurrentLanguageAsString());
     }
 
-    public void OnSelectResolution(int inc)
+    public void OnSelectResolution(int index)
     {
     }
 
@@ -274,7 +274,7 @@ public class Panel_OptionsMenu : MonoBehaviour
         }
     }
 
-    public void OnFrameCap(int inc)
+    public void OnFrameCap(int index)
     {
         int frame_cap = (int)m_SelectFrameCap.GetData();
 
@@ -283,7 +283,7 @@ public class Panel_OptionsMenu : MonoBehaviour
         PlayerPrefs.Save();
     }
 
-    public void OnShadowStyle(int inc)
+    public void OnShadowStyle(int index)
     {
         int quality = (int)m_SelectShadowStyle.GetData();
 
@@ -292,7 +292,7 @@ public class Panel_OptionsMenu : MonoBehaviour
         PlayerPrefs.Save();
     }
 
-    public void OnShadowQuality(int inc)
+    public void OnShadowQuality(int index)
     {
         int resolution = (int)m_SelectShadowQuality.GetData();
 
@@ -301,7 +301,7 @@ public class Panel_OptionsMenu : MonoBehaviour
         PlayerPrefs.Save();
     }
 
-    public void OnAAQuality(int inc)
+    public void OnAAQuality(int index)
     {
         int quality = (int)m_SelectAntiAliasing.GetData();
 
@@ -310,23 +310,23 @@ public class Panel_OptionsMenu : MonoBehaviour
         PlayerPrefs.Save();
     }
 
-    public void OnMusicVolume(int inc)
+    public void OnMusicVolume(int index)
     {
-        float volume = (float)inc / 11.0f;
+        float volume = (float)index / 11.0f;
         PlayerPrefs.SetFloat(GameController.c_PrefMusicVolume, volume);
         MusicController.SetVolume(volume);
         PlayerPrefs.Save();
     }
 
-    public void OnSoundVolume(int inc)
+    public void OnSoundVolume(int index)
     {
-        float volume = (float)inc / 11.0f;
+        float volume = (float)index / 11.0f;
         PlayerPrefs.SetFloat(GameController.c_PrefSoundVolume, volume);
         AudioController.SetVolume(volume);
         PlayerPrefs.Save();
     }
 
-    public void OnAutoSave(int inc)
+    public void OnAutoSave(int index)
     {
         int save_frequency = (int)m_SelectAutoSaveTime.GetData();
 

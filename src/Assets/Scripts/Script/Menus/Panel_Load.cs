@@ -30,9 +30,9 @@ public class Panel_Load : MonoBehaviour
 
     public void CreateElements()
     {
-        Transform t1 = transform;
-        m_ButtonLoad = Utils.LoadUIButtonText(t1, this, "Load", "OnLoad");
-        m_ButtonCancel = Utils.LoadUIButtonText(t1, this, "Cancel", "Cancel");
+        Transform t = transform;
+        m_ButtonLoad = Utils.LoadUIButtonText(t, this, "Load", "OnLoad");
+        m_ButtonCancel = Utils.LoadUIButtonText(t, this, "Cancel", "Cancel");
         m_ButtonLoad.isEnabled = false;
     }
 

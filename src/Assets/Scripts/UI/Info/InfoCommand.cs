@@ -41,17 +41,17 @@ public class InfoCommand : MonoBehaviour {
 	}
 
 	void UpdateTargetInfo() {
-		CommandRally c1;
-		CommandHarvest c2;
-		CommandPrioritize c3;
+		CommandRally rally;
+		CommandHarvest harvest;
+		CommandPrioritize prioritize;
 
 		// set label text
-		if ((c1 = m_Target as CommandRally) != null) {
+		if ((rally = m_Target as CommandRally) != null) {
 			m_Description.text = Localize.Text("Rally Peabs to this position");
 
-		} else if ((c2 = m_Target as CommandHarvest) != null) {
-			m_Description.text = Localize.Text("Harvest") + " " + Localize.Text(c2.m_HarvestType.ToString());
-		} else if ((c3 = m_Target as CommandPrioritize) != null) {
+		} else if ((harvest = m_Target as CommandHarvest) != null) {
+			m_Description.text = Localize.Text("Harvest") + " " + Localize.Text(harvest.m_HarvestType.ToString());
+		} else if ((prioritize = m_Target as CommandPrioritize) != null) {
 			m_Description.text = Localize.Text("Prioritize work in this area");
 		} else {
 			m_Description.text = string.Empty;

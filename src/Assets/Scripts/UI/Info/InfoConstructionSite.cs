@@ -8,7 +8,7 @@ public class InfoConstructionSite : InfoBuilding {
 	UILabel m_Name;
 	List<UIResourceProgress> m_Resources;
 
-	public override void CreateElements(Building iTarget) {
+	public override void CreateElements(Building target) {
 		Transform t = transform;
 		m_Name = Utils.LoadUITextCommon(t);
 		m_ProgressBar = Utils.LoadUIProgressBar(t);

@@ -5,7 +5,7 @@ public class InfoShip : InfoBuilding {
     private UIProgressBar m_ProgressBar;
     private List<UIResourceProgress> m_Resources;
 
-    public override void CreateElements(Building iTarget) {
+    public override void CreateElements(Building target) {
         Transform transform = this.transform;
 
         m_ProgressBar = Utils.LoadUIProgressBar(transform);
