@@ -53,8 +53,7 @@ public class UISaveElem : MonoBehaviour
 
     public static UISaveElem Create(Transform t)
     {
-        UISaveElem e = Utils.LoadPrefab<UISaveElem>("UI/Elements/SaveElem", t);
-        return e;
+        return Utils.LoadPrefab<UISaveElem>("UI/Elements/SaveElem", t);
     }
 
     public static UISaveElem Create(Transform t, SaveFileInfo info)

@@ -113,8 +113,7 @@ public class CoreButtonSet : MonoBehaviour
 				pointer += ( Vector3 )group[ "missionOffset" ];
 			}
 
-            UIButton go = m_Buttons[ i ];
-            go.transform.localPosition = pointer;
+			m_Buttons[ i ].transform.localPosition = pointer;
 
 			pointer += ( Vector3 )group[ "buttonOffset" ];
 		}

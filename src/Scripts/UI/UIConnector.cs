@@ -12,7 +12,7 @@ public class UIConnector : MonoBehaviour
     public static UIConnector Create(Transform parent)
     {
         UIWidget widg = Utils.LoadUIWidget(parent, "Connector");
-        UIConnector conn = (widg.gameObject.AddComponent<UIConnector>() as UIConnector);
+        UIConnector conn = widg.gameObject.AddComponent<UIConnector>();
         conn.m_Elements = new List<UISprite>();
         conn.m_WorkingPosition = Vector3.zero;
         return conn;

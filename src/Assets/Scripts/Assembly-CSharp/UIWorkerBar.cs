@@ -18,9 +18,7 @@ public class UIWorkerBar : MonoBehaviour
 
     static public UIWorkerBar CreateWithProfession(Transform parent, Building target)
     {
-        UIWorkerBar workerBar = Create(parent, target);
-
-        return workerBar;
+        return Create(parent, target);
     }
 
     static public UIWorkerBar Create(Transform parent, Building target)

@@ -24,8 +24,7 @@ public class UIWorldIcon : MonoBehaviour
 
     static public UIWorldIcon Create(Transform parent)
     {
-        var swing = Utils.LoadPrefab<UIWorldIcon>("UI/Elements/WorldIcon", parent);
-        return swing;
+        return Utils.LoadPrefab<UIWorldIcon>("UI/Elements/WorldIcon", parent);
     }
 
     //i determines the desired depth from zero of the icon. mostly for background icons while character is busy.

@@ -118,7 +118,7 @@ public class Panel_Space : MonoBehaviour
 			Vector3 to_pos = new Vector3( mouse.x - (Screen.width * 0.5f), mouse.y - (Screen.height * 0.5f), 0.0f );
 			to_pos -= m_Content.transform.localPosition;
 			to_pos /= m_Content.transform.localScale.x;
-			m_WorkingStarRoute.SetPosition( m_WorkingStarRoute.m_PlanetA.transform.localPosition, (Vector3)to_pos );
+			m_WorkingStarRoute.SetPosition( m_WorkingStarRoute.m_PlanetA.transform.localPosition, to_pos );
 
 			// Show a marker to indicate launch
 			PropertyMarker pm = MenuController.GetPropertyMarker();

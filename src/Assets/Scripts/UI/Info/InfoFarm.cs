@@ -35,10 +35,8 @@ public class InfoFarm : InfoBuilding {
 		m_YieldThisResources = new List<UIResourceCounter>();
 		m_YieldLastResources = new List<UIResourceCounter>();
 		for (int i = 0; i < 4; i++) {
-			UIResourceCounter r1 = UIResourceCounter.Create(t);
-			m_YieldThisResources.Add(r1);
-			UIResourceCounter r2 = UIResourceCounter.Create(t);
-			m_YieldLastResources.Add(r2);
+			m_YieldThisResources.Add(UIResourceCounter.Create(t));
+			m_YieldLastResources.Add(UIResourceCounter.Create(t));
 		}
 
 		m_Target = target;

@@ -42,7 +42,6 @@ public class InfoObservatory : InfoBuilding {
 		float invasion = planet.GetInvasionTimer();
 		float ratio = Mathf.Clamp01(1f - invasion / 1f);
 		m_ProgressBar.value = ratio;
-		string s = string.Format("{0:0.00} ", invasion) + Localize.Text("Years");
-		m_LabelTime.text = s;
+		m_LabelTime.text = string.Format("{0:0.00} ", invasion) + Localize.Text("Years");
 	}
 }

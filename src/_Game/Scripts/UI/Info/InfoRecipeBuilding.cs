@@ -55,11 +55,8 @@ public class InfoRecipeBuilding : InfoBuilding {
         m_YieldLastResources = new List<UIResourceCounter>();
 
         for (int i = 0; i < 4; ++i) {
-            UIResourceCounter creditsThisYear = UIResourceCounter.Create(parent);
-            m_YieldThisResources.Add(creditsThisYear);
-
-            UIResourceCounter creditsLastYear = UIResourceCounter.Create(parent);
-            m_YieldLastResources.Add(creditsLastYear);
+            m_YieldThisResources.Add(UIResourceCounter.Create(parent));
+            m_YieldLastResources.Add(UIResourceCounter.Create(parent));
         }
 
         m_Target = target;

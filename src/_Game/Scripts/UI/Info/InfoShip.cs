@@ -12,8 +12,7 @@ public class InfoShip : InfoBuilding {
 
         m_Resources = new List<UIResourceProgress>();
         for (int i = 0; i < 1; ++i) {
-            UIResourceProgress urp = UIResourceProgress.Create(transform);
-            m_Resources.Add(urp);
+            m_Resources.Add(UIResourceProgress.Create(transform));
         }
     }
 
