@@ -17,9 +17,9 @@ public class Panel_PlanetInventory : MonoBehaviour
 
     private void Start()
     {
-        m_Items     = new List<UIPlanetInventoryItem>(16);
+        m_Items     = new List<UIPlanetInventoryItem>((int)Resource.COUNT);
 
-        for(int r = 0; r < 16; r++)
+        for(int r = 0; r < (int)Resource.COUNT; r++)
         {
             UIPlanetInventoryItem item = UIPlanetInventoryItem.Create(transform, (Resource)r);
             m_Items.Add(item);

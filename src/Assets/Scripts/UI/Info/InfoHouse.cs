@@ -7,7 +7,7 @@ public class InfoHouse : InfoBuilding {
 	public override void CreateElements(Building target) {
 		Transform t = transform;
 		m_Title = Utils.LoadUITextCommon(t);
-		m_PeabInfo = Utils.CreatePeabList(t, 5);
+		m_PeabInfo = Utils.CreatePeabList(t, HabitationManager.c_OccupancyCapacity);
 		m_Title.text = Localize.Text("House - Current Occupants:");
 	}
 

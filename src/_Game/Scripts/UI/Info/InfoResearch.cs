@@ -54,7 +54,7 @@ public class InfoResearch : MonoBehaviour {
 
         m_ResearchButtons = new List<UIButton>();
         m_ResearchLabels = new List<UILabel>();
-        for (int i = 0; i < 4; ++i) {
+        for (int i = 0; i < (int)ResearchData.Type.COUNT; ++i) {
             UIButton button = Utils.LoadUIButtonIcon(transform, this, iconNames[i], "OnResearch");
             UILabel label = Utils.LoadUITextCommon(transform, string.Empty);
 

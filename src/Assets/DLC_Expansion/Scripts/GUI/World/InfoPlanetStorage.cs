@@ -39,7 +39,7 @@ public class InfoPlanetStorage : MonoBehaviour
 		Transform t = transform;
 		
 		m_Resources = new List<UIResourceCounter>();
-		for (int i = 0; i < 16; ++i)
+		for (int i = 0; i < (int)Resource.COUNT; ++i)
 		{
 			UIResourceCounter c = UIResourceCounter.Create(t);
 			m_Resources.Add(c);
