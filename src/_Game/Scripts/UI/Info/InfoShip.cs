@@ -5,15 +5,14 @@ public class InfoShip : InfoBuilding {
     private UIProgressBar m_ProgressBar;
     private List<UIResourceProgress> m_Resources;
 
-    public override void CreateElements(Building iTarget) {
+    public override void CreateElements(Building target) {
         Transform transform = this.transform;
 
         m_ProgressBar = Utils.LoadUIProgressBar(transform);
 
         m_Resources = new List<UIResourceProgress>();
         for (int i = 0; i < 1; ++i) {
-            UIResourceProgress urp = UIResourceProgress.Create(transform);
-            m_Resources.Add(urp);
+            m_Resources.Add(UIResourceProgress.Create(transform));
         }
     }
 
