@@ -119,8 +119,7 @@ public class AudioController : MonoBehaviour
 
     public static void PlayAudio(string id, Vector3 position)
     {
-        AudioEntry ae = s_Shared.FindEntry(id);
-        PlayAudio(ae, position);
+        PlayAudio(s_Shared.FindEntry(id), position);
     }
 
     public static void PlayAudio(AudioEntry ae, Vector3 position)

@@ -133,8 +133,7 @@ public class CloudController : MonoBehaviour
          m_Normals[i * 6 + 4] = surface.m_Vertices[f.m_Vertices[1]];
          m_Normals[i * 6 + 5] = surface.m_Vertices[f.m_Vertices[2]];
 
-         Vector3 center = f.m_Centroid;
-         m_Centers[i] = center;
+         m_Centers[i] = f.m_Centroid;
       }
       m_Mesh.vertices = m_WorkingVertices;
       m_Mesh.normals  = m_WorkingNormals;

@@ -72,8 +72,7 @@ public class MusicController: MonoBehaviour
     // Update is called once per frame
     void Update()
     {
-        AudioClip new_clip = GetIdealClip();
-        AddClipToStack(new_clip);
+        AddClipToStack(GetIdealClip());
 
         for (int i = 0; i < m_Sources.Count; ++i)
         {
