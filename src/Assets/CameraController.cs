@@ -247,10 +247,10 @@ public class CameraController : MonoBehaviour
 
         float t = Ease.InOutSine(m_ShiftParam, 0.0f, 1.0f);
 
-        Vector3 statePos = m_Camera.transform.localToWorldMatrix.MultiplyVector(
+        Vector3 startPos = m_Camera.transform.localToWorldMatrix.MultiplyVector(
             m_ShiftStartPos);
 
-        Vector3 donePos = Vector3.Lerp(statePos, pos, t);
+        Vector3 donePos = Vector3.Lerp(startPos, pos, t);
 
         // Get the actual zoom parameter
         float zoom = Mathf.Lerp(m_MinZoom, m_MaxZoom, m_ZoomParam);

@@ -73,7 +73,7 @@ public class EffectsController : MonoBehaviour
       EffectsController.PlayEffect(id, transform.parent, position, transform.localRotation);
    }
 
-   public static void PlayEffect(string id, Transform transform, Vector3 position, Quaternion rotation)
+   public static void PlayEffect(string id, Transform parent, Vector3 position, Quaternion rotation)
 	{
       VisualEntry entry = FindEffect(id);
       if (entry == null || entry.m_Prefabs.Count <= 0)
@@ -84,7 +84,7 @@ public class EffectsController : MonoBehaviour
       string path = entry.m_Prefabs[Random.Range(0, entry.m_Prefabs.Count)];
       Object asset = Resources.Load(path);
       GameObject go = Object.Instantiate(asset) as GameObject;
-      go.transform.parent = transform;
+      go.transform.parent = parent;
       go.transform.localPosition = position;
 		go.transform.localRotation = rotation;
       s_Shared.m_ExistingEffects.Add(go.GetComponent<ParticleSystem>());

@@ -129,9 +129,9 @@ public class MusicController: MonoBehaviour
         // No free slot, so grow
         if (new_source == null)
         {
-            AudioSource nas = Utils.LoadPrefab<AudioSource>("Prefabs/AudioSource", transform);
-            nas.transform.localPosition = Vector3.zero;
-            new_source = new FancyAudioSource(nas);
+            AudioSource audio_source = Utils.LoadPrefab<AudioSource>("Prefabs/AudioSource", transform);
+            audio_source.transform.localPosition = Vector3.zero;
+            new_source = new FancyAudioSource(audio_source);
         }
         else if (new_source.Clip == new_clip && new_source.m_BaseVolume > 0f)
         {
