@@ -421,7 +421,7 @@ public class Creature : MonoBehaviour
         float max_vel = Mathf.Min(m_DesiredSpeed, Mathf.Sqrt(2.0f * m_Acceleration * stop_dist));
 
         // Tweak velocity direction based off of terrain orientation
-        Vector3 desiredVelocity = VectorExtensions.MultiplyComponent(dist, up);
+        Vector3 desiredVelocity = VectorExtensions.RemoveComponentOnAxis(dist, up);
         desiredVelocity = desiredVelocity.normalized * max_vel;
 
         // Cap accel
@@ -448,7 +448,7 @@ public class Creature : MonoBehaviour
         Vector3 up = newOrigin.normalized;
         float horiz_mag = m_HorizontalVelocity.magnitude;
 
-        m_HorizontalVelocity = VectorExtensions.MultiplyComponent(m_HorizontalVelocity, up);
+        m_HorizontalVelocity = VectorExtensions.RemoveComponentOnAxis(m_HorizontalVelocity, up);
 
         if (m_HorizontalVelocity.sqrMagnitude > 0.0f)
         {

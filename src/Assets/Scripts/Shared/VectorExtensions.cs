@@ -14,7 +14,7 @@ public static class VectorExtensions
     }
 
     // keeps only the part of v that lies across the (normalized) axis: motion along a planet's surface
-    public static Vector3 MultiplyComponent(Vector3 v, Vector3 axis)
+    public static Vector3 RemoveComponentOnAxis(Vector3 v, Vector3 axis)
     {
         return Science.RemoveComponentOnAxis(v, axis);
     }
