@@ -14,7 +14,7 @@ public static class Utils
 	const int c_IconSize = 40;
 	const int c_ArrowSize = 24;
 	const int c_InputHeight = 28;
-	const int c_StandardInventorySize = 16;
+	const int c_StandardInventorySize = (int)Resource.COUNT;
 	const float c_InventoryStepX = 110.0f;
 	const float c_InventoryStepY = -22.0f;
 	const int c_InventoryWidth = 100;
