@@ -871,15 +871,15 @@ public class PlanetSpawner : MonoBehaviour
 				if (pCandidateResourcePoint.m_Owner == null) continue;
 				var resourceData = pCandidateResourcePoint.m_Owner;
 
-				WorldObject wobjGO = WorldObject.SpawnFromDataType(resourceData);
-				if (wobjGO == null)
+				WorldObject wobj = WorldObject.SpawnFromDataType(resourceData);
+				if (wobj == null)
 				{
 					// no data available
 					continue;
 				}
 
-				wobjGO.transform.parent = this.m_Planet.transform;
-				WorldObject w = wobjGO.GetComponent<WorldObject>();
+				wobj.transform.parent = this.m_Planet.transform;
+				WorldObject w = wobj.GetComponent<WorldObject>();
 				if (w)
 				{
 					Vector3 spawnPos = pCandidateResourcePoint.m_Pos;
@@ -896,7 +896,7 @@ public class PlanetSpawner : MonoBehaviour
 				}
 				else
 				{
-					wobjGO.transform.localPosition = pCandidateResourcePoint.m_Pos;
+					wobj.transform.localPosition = pCandidateResourcePoint.m_Pos;
 				}
 			}
 		}

@@ -61,11 +61,11 @@ public class Edge
         Vector3 vB = m_Surface.m_Vertices[m_VertexB];
         Vector3 edgeVect = vB - vA;
         Vector3 toPoint = pos - vA;
-        float lengthSq = edgeVect.magnitude;
+        float length = edgeVect.magnitude;
 
         Vector3 closestPoint;
 
-        if (lengthSq > 0.0f)
+        if (length > 0.0f)
         {
             float t = Vector3.Dot(edgeVect, toPoint) / Vector3.Dot(edgeVect, edgeVect);
             t = Mathf.Clamp(t, 0.0f, 1.0f);

@@ -81,31 +81,31 @@ public class MissionController: MonoBehaviour
                 {
                     case ObjectiveType.RALLY_PEABS:
                         {
-                            PlanetManager mango = GameController.GetActivePlanet();
-                            if (mango == null)
+                            PlanetManager planet = GameController.GetActivePlanet();
+                            if (planet == null)
                                 break;
-                            if (mango.HasBuilding(typeof(CommandRally)))
+                            if (planet.HasBuilding(typeof(CommandRally)))
                                 objective.m_Progress = 1f;
                             break;
                         }
                     case ObjectiveType.HARVEST_RESOURCE:
                     case ObjectiveType.STORE_RESOURCE:
                         {
-                            PlanetManager mango = GameController.GetActivePlanet();
-                            if (mango == null)
+                            PlanetManager planet = GameController.GetActivePlanet();
+                            if (planet == null)
                                 break;
 
                             if (objective.m_Progress < 1.0f)
-                                objective.m_Progress = mango.GetTotalInventory().GetCountForType(objective.m_ObjectiveResource) / objective.m_ObjectiveSize;
+                                objective.m_Progress = planet.GetTotalInventory().GetCountForType(objective.m_ObjectiveResource) / objective.m_ObjectiveSize;
                             break;
                         }
                     case ObjectiveType.CONSTRUCT_BUILDING:
                         {
-                            PlanetManager mango = GameController.GetActivePlanet();
-                            if (mango == null)
+                            PlanetManager planet = GameController.GetActivePlanet();
+                            if (planet == null)
                                 break;
 
-                            int building_count = mango.CountBuildings(objective.m_ObjectiveData, false);
+                            int building_count = planet.CountBuildings(objective.m_ObjectiveData, false);
                             objective.m_Progress = building_count / objective.m_ObjectiveSize;
                             break;
                         }
@@ -118,8 +118,8 @@ public class MissionController: MonoBehaviour
                         objective.m_Progress = worlds / objective.m_ObjectiveSize;
                         break;
                     case ObjectiveType.COLONIZE:
-                        int color_worlds = GameController.GetNumColonizedWorlds();
-                        objective.m_Progress = color_worlds > 1 ? 1.0f : 0.0f;
+                        int colonized_worlds = GameController.GetNumColonizedWorlds();
+                        objective.m_Progress = colonized_worlds > 1 ? 1.0f : 0.0f;
                         break;
                     case ObjectiveType.TRADE:
                         int trade_routes = GameController.GetNumTradeRoutes();
@@ -150,9 +150,9 @@ public class MissionController: MonoBehaviour
 
         if (max >= m_ActiveMissionIdx)
         {
-            MissionDesc mango = GetCurrentMission();
-            if (mango.m_CompletionNote != null && max == m_ActiveMissionIdx)
-                NotificationController.Request(mango.m_CompletionNote, false);
+            MissionDesc mission = GetCurrentMission();
+            if (mission.m_CompletionNote != null && max == m_ActiveMissionIdx)
+                NotificationController.Request(mission.m_CompletionNote, false);
 
             m_ActiveMissionIdx = max + 1;
         }
