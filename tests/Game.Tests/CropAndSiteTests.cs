@@ -122,9 +122,9 @@ public class CropAndSiteTests
 		PlanetManager pm = NewGame();
 		Research("Boat");
 		Building boat = Place<Boat>(pm, "Farming", "Fish", false, instantly: true);
-		RunUntil(() => boat.m_YieldTally.CountToday(Resource.FOOD) > 0, 1500);
+		RunUntil(() => boat.m_YieldTally.CountThisYear(Resource.FOOD) > 0, 1500);
 
-		Assert.True(boat.m_YieldTally.CountToday(Resource.FOOD) > 0);
+		Assert.True(boat.m_YieldTally.CountThisYear(Resource.FOOD) > 0);
 		Assert.Equal(Profession.FISHING, boat.m_Workers[0].m_Profession);
 	}
 
@@ -183,7 +183,7 @@ public class CropAndSiteTests
 		PlanetManager pm = NewGame();
 		Research("Windmill");
 		Windmill windmill = Place<Windmill>(pm, "Office", "Windmill", instantly: true);
-		RunUntil(() => windmill.m_YieldTally.CountToday(Resource.ENERGY) > 0, 1500);
+		RunUntil(() => windmill.m_YieldTally.CountThisYear(Resource.ENERGY) > 0, 1500);
 
 		Assert.Equal(Profession.GENERATOR, windmill.m_Workers[0].m_Profession);
 		Assert.Matches(@"Yield This Year:[\s\S]*ENERGY\s+3\s", Info(windmill));	// its recipe's 2 and the 1 that Turbines adds

@@ -56,7 +56,7 @@ public class YieldTally
 
 
 
-	public int CountToday (Resource r)
+	public int CountThisYear (Resource r)
 	{
 		for (int i = 0; i < m_TallyThisYear.Count; i++)
 		{
@@ -69,7 +69,7 @@ public class YieldTally
 		return 0;
 	}
 
-	public int CountYesterday (Resource r)
+	public int CountLastYear (Resource r)
 	{
 		for (int i = 0; i < m_TallyLastYear.Count; i++)
 		{
