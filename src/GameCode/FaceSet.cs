@@ -445,7 +445,7 @@ public class FaceSet : List<Face>
 						continue;
 					}
 					
-					Face f = surface.m_Faces[ (int) original_vertex_neighbors[k] ];
+					Face f = surface.m_Faces[ original_vertex_neighbors[k] ];
 					
 					// always double check that we're only including faces that match the params
 					if ( !Contains( f ) && f.MatchesParams( options ) )

@@ -739,7 +739,7 @@ public class GameController : MonoBehaviour {
             if (research.m_ID != s_Shared.m_CurrentResearch.m_Name) {
                 continue;
             }
-            research.m_Progress += (float)science_points / (float)s_Shared.m_CurrentResearch.m_ResearchRequired;
+            research.m_Progress += (float)science_points / s_Shared.m_CurrentResearch.m_ResearchRequired;
             if (research.m_Progress >= 1.0f) {
                 s_Shared.ApplyResearchToGameData();
                 s_Shared.m_CurrentResearch = null;
@@ -754,7 +754,7 @@ public class GameController : MonoBehaviour {
         // There's no current progress on this.
         ResearchProgress new_research = new ResearchProgress();
         new_research.m_ID = s_Shared.m_CurrentResearch.m_Name;
-        new_research.m_Progress = (float)science_points / (float)s_Shared.m_CurrentResearch.m_ResearchRequired;
+        new_research.m_Progress = (float)science_points / s_Shared.m_CurrentResearch.m_ResearchRequired;
         s_Shared.m_Research.Add(new_research);
     }
 
@@ -1375,7 +1375,7 @@ public class GameController : MonoBehaviour {
 
         // Research data.
         game_block.StartTag("Research");
-        save_file.m_Writer.Write((System.Int32)m_Research.Count);
+        save_file.m_Writer.Write(m_Research.Count);
         for (int i = 0; i < m_Research.Count; ++i) {
             save_file.m_Writer.Write(m_Research[i].m_ID.GetHashCode());
             save_file.m_Writer.Write(m_Research[i].m_Progress);

@@ -1050,7 +1050,7 @@ public class PlanetManager : MonoBehaviour
             {
                 if (neighbors[j] >= 0)
                 {
-                    AddOnce(anchors, (int)neighbors[j]);
+                    AddOnce(anchors, neighbors[j]);
                 }
             }
         }

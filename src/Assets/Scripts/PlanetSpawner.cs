@@ -189,7 +189,7 @@ public class PlanetSpawner : MonoBehaviour
 	{
 		var newGO = new GameObject("Planet Spawner");
 		newGO.transform.position = pos;
-		var spawner = newGO.AddComponent<PlanetSpawner>() as PlanetSpawner;
+		var spawner = newGO.AddComponent<PlanetSpawner>();
 		spawner.m_PlanetData = planetStyle;
 		spawner.m_Ecology = planetStyle.m_Ecology;
 		spawner.m_Landform = RandoLandform(planetStyle);
@@ -625,7 +625,7 @@ public class PlanetSpawner : MonoBehaviour
 		GameObject groundSurfaceGO = groundSurface.GenerateMeshes("Planet", landMaterial, 9);
 		groundSurfaceGO.transform.localRotation = Quaternion.identity;
 		groundSurfaceGO.transform.localPosition = Vector3.zero;
-		PlanetManager planetManager = groundSurfaceGO.AddComponent<PlanetManager>() as PlanetManager;
+		PlanetManager planetManager = groundSurfaceGO.AddComponent<PlanetManager>();
 		planetManager.m_SurfaceGround = groundSurface;
 		planetManager.m_SurfaceOcean = oceanSurface;
 
@@ -657,7 +657,7 @@ public class PlanetSpawner : MonoBehaviour
 			planetManager.m_OceanRenderer.material.renderQueue = 3000;
 
 			// Allow us to pass caster hits to the groundSurfaceGO
-			EventPropagator ep = oceanSurfaceGO.AddComponent<EventPropagator>() as EventPropagator;
+			EventPropagator ep = oceanSurfaceGO.AddComponent<EventPropagator>();
 			ep.m_Target = groundSurfaceGO;
 		}
 

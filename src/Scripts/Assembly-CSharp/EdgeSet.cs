@@ -97,7 +97,7 @@ public class EdgeSet : List<Edge>
 
             
             // tangentify
-            Vector3 objVert = surf.m_Vertices[(int)(unique_vertices[i])];
+            Vector3 objVert = surf.m_Vertices[unique_vertices[i]];
             Vector3 normal = objVert.normalized;
             float dot = Vector3.Dot(vertex_normals[i], normal);
             vertex_normals[i] -= dot * normal;
@@ -118,11 +118,11 @@ public class EdgeSet : List<Edge>
             float scaleFactor = Mathf.Clamp(Mathf.Sin(ass_angles[i] * 0.5f), 0.25f, 4.0f);
             float moveDist = distance / scaleFactor;
 
-            Vector3 objVert = surf.m_Vertices[(int)(unique_vertices[i])];
+            Vector3 objVert = surf.m_Vertices[unique_vertices[i]];
             float magnitude = objVert.magnitude;
             objVert += vertex_normals[i] * moveDist;
             objVert = objVert.normalized * magnitude;
-            surf.m_Vertices[(int)(unique_vertices[i])] = objVert;
+            surf.m_Vertices[unique_vertices[i]] = objVert;
         }
     }
 
@@ -142,7 +142,7 @@ public class EdgeSet : List<Edge>
             float scaleFactor = Mathf.Clamp(Mathf.Sin(ass_angles[i] * 0.5f), 0.25f, 4.0f);
             float moveDist = inset_distance / scaleFactor;
 
-            Vector3 objVert = surf.m_Vertices[(int)(unique_vertices[i])];
+            Vector3 objVert = surf.m_Vertices[unique_vertices[i]];
             border_vertices.Add(objVert * 1.001f);
             float magnitude = objVert.magnitude;
             objVert += vertex_normals[i] * moveDist;

@@ -1492,7 +1492,7 @@ public class Surface
 			for(int j = 0; j < num_neighbors; ++j)
 			{
 				short neigh = reader.ReadInt16();
-				face.m_Neighbors[j] = (int)neigh;
+				face.m_Neighbors[j] = neigh;
 			}
 		}
 
