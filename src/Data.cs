@@ -279,8 +279,7 @@ public class Data
 			TextAsset xmlText = Resources.Load ("Data/Data") as TextAsset;
 			System.Xml.XmlReader r = System.Xml.XmlReader.Create (new StringReader(xmlText.text));
 			System.Xml.Serialization.XmlSerializer s = new System.Xml.Serialization.XmlSerializer( typeof( Data ) );
-			Data d = s.Deserialize( r ) as Data;
-			s_Shared = d;
+			s_Shared = s.Deserialize( r ) as Data;
 		}
 		catch(Exception e)
 		{

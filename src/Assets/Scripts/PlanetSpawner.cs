@@ -788,8 +788,7 @@ public class PlanetSpawner : MonoBehaviour
 				}
 				if (numCandidates <= 0) continue;
 
-				float coveragePercent = data.m_CoveragePercent;
-				int coverageCount = (int)(numCandidates * coveragePercent);
+				int coverageCount = (int)(numCandidates * data.m_CoveragePercent);
 				int numCandidatesWithClump = 0;
 				for (int iResource = 0; iResource < coverageCount && numCandidates > 0; ++iResource)
 				{

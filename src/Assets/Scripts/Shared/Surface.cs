@@ -69,8 +69,7 @@ public class Surface
 
 	public static Surface CreateFromIcosohedron (int recursions)
 	{
-        Surface s = s_Surfaces[recursions];
-        return s.Clone();
+        return s_Surfaces[recursions].Clone();
     }
 
 	public void CreateAsIcosohedron (int recursions)
@@ -920,8 +919,7 @@ public class Surface
 			Vector3 v1 = m_Vertices[f.m_Vertices[1]];
 			Vector3 v2 = m_Vertices[f.m_Vertices[2]];
 
-			Vector3 centroidNormal = Vector3.Cross(v0 - v1, v0 - v2).normalized;
-			f.m_CentroidNormal = centroidNormal;
+			f.m_CentroidNormal = Vector3.Cross(v0 - v1, v0 - v2).normalized;
 
 			//Cos(45)
 			f.m_Horizontal = (Vector3.Dot(f.m_CentroidNormal, f.m_Centroid.normalized) > 0.7071f);
