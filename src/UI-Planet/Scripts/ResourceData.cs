@@ -40,7 +40,7 @@ public struct ResourceCount
   {
     s_ScratchPadA = new List<ResourceCount>();
     s_ScratchPadB = new List<ResourceCount>();
-    for (int i=0;i <16; i++)
+    for (int i=0;i <(int)Resource.COUNT; i++)
     {
       s_ScratchPadA.Add(Zero);
       s_ScratchPadB.Add(Zero);
