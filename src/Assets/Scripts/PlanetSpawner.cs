@@ -189,7 +189,7 @@ public class PlanetSpawner : MonoBehaviour
 	{
 		var newGO = new GameObject("Planet Spawner");
 		newGO.transform.position = pos;
-		var spawner = newGO.AddComponent<PlanetSpawner>() as PlanetSpawner;
+		var spawner = newGO.AddComponent<PlanetSpawner>();
 		spawner.m_PlanetData = planetStyle;
 		spawner.m_Ecology = planetStyle.m_Ecology;
 		spawner.m_Landform = RandoLandform(planetStyle);
@@ -625,7 +625,7 @@ public class PlanetSpawner : MonoBehaviour
 		GameObject groundSurfaceGO = groundSurface.GenerateMeshes("Planet", landMaterial, 9);
 		groundSurfaceGO.transform.localRotation = Quaternion.identity;
 		groundSurfaceGO.transform.localPosition = Vector3.zero;
-		PlanetManager planetManager = groundSurfaceGO.AddComponent<PlanetManager>() as PlanetManager;
+		PlanetManager planetManager = groundSurfaceGO.AddComponent<PlanetManager>();
 		planetManager.m_SurfaceGround = groundSurface;
 		planetManager.m_SurfaceOcean = oceanSurface;
 
@@ -657,7 +657,7 @@ public class PlanetSpawner : MonoBehaviour
 			planetManager.m_OceanRenderer.material.renderQueue = 3000;
 
 			// Allow us to pass caster hits to the groundSurfaceGO
-			EventPropagator ep = oceanSurfaceGO.AddComponent<EventPropagator>() as EventPropagator;
+			EventPropagator ep = oceanSurfaceGO.AddComponent<EventPropagator>();
 			ep.m_Target = groundSurfaceGO;
 		}
 
@@ -788,8 +788,7 @@ public class PlanetSpawner : MonoBehaviour
 				}
 				if (numCandidates <= 0) continue;
 
-				float coveragePercent = data.m_CoveragePercent;
-				int coverageCount = (int)(numCandidates * coveragePercent);
+				int coverageCount = (int)(numCandidates * data.m_CoveragePercent);
 				int numCandidatesWithClump = 0;
 				for (int iResource = 0; iResource < coverageCount && numCandidates > 0; ++iResource)
 				{
@@ -871,15 +870,15 @@ public class PlanetSpawner : MonoBehaviour
 				if (pCandidateResourcePoint.m_Owner == null) continue;
 				var resourceData = pCandidateResourcePoint.m_Owner;
 
-				WorldObject wobjGO = WorldObject.SpawnFromDataType(resourceData);
-				if (wobjGO == null)
+				WorldObject wobj = WorldObject.SpawnFromDataType(resourceData);
+				if (wobj == null)
 				{
 					// no data available
 					continue;
 				}
 
-				wobjGO.transform.parent = this.m_Planet.transform;
-				WorldObject w = wobjGO.GetComponent<WorldObject>();
+				wobj.transform.parent = this.m_Planet.transform;
+				WorldObject w = wobj.GetComponent<WorldObject>();
 				if (w)
 				{
 					Vector3 spawnPos = pCandidateResourcePoint.m_Pos;
@@ -896,7 +895,7 @@ public class PlanetSpawner : MonoBehaviour
 				}
 				else
 				{
-					wobjGO.transform.localPosition = pCandidateResourcePoint.m_Pos;
+					wobj.transform.localPosition = pCandidateResourcePoint.m_Pos;
 				}
 			}
 		}
