@@ -224,7 +224,7 @@ public class WorldObject : MonoBehaviour
 			}
 			Vector3 pos = (this.transform.localPosition + this.transform.up * (0.01f * i + 0.03f)) + (Random.onUnitSphere * 0.01f);
 			pos += pos.normalized * 0.03f;
-			Resource resource = (Resource)data.m_Resources[i].m_Resource;
+			Resource resource = data.m_Resources[i].m_Resource;
 			int count = data.m_Resources[i].m_Count;
 			ResourceCube.Create(m_Planet, pos, Random.rotation, new ResourceCount(resource, count), try_to_accumulate);
 			if (owner != null)
@@ -293,7 +293,7 @@ public class WorldObject : MonoBehaviour
 		nature.transform.parent = pm.transform;
 		WorldObject nature_script = nature.GetComponent<WorldObject>();
 		nature_script.m_Data = data;
-		pm.RegisterWorldObject(nature_script as WorldObject);
+		pm.RegisterWorldObject(nature_script);
 		nature_script.m_BasePosition = pb.LoadVector("Position");
 		nature_script.m_BaseRotation = pb.LoadQuat("Rotation");
 		nature_script.transform.localPosition = nature_script.m_BasePosition;
