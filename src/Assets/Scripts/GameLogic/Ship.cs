@@ -81,8 +81,7 @@ public class Ship : Building
     public static Ship Spawn(int variant = 0)
     {
         BuildingData data = Data.GetBuilding("Ship");
-        Ship s = SpawnFromDataType(data, variant) as Ship;
-        return s;
+        return SpawnFromDataType(data, variant) as Ship;
     }
 
 
