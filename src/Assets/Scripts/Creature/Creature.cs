@@ -545,9 +545,9 @@ public class Creature : MonoBehaviour
             // Swimming animation
             case MotionType.SWIMMING:
                 m_MotionAngle += speed_multiplier * 9.0f * Time.deltaTime;
-                if (m_MotionAngle >= 6.28318548f)
+                if (m_MotionAngle >= Mathf.PI * 2.0f)
                 {
-                    m_MotionAngle = m_MotionAngle % 6.28318548f;
+                    m_MotionAngle = m_MotionAngle % (Mathf.PI * 2.0f);
                 }
 
                 // Check for going onto land
