@@ -1058,17 +1058,17 @@ public class Building : MonoBehaviour
             return 0.0f;
         }
 
-        float theirW = 0.0f;
+        float myW = 0.0f;
         float otherW = 0.0f;
         if (m_Data.m_CollLayer == other.m_Data.m_CollLayer)
         {
-            theirW = m_Data.m_WorkingRadius;
+            myW = m_Data.m_WorkingRadius;
             otherW = other.m_Data.m_WorkingRadius;
         }
         float zoning = GetZoningRadius(m_Data.m_ZoneType, other.m_Data.m_ZoneType);
         float otherWandZ = Mathf.Max(otherW, zoning);
 
-        return theirW + otherWandZ;
+        return myW + otherWandZ;
     }
 
     public void ClearRadius(float radius)

@@ -961,9 +961,9 @@ public class Ship : Building
 
     public bool ReadyToLaunch()
     {
-        bool b = m_Jobs.Count == 0;
-        bool h = m_DesiredColonistCount > 0;
-        bool r = m_CreaturesOnBoard.Count == m_DesiredColonistCount;
-        return b && h && r;
+        bool noJobsLeft = m_Jobs.Count == 0;
+        bool wantsColonists = m_DesiredColonistCount > 0;
+        bool allAboard = m_CreaturesOnBoard.Count == m_DesiredColonistCount;
+        return noJobsLeft && wantsColonists && allAboard;
     }
 }
