@@ -1,7 +1,6 @@
 using UnityEngine;
 
-// The player's stats and achievements. The platform service that showed them is not part of this
-// build: they are kept in PlayerPrefs.
+// The player's stats and achievements, kept in PlayerPrefs.
 public static class SocialController
 {
     public const string c_Stat_OldestCiv = "Stat_OldestCiv";
