@@ -81,8 +81,7 @@ public class Ship : Building
     public static Ship Spawn(int variant = 0)
     {
         BuildingData data = Data.GetBuilding("Ship");
-        Ship s = SpawnFromDataType(data, variant) as Ship;
-        return s;
+        return SpawnFromDataType(data, variant) as Ship;
     }
 
 
@@ -962,9 +961,9 @@ public class Ship : Building
 
     public bool ReadyToLaunch()
     {
-        bool b = m_Jobs.Count == 0;
-        bool h = m_DesiredColonistCount > 0;
-        bool r = m_CreaturesOnBoard.Count == m_DesiredColonistCount;
-        return b && h && r;
+        bool noJobsLeft = m_Jobs.Count == 0;
+        bool wantsColonists = m_DesiredColonistCount > 0;
+        bool allAboard = m_CreaturesOnBoard.Count == m_DesiredColonistCount;
+        return noJobsLeft && wantsColonists && allAboard;
     }
 }
