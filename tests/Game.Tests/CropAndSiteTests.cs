@@ -53,12 +53,8 @@ public class CropAndSiteTests
 	static string Info(Building b)
 	{
 		Player.Run("key Space");
-		for (int i = 0; i < 20; i++)
+		for (int i = 0; i < 20 && !PointAt(b); i++)
 		{
-			Vector3 s = Camera.main.WorldToScreenPoint(b.transform.position);
-			Player.Run(string.Format("mouse {0:0} {1:0}", s.x, s.y));
-			if (!UICamera.hoveredObject || !UICamera.hoveredObject.GetComponentInParent<Creature>() && !UICamera.hoveredObject.GetComponent<UIWorldIcon>())
-				break;
 			Player.Run("key Space");
 			Player.Run("frames 5");
 			Player.Run("key Space");
@@ -69,6 +65,21 @@ public class CropAndSiteTests
 		string shown = Player.Run("ui");
 		Player.Run("key Space");
 		return shown;
+	}
+
+	// Points the mouse at the building's centre or, where a Peab or an icon stands in front of that (the progress icon of
+	// the ship on a launchpad stands over both), 10 pixels beside it: true once the building shows there.
+	static bool PointAt(Building b)
+	{
+		Vector3 s = Camera.main.WorldToScreenPoint(b.transform.position);
+		foreach (Vector3 d in new[] { Vector3.zero, Vector3.up, -Vector3.up, -Vector3.right, Vector3.right })
+		{
+			Player.Run(string.Format("mouse {0:0} {1:0}", s.x + 10 * d.x, s.y + 10 * d.y));
+			GameObject o = UICamera.hoveredObject;
+			if (d == Vector3.zero ? !o || !o.GetComponentInParent<Creature>() && !o.GetComponent<UIWorldIcon>() : o && o.GetComponentInParent<Building>() && o.GetComponentInParent<Building>().transform.position == b.transform.position)
+				return true;
+		}
+		return false;
 	}
 
 	[Fact]
