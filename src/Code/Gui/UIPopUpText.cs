@@ -42,7 +42,7 @@ public class UIPopUpText : MonoBehaviour
         m_Style = style;
 
         m_Text.color = Color.white;
-        m_Text.fontSize = m_Text.fontSize = (int)g["Text Size Standard"];
+        m_Text.fontSize = (int)g["Text Size Standard"];
         switch(style)
         {
             default:
