@@ -173,7 +173,7 @@ public class BackgroundController : MonoBehaviour
             // Compute flicker value
             float flicker = Time.deltaTime > 0.0f
                 ? UnityEngine.Random.Range(td.m_FlickerRange.x, td.m_FlickerRange.y)
-                : (td.m_FlickerRange.x + td.m_FlickerRange.y) * 0.5f; ;
+                : (td.m_FlickerRange.x + td.m_FlickerRange.y) * 0.5f;
             float sat = Mathf.Min(1.0f, flicker);
 
 

@@ -162,7 +162,7 @@ public class CloudController : MonoBehaviour
          return;
       }
 
-      TweakGroup tweak = Tweak.GetGroup("Clouds"); ;
+      TweakGroup tweak = Tweak.GetGroup("Clouds");
       float dt = Time.deltaTime;
       dt = Mathf.Min(dt, Time.unscaledDeltaTime * (float)tweak["Max Time Scale"]);
 
