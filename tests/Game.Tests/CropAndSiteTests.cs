@@ -76,7 +76,8 @@ public class CropAndSiteTests
 		{
 			Player.Run(string.Format("mouse {0:0} {1:0}", s.x + 10 * d.x, s.y + 10 * d.y));
 			GameObject o = UICamera.hoveredObject;
-			if (d == Vector3.zero ? !o || !o.GetComponentInParent<Creature>() && !o.GetComponent<UIWorldIcon>() : o && o.GetComponentInParent<Building>() && o.GetComponentInParent<Building>().transform.position == b.transform.position)
+			Building shown = o ? o.GetComponentInParent<Building>() : null;
+			if (d == Vector3.zero ? !o || !o.GetComponentInParent<Creature>() && !o.GetComponent<UIWorldIcon>() : shown && shown.transform.position == b.transform.position)
 				return true;
 		}
 		return false;
